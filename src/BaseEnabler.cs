@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// numColors is serialized but not read by any shown code.
+/// </summary>
+public class BaseEnabler : MonoBehaviour
+{
+    [SerializeField] private int numColors;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Enviro
+{
+    /// <summary>
+    /// Has no members, so adding this component changes no behaviour.
+    /// </summary>
+    public class EnviroPhotonIntegration : MonoBehaviour
+    {
+
+    }
+}
