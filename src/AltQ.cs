@@ -113,7 +113,7 @@ public class AltQ : MonoBehaviour
         
         // The two bools follow the event header; their count and order are part of the message
         // layout.
-        Message message = NetworkManager.Singleton.NewClientEventMessage(ClientEventId.LeaveArena, true);
+        Riptide.Message message = NetworkManager.Singleton.NewClientEventMessage(ClientEventId.LeaveArena, true);
         message.AddBool(false);
         message.AddBool(false);
         NetworkManager.Singleton.SendIfConnected(message);

@@ -19,6 +19,7 @@ public class ArenaPool : MonoBehaviour
         public int numColors;
         public int numDronesPerBase;
         public int numDronesInThisArena;
+        public int numSpawnsPerBase;
         public float scoreBooster;
         public int hoursOffset;
         public float[] zoneDistances;
@@ -35,6 +36,7 @@ public class ArenaPool : MonoBehaviour
             numColors = _numColors;
             numDronesPerBase = _numDronesPerBase;
             numDronesInThisArena = _numDronesPerBase * _numColors;
+            numSpawnsPerBase = _maxPlayersPerColor;
             scoreBooster = _scoreBooster;
             hoursOffset = _hoursOffset;
             zoneDistances = _zoneDistances;
@@ -457,7 +459,7 @@ public class ArenaPool : MonoBehaviour
     /// </summary>
     /// <param name="message"></param>
     [MessageHandler((ushort)ServerToClientId.goldenFlagOn)]
-    private static void GoldenFlagOn(Message message)
+    private static void GoldenFlagOn(Riptide.Message message)
     {
         // The location is sent as a single byte, so only ids up to 255 can be announced.
         var arenaLocation = message.GetByte();

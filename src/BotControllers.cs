@@ -88,7 +88,7 @@ public class BotControllers : MonoBehaviour
     }
     
     [MessageHandler((ushort)ServerToClientId.botKill)]
-    private static void BotKill(Message message)
+    private static void BotKill(Riptide.Message message)
     {
         // Field order must match the server: 12-bit client id, then 5-bit bot id (0..31).
         message.GetBits(12, out ushort clientId);
@@ -134,7 +134,7 @@ public class BotControllers : MonoBehaviour
     }
 
     [MessageHandler((ushort)ServerToClientId.botSpawn)]
-    private static void BotSpawn(Message message)
+    private static void BotSpawn(Riptide.Message message)
     {
         message.GetBits(8, out ushort location);
         
@@ -148,7 +148,7 @@ public class BotControllers : MonoBehaviour
     }
     
     [MessageHandler((ushort)ServerToClientId.botEngage)]
-    private static void BotEngage(Message message)
+    private static void BotEngage(Riptide.Message message)
     {
         message.GetBits(12, out ushort clientId);
         var fromSelf = NetworkManager.Singleton.client.Id == clientId;
@@ -174,7 +174,7 @@ public class BotControllers : MonoBehaviour
     }
     
     [MessageHandler((ushort)ServerToClientId.botUpdate)]
-    private static void BotsUpdate(Message message)
+    private static void BotsUpdate(Riptide.Message message)
     {
         message.GetBits(8, out ushort location);
         

@@ -127,3 +127,48 @@ public enum ClientToServerId : ushort
      BotHealthUpdate,
      DetnosInitialize
 }
+/// <summary>
+/// Ids of the messages the server sends. lobbyController is 1, the location id of the main lobby.
+/// </summary>
+public enum ServerToClientId : ushort
+{
+     lobbyController = 1,
+     sync,
+     connected,
+     loggedIn,
+     logout,
+     playerConnected,
+     clientRank,
+     ignoredPlayerIds,
+     commandExecReturn,
+     userNameUpdate,
+     clearDataCache,
+     enterArena,
+     playerEnterArena,
+     clientEventAction,
+     playerStateChanged,
+     attackReport,
+     bountyAlert,
+     AFKLeaveArena,
+     droneKill,
+     droneLocation,
+     spawnDrone,
+     reconGunKill,
+     reconIDChangeColor,
+     resetFlag,
+     FlagEnemyWasCaptured,
+     FlagFriendlyWasCaptured,
+     goldenFlagOn,
+     minesInitialize,
+     minesSpawn,
+     minesSweepRequest,
+     minesDeSpawn,
+     minesSpawnError,
+     minesTrigger,
+     detnoHolder,
+     eventIdUpdated,
+     botSpawn,
+     botEngage,
+     botUpdate,
+     botKill
+}

@@ -793,7 +793,7 @@ public class Controller : MonoBehaviour
         }
     }
 
-    public void InitTank(bool spawning, bool changingTank)
+    public void InitTank(bool spawning, bool changingTank = false)
     {
         this.InitModules(spawning, changingTank);
 

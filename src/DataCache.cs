@@ -128,7 +128,7 @@ public class DataCache : MonoBehaviour
 	
 	// Server has received a new request before the current set of data has cleared
 	[MessageHandler((ushort)ServerToClientId.clearDataCache)]
-	public static void ClearDataCache(Message message)
+	public static void ClearDataCache(Riptide.Message message)
 	{
 		// Team
 		bool teamCache = message.GetBool();

@@ -240,7 +240,7 @@ public class DroneGun : MonoBehaviour
             if (col.gameObject.layer == 13)
             {
                 ShotBehavior shotBehavior = col.gameObject.transform.GetComponent<ShotBehavior>();
-                Message msg = Message.Create(MessageSendMode.Unreliable, ClientToServerId.DroneHealthUpdate);
+                Riptide.Message msg = Riptide.Message.Create(MessageSendMode.Unreliable, ClientToServerId.DroneHealthUpdate);
                 // The bit widths limit the values: drone id below 64, damage below 128, weapon id
                 // below 32. Larger values overflow the field.
                 msg.AddBits((ushort)arenaLocalDroneId, 6);

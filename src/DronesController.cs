@@ -77,7 +77,7 @@ public class DronesController : MonoBehaviour
                 // Local cooldown stops repeated unreliable sends while the key is held over
                 // several frames.
                 this.m_callTimeStamp = Time.time + 0.25f;
-                Message message = Message.Create(MessageSendMode.Unreliable, ClientToServerId.DroneCall);
+                Riptide.Message message = Riptide.Message.Create(MessageSendMode.Unreliable, ClientToServerId.DroneCall);
                 NetworkManager.Singleton.client.Send(message);
             }
         }

@@ -310,7 +310,7 @@ public class EnemyController : MonoBehaviour
                             {
                                 // fire w/ forward - fire shot from pool manager, pool manager handles pooling
                                 WeaponPool.Singleton.SpawnWeapon(
-                                    (int)lastHitByWeaponId,
+                                    lastHitByWeaponId,
                                     weaponSpawn.position,
                                     enemyTurret.transform.rotation,
                                     towardsPrediction,

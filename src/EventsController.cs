@@ -153,8 +153,8 @@ public class EventsController : MonoBehaviour
             laser.speed = Singleton.defaultPK4Speed;
     }
 
-    [MessageHandler((ushort)Packets.ServerToClient.eventIdUpdated)]
-    static void EventIdUpdate(Message message)
+    [MessageHandler((ushort)ServerToClientId.eventIdUpdated)]
+    static void EventIdUpdate(Riptide.Message message)
     {
         // Bit layout: 4-bit event id (0 to 15), 7-bit location (0 to 127), 3-bit count (0 to 7),
         // then that many floats.

@@ -107,7 +107,7 @@ public class HealthController : MonoBehaviour
             _maxShields += 50;
         }
 
-        shields.Init(_maxShields);
+        shields.Init(_maxShields, 0f);
     }
 
     private float getCurrentArmor()
@@ -1127,7 +1127,7 @@ public class HealthController : MonoBehaviour
         controller.tankProps.rigidBody.AddForce(forceDirection * force, ForceMode.Impulse);
     }
 
-    [MessageHandler((ushort)ClientToServerId.clientEvent, (byte)ClientEventId.attackReport)]
+    [MessageHandler((ushort)ServerToClientId.attackReport)]
     private static void ClientEventAction(Riptide.Message message)
     {
         // The read order and bit widths here must match the sender exactly: 12-bit target, 5-bit

@@ -148,7 +148,7 @@ public class IntroUIController : MonoBehaviour
             // connect messages; a throttled attempt gives no feedback.
             if (Time.time - _connectTimer > 0.2f)
             {
-                Message message = Message.Create(MessageSendMode.Reliable, ClientToServerId.ClientConnect);
+                Riptide.Message message = Riptide.Message.Create(MessageSendMode.Reliable, ClientToServerId.ClientConnect);
                 message.AddString(Singleton.userNameField.text);
                 // The message order must be username, version, password, matching what the server
                 // reads.

@@ -165,9 +165,9 @@ public class NetworkManager : MonoBehaviour
 	/// Header bit widths (12 client id, 28 tick, 6 event, 8 location, 20 sequence) must match what
 	/// the server reads.
 	/// </summary>
-	public Message NewClientEventMessage(ClientEventId eventId, bool reliable = true)
+	public Riptide.Message NewClientEventMessage(ClientEventId eventId, bool reliable = true)
 	{
-		Message message = Message.Create(reliable ? MessageSendMode.Reliable : MessageSendMode.Unreliable, ClientToServerId.ClientEventAction);
+		Riptide.Message message = Riptide.Message.Create(reliable ? MessageSendMode.Reliable : MessageSendMode.Unreliable, ClientToServerId.ClientEventAction);
 		message.AddBits((uint)Singleton.client.Id, 12);
 		
 		message.AddBits(Singleton.ServerTick, 28);
@@ -190,7 +190,7 @@ public class NetworkManager : MonoBehaviour
 	}
 	
 	// Helper function to create a message with ClientToServerId.CommandExec with proper formatting
-	public Message NewClientCommand(string command, string info, bool reliable = true)
+	public Riptide.Message NewClientCommand(string command, string info, bool reliable = true)
 	{
 		if (command == "rename")
 		{
@@ -244,7 +244,7 @@ public class NetworkManager : MonoBehaviour
 			if (commandId == 4 && Singleton.playerController.config.info.location != (int)ServerToClientId.lobbyController)
 				return null;
 
-			Message message = Message.Create(reliable ? MessageSendMode.Reliable : MessageSendMode.Unreliable, ClientToServerId.CommandExec);
+			Riptide.Message message = Riptide.Message.Create(reliable ? MessageSendMode.Reliable : MessageSendMode.Unreliable, ClientToServerId.CommandExec);
 			// Five bits allow ids up to 31.
 			message.AddBits((ushort)commandId, 5);
 			message.AddString(info);
@@ -264,13 +264,13 @@ public class NetworkManager : MonoBehaviour
 			if (Singleton.playerPool.localPlayerManager.info.isInGame)
 			{
 				// Will be check to see if player was even in a game during processing, so we don't have to spam server constantly with this request
-				Message message = Singleton.NewClientEventMessage(ClientEventId.LeaveArena);
+				Riptide.Message message = Singleton.NewClientEventMessage(ClientEventId.LeaveArena);
 				message.AddBool(true); // force
 				Singleton.client.Send(message);
 			}
 			else
 			{
-				Message message = NewClientEventMessage(ClientEventId.Logout);
+				Riptide.Message message = NewClientEventMessage(ClientEventId.Logout);
 				client.Send(message);
 			}
 			
@@ -278,7 +278,7 @@ public class NetworkManager : MonoBehaviour
 		}
 	}
 	
-	public void SendIfConnected(Message message)
+	public void SendIfConnected(Riptide.Message message)
 	{
 		if (client.IsConnected)
 			client.Send(message);
@@ -315,7 +315,7 @@ public class NetworkManager : MonoBehaviour
 	}
 
 	[MessageHandler((ushort)ServerToClientId.sync)]
-	public static void Sync(Message message)
+	public static void Sync(Riptide.Message message)
 	{
 		message.GetBits(28, out uint reportedTick);
 		Singleton.SetTick(reportedTick);
@@ -325,14 +325,14 @@ public class NetworkManager : MonoBehaviour
 	}
 
 	[MessageHandler((ushort)ServerToClientId.logout)]
-	private static void ClientLogout(Message message)
+	private static void ClientLogout(Riptide.Message message)
 	{
 		UIController.Singleton.ForceDisconnect();
 		Singleton.playerPool.DisconnectClient(true);
 	}
 	
 	[MessageHandler((ushort)ServerToClientId.ignoredPlayerIds)]
-	private static void IgnoredPlayerIds(Message message)
+	private static void IgnoredPlayerIds(Riptide.Message message)
 	{
 		// Entries are appended, so repeated lists add duplicates to ignoredPlayerIds.
 		message.GetBits(8, out ushort listSize);
@@ -341,7 +341,7 @@ public class NetworkManager : MonoBehaviour
 	}
 	
 	[MessageHandler((ushort)ServerToClientId.commandExecReturn)]
-	private static void CommandExecReturn(Message message)
+	private static void CommandExecReturn(Riptide.Message message)
 	{
 		message.GetBits(5, out ushort commandId);
 		string info = message.GetString();
@@ -425,7 +425,7 @@ public class NetworkManager : MonoBehaviour
 	}
 	
 	[MessageHandler((ushort)ServerToClientId.userNameUpdate)]
-	private static void UserNameUpdate(Message message)
+	private static void UserNameUpdate(Riptide.Message message)
 	{
 		// Twelve bits matches the client id width used in event headers.
 		message.GetBits(12, out ushort playerId);

@@ -137,7 +137,7 @@ public class ReconGun : MonoBehaviour
         {
             ShotBehavior shot = col.gameObject.transform.GetComponent<ShotBehavior>();
             
-            Message message = Message.Create(MessageSendMode.Unreliable, ClientToServerId.ReconGunHealthUpdate);
+            Riptide.Message message = Riptide.Message.Create(MessageSendMode.Unreliable, ClientToServerId.ReconGunHealthUpdate);
             // The field widths are 7, 7 and 5 bits, so the base index and damage must stay within
             // 0-127 and the weapon id within 0-31.
             message.AddBits((ushort)transform.parent.transform.GetSiblingIndex(), 7);

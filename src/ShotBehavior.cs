@@ -149,7 +149,7 @@ public class ShotBehavior : MonoBehaviour
                     if (!hit_tankController.isEngaged)
                     {
                         int botIndex = hit_tankController.transform.GetSiblingIndex(); // this is effectively the murphyId
-                        Message hitMessage = Message.Create(MessageSendMode.Unreliable, ClientToServerId.BotRequest);
+                        Riptide.Message hitMessage = Riptide.Message.Create(MessageSendMode.Unreliable, ClientToServerId.BotRequest);
                         hitMessage.AddBits((ushort)botIndex, 5);
                         hitMessage.AddBits(m_weaponId, 5);
                         NetworkManager.Singleton.client.Send(hitMessage);
@@ -165,7 +165,7 @@ public class ShotBehavior : MonoBehaviour
                             hit_tankController.SetEngagementTimer(m_weaponId);
                             hit_tankController.SetEngagementWeapon(m_weaponId);
 
-                            Message hitMessage = Message.Create(MessageSendMode.Unreliable, ClientToServerId.BotHealthUpdate);
+                            Riptide.Message hitMessage = Riptide.Message.Create(MessageSendMode.Unreliable, ClientToServerId.BotHealthUpdate);
                             hitMessage.AddBits((ushort)botIndex, 5);
                             hitMessage.AddBits(m_weaponId, 5);
                             NetworkManager.Singleton.client.Send(hitMessage);
@@ -203,7 +203,7 @@ public class ShotBehavior : MonoBehaviour
                 // which shield gets the damage.
                 bool fromFront = local_hit.z > 0.0f;
 
-                Message playerHealthMessage = Message.Create(MessageSendMode.Reliable, ClientToServerId.PlayerHealthUpdate);
+                Riptide.Message playerHealthMessage = Riptide.Message.Create(MessageSendMode.Reliable, ClientToServerId.PlayerHealthUpdate);
                 ushort victimClientId = pm.info.clientId; // to be used in Server Health as index for client to determine team
                 playerHealthMessage.AddBits(victimClientId, 12);
                 playerHealthMessage.AddBits(m_weaponId, 5);

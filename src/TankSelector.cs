@@ -6,6 +6,8 @@ using UnityEngine;
 /// </summary>
 public class TankSelector : MonoBehaviour
 {
+    public enum Tanks { Jackal, Lite, Phantom, Mammoth }
+
     // Tanks!
 
     [SerializeField] private List<GameObject> tankObjects = new List<GameObject>();
