@@ -132,6 +132,7 @@ public class NetworkManager : MonoBehaviour
 		RiptideLogger.Initialize(Debug.Log, Debug.Log, Debug.LogWarning, Debug.LogError, false, "HH:mm:ss");
 
 		client = new Client("CLIENT");
+		client.Disconnected += (sender, e) => UIController.Singleton.ResetOnDisconnected();
 
 		ServerTick = 2;
 		// One slot per event id plus one, indexed by the event id value in NewClientEventMessage.
