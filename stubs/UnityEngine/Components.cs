@@ -11,10 +11,10 @@ namespace UnityEngine
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float linearDamping { get; set; }
-        public float angularDamping { get; set; }
-        public float mass { get; set; }
+        public float angularDamping { get; set; } = 0.05f;
+        public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
-        public float maxAngularVelocity { get; set; }
+        public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 centerOfMass { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get; set; }
@@ -23,72 +23,110 @@ namespace UnityEngine
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-        public void MoveRotation(Quaternion rot) { }
+        public void MoveRotation(Quaternion rot) => rotation = rot;
     }
-    public class Collider : Component { public bool enabled { get; set; } }
+    public class Collider : Component { public bool enabled { get; set; } = true; }
     public class BoxCollider : Collider { }
     public class MeshCollider : Collider { }
     public class Renderer : Component
     {
-        public bool enabled { get; set; }
-        public Material material { get; set; }
-        public Material[] materials { get; set; }
+        public bool enabled { get; set; } = true;
+        // A renderer always has a material in Unity; one is made when none was given.
+        Material m_Material;
+        Material[] m_Materials;
+        public Material material { get => m_Material ??= new Material(); set => m_Material = value; }
+        public Material[] materials { get => m_Materials ??= new[] { material }; set => m_Materials = value; }
     }
     public class MeshRenderer : Renderer { }
     public class Camera : Behaviour
     {
-        public static Camera main => null;
+        // The first enabled camera tagged MainCamera.
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera c in FindObjectsOfType<Camera>())
+                    if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
+                return null;
+            }
+        }
         public RenderTexture targetTexture { get; set; }
-        public float fieldOfView { get; set; }
-        public float[] layerCullDistances { get; set; }
-        public int cullingMask { get; set; }
-        public float focalLength { get; set; }
-        public Vector3 WorldToScreenPoint(Vector3 position) => default;
-        public Ray ScreenPointToRay(Vector3 pos) => default;
+        public float fieldOfView { get; set; } = 60f;
+        public float[] layerCullDistances { get; set; } = new float[32];
+        public int cullingMask { get; set; } = -1;
+        public float focalLength { get; set; } = 50f;
+        float pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        float pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        float tanHalfFov => Mathf.Sin(fieldOfView * 0.5f * Mathf.Deg2Rad) / Mathf.Cos(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        // Perspective projection: x and y in pixels from the bottom left, z the depth in front of the camera.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float k = pixelHeight * 0.5f / (p.z * tanHalfFov);
+            return new Vector3(pixelWidth * 0.5f + p.x * k, pixelHeight * 0.5f + p.y * k, p.z);
+        }
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            float k = tanHalfFov / (pixelHeight * 0.5f);
+            Vector3 d = new Vector3((pos.x - pixelWidth * 0.5f) * k, (pos.y - pixelHeight * 0.5f) * k, 1f);
+            return new Ray(transform.position, transform.rotation * d);
+        }
     }
-    public class Light : Behaviour { public Color color { get; set; } }
+    public class Light : Behaviour { public Color color { get; set; } = Color.white; }
     public class Canvas : Behaviour { }
     public class AudioSource : Behaviour
     {
-        public float volume { get; set; }
-        public float pitch { get; set; }
-        public void Play() { }
-        public void Stop() { }
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
     }
-    public class AudioListener : Behaviour { public static float volume { get; set; } }
+    public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
     public class AudioClip : Object { }
     public class ParticleSystem : Component
     {
-        public MainModule main => default;
-        public EmissionModule emission => default;
-        public void Play() { }
-        public void Stop() { }
-        public struct MainModule { public MinMaxGradient startColor { get; set; } }
-        public struct EmissionModule { public bool enabled { get; set; } }
-        public struct MinMaxGradient { public static implicit operator MinMaxGradient(Color color) => default; }
+        // The modules are views onto the system, as in Unity: setting a module's value sets the system's.
+        MinMaxGradient m_StartColor = Color.white;
+        bool m_EmissionEnabled = true;
+        public MainModule main => new MainModule { ps = this };
+        public EmissionModule emission => new EmissionModule { ps = this };
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
+        public struct MainModule { internal ParticleSystem ps; public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; } }
+        public struct EmissionModule { internal ParticleSystem ps; public bool enabled { get => ps.m_EmissionEnabled; set => ps.m_EmissionEnabled = value; } }
+        public struct MinMaxGradient { public Color color; public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient { color = color }; }
     }
     public class Material : Object
     {
-        public Color color { get; set; }
-        public void SetColor(string name, Color value) { }
-        public void SetFloat(string name, float value) { }
-        public void SetVector(string name, Vector4 value) { }
+        // Shader properties by name; color is the main colour, "_Color".
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public void SetColor(string name, Color value) => properties[name] = value;
+        public void SetFloat(string name, float value) => properties[name] = value;
+        public void SetVector(string name, Vector4 value) => properties[name] = value;
+        public Color GetColor(string name) => properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
+        public float GetFloat(string name) => properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
     }
-    public class PhysicsMaterial : Object { public float dynamicFriction { get; set; } public float bounciness { get; set; } }
+    public class PhysicsMaterial : Object { public float dynamicFriction { get; set; } = 0.6f; public float bounciness { get; set; } }
     public class Texture : Object { public virtual int width { get; set; } public virtual int height { get; set; } }
     public class Texture2D : Texture { }
     public class RenderTexture : Texture { public void Release() { } }
-    public struct ContactPoint { public Vector3 point => default; public Vector3 normal => default; }
+    public struct ContactPoint { public Vector3 point { get; set; } public Vector3 normal { get; set; } }
     public class Collision
     {
-        public GameObject gameObject => null;
-        public Transform transform => null;
-        public Collider collider => null;
-        public ContactPoint[] contacts => null;
-        public Vector3 relativeVelocity => default;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Collider collider { get; set; }
+        public ContactPoint[] contacts { get; set; }
+        public Vector3 relativeVelocity { get; set; }
     }
     public class AnimationCurve { public float Evaluate(float time) => 0f; }
     public class Gradient { public Color Evaluate(float time) => default; }
-    public class Event { public static Event current => null; public bool isKey => false; public KeyCode keyCode { get; set; } }
+    // The GUI event being handled (set around OnGUI calls).
+    public class Event { public static Event current { get; set; } public bool isKey { get; set; } public KeyCode keyCode { get; set; } }
 }

@@ -8,53 +8,58 @@ namespace Enviro
     public class EnviroManager : UnityEngine.MonoBehaviour
     {
         public static EnviroManager instance;
-        public EnviroTimeModule Time;
-        public EnviroWeatherModule Weather;
-        public EnviroQualityModule Quality;
-        public EnviroVolumetricCloudsModule VolumetricClouds;
-        public EnviroFogModule Fog;
-        public EnviroAuroraModule Aurora;
+        public EnviroTimeModule Time = new EnviroTimeModule();
+        public EnviroWeatherModule Weather = new EnviroWeatherModule();
+        public EnviroQualityModule Quality = new EnviroQualityModule();
+        public EnviroVolumetricCloudsModule VolumetricClouds = new EnviroVolumetricCloudsModule();
+        public EnviroFogModule Fog = new EnviroFogModule();
+        public EnviroAuroraModule Aurora = new EnviroAuroraModule();
         public bool isNight;
         public float solarTime;
+        void Awake() => instance = this;
+        void OnDestroy() { if (instance == this) instance = null; }
     }
     public class EnviroTimeModule
     {
         public int seconds, minutes, hours, days, months, years;
-        public EnviroTimeSettings Settings;
-        public float GetTimeOfDay() => 0f;
+        public EnviroTimeSettings Settings = new EnviroTimeSettings();
+        // Hours of the day, 0 to 24.
+        public float GetTimeOfDay() => hours + minutes / 60f + seconds / 3600f;
     }
     public class EnviroTimeSettings { public bool simulate; public float latitude; public float longitude; }
-    public class EnviroWeatherModule { public EnviroWeatherType targetWeatherType; public void ChangeWeather(string weatherTypeName) { } }
-    public class EnviroWeatherType { public EnviroEffectsOverride effectsOverride; public EnviroAudioOverride audioOverride; }
-    public class EnviroEffectsOverride { public List<EnviroEffectOverride> effectsOverride; }
+    // The weather's effect and audio lists are scene content that the host gives; changing weather draws nothing.
+    public class EnviroWeatherModule { public EnviroWeatherType targetWeatherType = new EnviroWeatherType(); public void ChangeWeather(string weatherTypeName) { } }
+    public class EnviroWeatherType { public EnviroEffectsOverride effectsOverride = new EnviroEffectsOverride(); public EnviroAudioOverride audioOverride = new EnviroAudioOverride(); }
+    public class EnviroEffectsOverride { public List<EnviroEffectOverride> effectsOverride = new List<EnviroEffectOverride>(); }
     public class EnviroEffectOverride { public float emission; }
-    public class EnviroAudioOverride { public List<EnviroAudioClipOverride> weatherOverride; }
+    public class EnviroAudioOverride { public List<EnviroAudioClipOverride> weatherOverride = new List<EnviroAudioClipOverride>(); }
     public class EnviroAudioClipOverride { public float volume; }
-    public class EnviroQualityModule { public EnviroQualitySettings Settings; }
-    public class EnviroQualitySettings { public List<EnviroQuality> Qualities; public EnviroQuality defaultQuality; }
+    public class EnviroQualityModule { public EnviroQualitySettings Settings = new EnviroQualitySettings(); }
+    public class EnviroQualitySettings { public List<EnviroQuality> Qualities = new List<EnviroQuality>(); public EnviroQuality defaultQuality; }
     public class EnviroQuality : UnityEngine.ScriptableObject { }
-    public class EnviroVolumetricCloudsModule { public EnviroVolumetricCloudsGlobalSettings settingsGlobal; }
+    public class EnviroVolumetricCloudsModule { public EnviroVolumetricCloudsGlobalSettings settingsGlobal = new EnviroVolumetricCloudsGlobalSettings(); }
     public class EnviroVolumetricCloudsGlobalSettings { public bool cloudShadows; public float cloudShadowsIntensity; }
-    public class EnviroFogModule { public EnviroFogSettings Settings; }
+    public class EnviroFogModule { public EnviroFogSettings Settings = new EnviroFogSettings(); }
     public class EnviroFogSettings { public float fogHeight2; }
-    public class EnviroAuroraModule { public EnviroAuroraSettings Settings; }
+    public class EnviroAuroraModule { public EnviroAuroraSettings Settings = new EnviroAuroraSettings(); }
     public class EnviroAuroraSettings { public float auroraBrightness; }
 }
 namespace Beautify.Universal
 {
     using UnityEngine.Rendering;
-    public class BeautifySettings : UnityEngine.MonoBehaviour { public static Beautify settings => null; }
+    // The package finds its settings in the global volume; here there is one set of settings.
+    public class BeautifySettings : UnityEngine.MonoBehaviour { static Beautify _settings; public static Beautify settings => _settings ??= new Beautify(); }
     public class Beautify : VolumeComponent
     {
-        public BoolParameter depthOfField;
-        public ClampedFloatParameter sunFlaresIntensity;
-        public ClampedFloatParameter vignettingOuterRing;
-        public ClampedFloatParameter vignettingInnerRing;
+        public BoolParameter depthOfField = new BoolParameter();
+        public ClampedFloatParameter sunFlaresIntensity = new ClampedFloatParameter();
+        public ClampedFloatParameter vignettingOuterRing = new ClampedFloatParameter();
+        public ClampedFloatParameter vignettingInnerRing = new ClampedFloatParameter();
     }
 }
 namespace VolumetricFogAndMist2
 {
-    public class VolumetricFog : UnityEngine.MonoBehaviour { public VolumetricFogProfile settings; }
+    public class VolumetricFog : UnityEngine.MonoBehaviour { public VolumetricFogProfile settings = new VolumetricFogProfile(); }
     public class VolumetricFogProfile : UnityEngine.ScriptableObject { public float density; public UnityEngine.Vector3 windDirection; public float distantFogHeightDensity; }
 }
 namespace SymmetryBreakStudio.TastyGrassShader
