@@ -1,0 +1,325 @@
+// Game-server stand-in: accounts, who is online, and the answers to the client's login messages.
+using System;
+using System.Collections.Generic;
+using Riptide;
+
+public class GameServer
+{
+    // No port or build version is set in src (both are inspector values), so the stand-in picks them.
+    public const ushort defaultPort = 7777;
+    public const ushort defaultVersion = 1;
+    // The client keeps one tick per physics step at 120 steps per second (GameParams.cs).
+    public const int tickRate = 120;
+    // Ids 1..99 fit the client's pool of 100 players.
+    public const ushort maxClientCount = 99;
+
+    public ushort buildVersion;
+    public uint tick;
+    public Server server;
+    // Names match without regard to case, as the client compares them.
+    public Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+    public Dictionary<ushort, Session> sessions = new Dictionary<ushort, Session>();
+    // The fields of the last message received per ClientToServerId, the sender's id first.
+    public Dictionary<ushort, object[]> lastReceived = new Dictionary<ushort, object[]>();
+
+    // Server packet id per relayed event type; it only grows, so every relay is newer than the last one a client saw.
+    private uint[] relayPacketIds = new uint[64];
+
+    private static GameServer current;
+
+    public GameServer(ushort buildVersion)
+    {
+        this.buildVersion = buildVersion;
+    }
+
+    public void Start(ushort port)
+    {
+        current = this;
+        server = new Server();
+        server.ClientConnected += (sender, e) => sessions[e.Client.Id] = new Session(e.Client.Id);
+        server.ClientDisconnected += (sender, e) => ClientGone(e.Client.Id);
+        server.Start(port, maxClientCount);
+    }
+
+    public void Update()
+    {
+        server.Update();
+        tick++;
+        foreach (Session session in LoggedIn())
+            SendSync(session.id);
+    }
+
+    public void Stop()
+    {
+        server.Stop();
+    }
+
+    public IEnumerable<Session> LoggedIn()
+    {
+        foreach (Session session in sessions.Values)
+            if (session.loggedIn)
+                yield return session;
+    }
+
+    public Session Online(string name)
+    {
+        foreach (Session session in sessions.Values)
+            if (session.account != null && string.Equals(session.account.name, name, StringComparison.OrdinalIgnoreCase))
+                return session;
+        return null;
+    }
+
+    #region Handlers
+    [MessageHandler((ushort)ClientToServerId.ClientConnect)]
+    private static void ClientConnect(ushort fromClientId, Message message)
+    {
+        string name = message.GetString();
+        ushort version = message.GetUShort();
+        string password = message.GetString();
+        current.Received(ClientToServerId.ClientConnect, fromClientId, name, version, password);
+        // A logged-in client has left the intro screen; a late ClientConnect from it is dropped.
+        if (!current.sessions[fromClientId].loggedIn)
+            current.Connect(current.sessions[fromClientId], name, version, password);
+    }
+
+    [MessageHandler((ushort)ClientToServerId.ClientLogin)]
+    private static void ClientLogin(ushort fromClientId, Message message)
+    {
+        string name = message.GetString();
+        current.Received(ClientToServerId.ClientLogin, fromClientId, name);
+        current.Login(current.sessions[fromClientId], name);
+    }
+
+    [MessageHandler((ushort)ClientToServerId.ClientLogout)]
+    private static void ClientLogout(ushort fromClientId, Message message)
+    {
+        current.Received(ClientToServerId.ClientLogout, fromClientId);
+        current.LogOut(current.sessions[fromClientId], current.tick);
+    }
+
+    /// <summary>
+    /// Header as NetworkManager.NewClientEventMessage writes it: 12 client id, 28 tick, 6 event,
+    /// 8 location, 20 sequence number per event type.
+    /// </summary>
+    [MessageHandler((ushort)ClientToServerId.ClientEventAction)]
+    private static void ClientEventAction(ushort fromClientId, Message message)
+    {
+        message.GetBits(12, out ushort clientId);
+        message.GetBits(28, out uint clientTick);
+        message.GetBits(6, out ushort eventId);
+        message.GetBits(8, out ushort location);
+        message.GetBits(20, out uint sequence);
+        current.Received(ClientToServerId.ClientEventAction, fromClientId, clientId, clientTick, eventId, location, sequence);
+
+        Session session = current.sessions[fromClientId];
+        if (!session.loggedIn || sequence <= session.lastEventIds[eventId])
+            return;
+        session.lastEventIds[eventId] = sequence;
+        session.location = location;
+
+        switch ((ClientEventId)eventId)
+        {
+            case ClientEventId.Logout:
+                current.LogOut(session, clientTick);
+                break;
+        }
+    }
+    #endregion
+
+    private void Received(ClientToServerId id, ushort fromClientId, params object[] fields)
+    {
+        object[] record = new object[fields.Length + 1];
+        record[0] = fromClientId;
+        fields.CopyTo(record, 1);
+        lastReceived[(ushort)id] = record;
+    }
+
+    /// <summary>
+    /// Codes as the client reads them: 1 accepted, 2 other build version, 3 invalid name or
+    /// password, 4 name already online (the session holding it is logged out).
+    /// </summary>
+    private void Connect(Session session, string name, ushort version, string password)
+    {
+        accounts.TryGetValue(name, out Account account);
+        Session holder = Online(name);
+        ushort code = 1;
+        if (version != buildVersion)
+            code = 2;
+        else if (string.IsNullOrWhiteSpace(name) || name.Length < 3 || name.Length > 16 || password.Length > 16)
+            code = 3;
+        else if (account != null && account.password != password)
+            code = 3;
+        else if (holder != null && holder != session)
+            code = 4;
+
+        Console.WriteLine($"ClientConnect from {session.id} as '{name}' (build {version}): code {code}");
+        if (code == 4)
+        {
+            SendLogout(holder.id);
+            LogOut(holder, tick);
+        }
+        if (code != 1)
+        {
+            SendConnected(session.id, code, null);
+            return;
+        }
+
+        if (account == null)
+        {
+            account = new Account(name, password, (uint)accounts.Count + 1);
+            accounts[name] = account;
+        }
+        session.account = account;
+        SendConnected(session.id, code, account.name);
+    }
+
+    private void Login(Session session, string name)
+    {
+        if (session.loggedIn || session.account == null || !string.Equals(session.account.name, name, StringComparison.OrdinalIgnoreCase))
+        {
+            Console.WriteLine($"ClientLogin from {session.id} as '{name}' ignored: not accepted or already logged in");
+            return;
+        }
+
+        List<Session> others = new List<Session>(LoggedIn());
+        session.loggedIn = true;
+        session.location = 1;
+        Console.WriteLine($"{session.account.name} logged in as client {session.id}");
+
+        SendLoggedIn(session, others);
+        foreach (Session other in others)
+            SendPlayerConnected(other.id, session);
+        foreach (Session receiver in LoggedIn())
+            SendClientRank(receiver.id, session);
+        SendIgnoredPlayerIds(session);
+    }
+
+    private void LogOut(Session session, uint eventTick)
+    {
+        bool wasLoggedIn = session.loggedIn;
+        session.loggedIn = false;
+        if (wasLoggedIn)
+        {
+            Console.WriteLine($"{session.account.name} (client {session.id}) logged out");
+            uint packetId = ++relayPacketIds[(int)ClientEventId.Logout];
+            foreach (Session other in LoggedIn())
+                SendLogoutEvent(other.id, session, eventTick, packetId);
+        }
+        session.account = null;
+    }
+
+    private void ClientGone(ushort clientId)
+    {
+        LogOut(sessions[clientId], tick);
+        sessions.Remove(clientId);
+    }
+
+    #region Replies
+    // Read by SendClientUpdates.ClientConnect (connected).
+    private void SendConnected(ushort toClientId, ushort code, string name)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.connected);
+        message.AddBits(code, 3);
+        if (code == 1)
+            message.AddString(name);
+        server.Send(message, toClientId);
+    }
+
+    /// <summary>
+    /// Read by SendClientUpdates.ClientLogin (loggedIn). Arena, colour, tank, ranks and teams have no
+    /// source on the server yet and go as zero / false.
+    /// </summary>
+    private void SendLoggedIn(Session session, List<Session> others)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.loggedIn);
+        message.AddString(session.account.name);
+        message.AddBool(false); // no padding follows
+        message.AddBits(0u, 4); // no event running
+        message.AddBits((ushort)others.Count, 12);
+        foreach (Session other in others)
+        {
+            message.AddBits(other.id, 12);
+            message.AddBits(other.account.serverPId, 14);
+            message.AddString(other.account.name);
+            message.AddBool(false); // in game
+            message.AddBool(false); // afk
+            message.AddBits(other.location, 8);
+            message.AddBits(0u, 4); // colour
+            message.AddBits(0u, 3); // tank
+            message.AddShort(0); // lobby rank
+            for (int i = 0; i < 7; i++)
+                message.AddBits(0u, 5); // ranks and emblems
+            message.AddBool(false); // team
+        }
+        server.Send(message, session.id);
+    }
+
+    // Read by PlayerPool.PlayerConnected (playerConnected).
+    private void SendPlayerConnected(ushort toClientId, Session session)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.playerConnected);
+        message.AddString(session.account.name);
+        message.AddBits(session.id, 12);
+        server.Send(message, toClientId);
+    }
+
+    // Read by PlayerPool.GetClientRank (clientRank). Ranks, emblems, team and subscription have no source yet.
+    private void SendClientRank(ushort toClientId, Session session)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.clientRank);
+        message.AddBits(session.id, 12);
+        message.AddUInt(session.account.serverPId);
+        message.AddShort(0); // lobby rank
+        for (int i = 0; i < 7; i++)
+            message.AddBits(0u, 5); // ranks and emblems
+        message.AddUShort(0); // team invite
+        message.AddUShort(0); // team id
+        message.AddString(""); // team name
+        message.AddBits(0u, 2); // team ranking
+        message.AddBool(false); // tag present
+        message.AddString(""); // tag
+        message.AddBool(false); // tag mandatory
+        message.AddBool(false); // tag on
+        message.AddBool(false); // subbed
+        server.Send(message, toClientId);
+    }
+
+    // Read by NetworkManager.IgnoredPlayerIds (ignoredPlayerIds).
+    private void SendIgnoredPlayerIds(Session session)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.ignoredPlayerIds);
+        message.AddBits((ushort)session.account.ignoredPlayerIds.Count, 8);
+        foreach (uint serverPId in session.account.ignoredPlayerIds)
+            message.AddUInt(serverPId);
+        server.Send(message, session.id);
+    }
+
+    // Read by NetworkManager.Sync (sync). The stand-in's loopback link loses nothing, so loss is 0.
+    private void SendSync(ushort toClientId)
+    {
+        Message message = Message.Create(MessageSendMode.Unreliable, ServerToClientId.sync);
+        message.AddBits(tick, 28);
+        message.AddBits(0u, 10);
+        server.Send(message, toClientId);
+    }
+
+    // Read by NetworkManager.ClientLogout (logout).
+    private void SendLogout(ushort toClientId)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.logout);
+        server.Send(message, toClientId);
+    }
+
+    // Read by PlayerPool.ClientEventAction, case 4 (clientEventAction).
+    private void SendLogoutEvent(ushort toClientId, Session session, uint eventTick, uint packetId)
+    {
+        Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.clientEventAction);
+        message.AddBits(session.id, 12);
+        message.AddBits(eventTick, 28);
+        message.AddBits((ushort)ClientEventId.Logout, 6);
+        message.AddBits(session.location, 8);
+        message.AddBits(packetId, 20);
+        server.Send(message, toClientId);
+    }
+    #endregion
+}
