@@ -64,7 +64,7 @@ namespace UnityEngine
                         yield return f;
         }
 
-        static object New(Type t) => Activator.CreateInstance(t, true);
+        static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         // ---- reading
         static object Read(JsonElement e, Type t, int depth)

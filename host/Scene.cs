@@ -1,0 +1,285 @@
+// Host: does the Unity player's part of loading the game's scene: builds in code the objects, components and values the scripts find.
+using System;
+using System.Reflection;
+using Enviro;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.UI;
+
+/// <summary>
+/// The scene of the intro and lobby screens, with every object their Awake, OnEnable and Start reach. Build makes the
+/// objects, sets the serialized values and references, then wakes the active behaviours as a scene load does; Start
+/// follows in the first Engine.Frame. Screens and controls sit under /UI (see the README for their paths).
+/// </summary>
+public static class Scene
+{
+    public static void Build(string ip, ushort port)
+    {
+        // Project settings: the physics step is the tick rate shared with the server; the layer names the code asks for.
+        Time.fixedDeltaTime = 1f / 120f;
+        foreach (ArenaDetails.Layers layer in Enum.GetValues(typeof(ArenaDetails.Layers)))
+            LayerMask.layerNames[(int)layer] = layer.ToString();
+        LayerMask.layerNames[6] = "Self";
+        LayerMask.layerNames[9] = "Recon";
+
+        Engine.building = true;
+
+        // Prefabs: templates under an inactive root never wake; their clones come out live.
+        Transform prefabs = Obj("Prefabs", null, false).transform;
+        PlayerManager playerTemplate = Obj("Player", prefabs).AddComponent<PlayerManager>();
+        Tanks(playerTemplate.transform);
+        Button playerButton = Ui("PlayerButton", prefabs).AddComponent<Button>();
+        Text("Name", playerButton.transform);
+        Text("Rank", playerButton.transform);
+        Transform emblems = Ui("Emblems", playerButton.transform).transform;
+        Ui("None", emblems);
+        for (int i = 1; i <= 5; i++)
+            Ui("Emblem" + i, emblems).AddComponent<Image>();
+
+        // Network manager, player pool and the local player; the local Controller wakes on arena entry.
+        GameObject networkObject = Obj("NetworkManager");
+        NetworkManager network = networkObject.AddComponent<NetworkManager>();
+        network.ip = ip;
+        Set(network, "port", port);
+        network.currentVersion = 1;
+        network.packetSendRate = 20;
+        Set(network, "tickDivergenceTolerance", 10u);
+        PlayerPool pool = Obj("PlayerPool", networkObject.transform).AddComponent<PlayerPool>();
+        PlayerManager localPlayer = Obj("LocalPlayer", pool.transform).AddComponent<PlayerManager>();
+        localPlayer.isLocal = true;
+        GameObject controllerObject = Obj("Controller", localPlayer.transform, false);
+        Controller controller = controllerObject.AddComponent<Controller>();
+        Tanks(controllerObject.transform);
+        SoundsController sounds = Obj("Sounds", controllerObject.transform).AddComponent<SoundsController>();
+        foreach (FieldInfo field in typeof(SoundsController).GetFields())
+            field.SetValue(sounds, Obj(field.Name, sounds.transform).AddComponent<AudioSource>());
+        controller.config = localPlayer;
+        controller.playerSounds = sounds;
+        network.playerController = controller;
+        network.playerPool = pool;
+        pool.localPlayerManager = localPlayer;
+        pool.playerManager = playerTemplate;
+
+        // UI root: screen switcher, its audio listener, the build label holder.
+        GameObject ui = Ui("UI", null);
+        ui.AddComponent<Canvas>();
+        ui.AddComponent<AudioListener>();
+        UIController screens = ui.AddComponent<UIController>();
+        Ui("ScreenCapture", ui.transform).AddComponent<ScreenCaptureUI>();
+
+        // Intro screen: shown by UIController.Start.
+        GameObject intro = Ui("Intro", ui.transform, false);
+        IntroUIController introUI = intro.AddComponent<IntroUIController>();
+        introUI.introButtonGroup = Ui("Buttons", intro.transform);
+        introUI.playButton = Button("Play", introUI.introButtonGroup.transform, "Play");
+        introUI.quitButton = Button("Quit", introUI.introButtonGroup.transform, "Quit");
+        introUI.connectButtonGroup = Ui("Connect", intro.transform, false);
+        Transform connect = introUI.connectButtonGroup.transform;
+        introUI.userNameField = Field("UserName", connect);
+        introUI.passwordField = Field("Password", connect);
+        introUI.connectButton = Button("Connect", connect, "Connect");
+        introUI.goBackButton = Button("Back", connect, "Back");
+        introUI.serverStatus = Text("ServerStatus", connect);
+        introUI.returnMsg = Field("Message", connect);
+        introUI.buildVersion = Text("Build", intro.transform);
+
+        // Always on screen: ping and packet loss, connection and players online.
+        GameObject status = Ui("Status", ui.transform);
+        PingDisplay ping = Ui("Ping", status.transform).AddComponent<PingDisplay>();
+        ping.pingText = ping.gameObject.AddComponent<TextMeshProUGUI>();
+        PlayerCounter counter = Ui("Players", status.transform).AddComponent<PlayerCounter>();
+        counter.status = counter.gameObject.AddComponent<TextMeshProUGUI>();
+
+        // Lobby screens: the main lobby (chat, player list, team buttons), team forms, arena select.
+        GameObject lobbies = Ui("Lobbies", ui.transform, false);
+        GameObject lobby = Ui("Lobby", lobbies.transform, false);
+        GameObject chat = Ui("Chat", lobby.transform);
+        ScrollRect chatScroll = chat.AddComponent<ScrollRect>();
+        Transform chatLines = Ui("Content", chat.transform).transform;
+        // The line template is the panel's first child; clearing the chat keeps it.
+        GameObject chatLine = Text("Line", chatLines).gameObject;
+        TMP_InputField chatBox = Field("Input", chat.transform);
+        LobbyPlayerList playerList = Ui("Players", lobby.transform).AddComponent<LobbyPlayerList>();
+        playerList.playerPool = pool;
+        playerList.playerButtonFab = playerButton;
+        playerList.maxPlayerList = network.maxOnlinePlayers;
+        playerList.playersOnline = Text("PlayersOnline", lobby.transform);
+        playerList.emblemGreen = Color.green;
+        playerList.emblemBlue = Color.blue;
+        playerList.emblemPurple = new Color(0.5f, 0f, 0.5f);
+        playerList.emblemRed = Color.red;
+        playerList.emblemGold = new Color(1f, 0.84f, 0f);
+        LobbyTeamButtons teamButtons = Ui("TeamButtons", lobby.transform).AddComponent<LobbyTeamButtons>();
+        teamButtons.teamButton = Button("Team", teamButtons.transform, "Team").gameObject;
+        teamButtons.createTeamButton = Button("CreateTeam", teamButtons.transform, "Create Team").gameObject;
+        GameObject teamCreate = Ui("TeamCreate", lobbies.transform, false);
+        GameObject team = Ui("Team", lobbies.transform, false);
+        GetTeamData teamData = team.AddComponent<GetTeamData>();
+        teamData.teamName = Text("Name", team.transform);
+        teamData.teamStats = Text("Stats", team.transform);
+        teamData.teamRoster = Text("Roster", team.transform);
+        GameObject arenaSelect = Ui("ArenaSelect", lobbies.transform, false);
+        EnterGame enterGame = arenaSelect.AddComponent<EnterGame>();
+        enterGame.colorButtons = Ui("Colors", arenaSelect.transform).transform;
+        for (int colorId = 1; colorId <= 4; colorId++)
+            Button(ColorConversion.colorIdToString(colorId), enterGame.colorButtons, ColorConversion.colorIdToString(colorId));
+        GameObject arenaUI = Ui("ArenaUI", ui.transform, false);
+        arenaUI.AddComponent<Canvas>();
+
+        // Options and controls panels (opened in game); UserPrefs and CustomInputManager fill them at load.
+        GameObject options = Ui("Options", ui.transform, false);
+        GameObject controls = Ui("Controls", ui.transform, false);
+
+        // Scene systems the options apply at load: they wake before UserPrefs.
+        EnviroManager enviro = Obj("EnviroManager").AddComponent<EnviroManager>();
+        for (int i = 0; i < 6; i++)
+            enviro.Quality.Settings.Qualities.Add(new EnviroQuality { name = "Quality" + i });
+        GameObject tankCameraObject = Obj("TankCamera");
+        TankCamera tankCamera = tankCameraObject.AddComponent<TankCamera>();
+        tankCamera.tankCamera = tankCameraObject.GetComponent<Camera>();
+        tankCamera.tankCamera.targetTexture = new RenderTexture { width = Screen.width, height = Screen.height };
+        GameObject post = Obj("PostProcessing");
+        VolumeProfile profile = new VolumeProfile();
+        profile.Add<LensDistortion>();
+        profile.Add<ChromaticAberration>();
+        profile.Add<MotionBlur>();
+        post.AddComponent<Volume>().profile = profile;
+        post.AddComponent<ToggleBeautifySettings>();
+        GameObject music = Obj("AudioTrackController");
+        music.AddComponent<AudioTrackController>();
+        for (int i = 1; i <= 2; i++)
+            Obj("Track" + i, music.transform).AddComponent<AudioSource>().loop = true;
+
+        UserPrefs prefs = Obj("UserPrefs").AddComponent<UserPrefs>();
+        prefs.version = 1;
+        prefs.tankCamera = tankCamera.tankCamera;
+        prefs.optionsPanel = options;
+        prefs.keyCodesPanel = controls;
+        foreach (FieldInfo field in typeof(UserPrefs).GetFields())
+        {
+            if (field.FieldType == typeof(Toggle))
+                field.SetValue(prefs, Ui(field.Name, options.transform).AddComponent<Toggle>());
+            if (field.FieldType == typeof(Slider))
+            {
+                Slider slider = Ui(field.Name, options.transform).AddComponent<Slider>();
+                // Ranges hold the values the options take: seconds, sensitivities and UI scale, quality steps, else 0..1.
+                slider.maxValue = field.Name == "shotCounterResetTimer" ? 30f : field.Name == "textureQuality" ? 2f
+                    : field.Name == "volumetricQuality" ? 3f : field.Name.Contains("Sens") || field.Name == "inGameUIScale" ? 2f : 1f;
+                field.SetValue(prefs, slider);
+            }
+        }
+        prefs.screenResolution = Ui("screenResolution", options.transform).AddComponent<TMP_Dropdown>();
+        prefs.screenResolution.gameObject.AddComponent<GetResolutions>();
+
+        // Key binding fields; each placeholder shows the default binding, which the first save takes.
+        CustomInputManager input = Obj("CustomInputManager").AddComponent<CustomInputManager>();
+        input.version = 1;
+        KeybindingActionsObject defaults = new KeybindingActionsObject(input.version);
+        foreach (FieldInfo field in typeof(CustomInputManager).GetFields())
+            if (field.FieldType == typeof(TMP_InputField))
+            {
+                string action = field.Name.Substring("input".Length);
+                TMP_InputField binding = Field(action, controls.transform);
+                binding.placeholder = Text("Placeholder", binding.transform, (string)typeof(KeybindingActionsObject).GetField(action).GetValue(defaults));
+                field.SetValue(input, binding);
+            }
+
+        LobbyChatManager lobbyChat = Obj("LobbyChatManager").AddComponent<LobbyChatManager>();
+        lobbyChat.chatPanel = chatLines.gameObject;
+        lobbyChat.textObject = chatLine;
+        lobbyChat.chatBox = chatBox;
+        lobbyChat.scrollRect = chatScroll;
+        lobbyChat.playerMessageColor = Color.white;
+        lobbyChat.infoColor = Color.yellow;
+        lobbyChat.privateMessage = Color.cyan;
+        lobbyChat.bountyAlert = Color.red;
+
+        Obj("DataCache").AddComponent<DataCache>();
+        Obj("TeamDataHandler").AddComponent<TeamDataHandler>();
+        Obj("ProfanityController").AddComponent<ProfanityController>();
+
+        // Event weapon values are read from the shot prefabs at Start; the pooled shots would sit under the w_ parents.
+        EventsController events = Obj("EventsController").AddComponent<EventsController>();
+        events.m_forceMissileFab = Obj("ForceMissile", prefabs).AddComponent<ShotBehavior>().gameObject;
+        events.m_phoenixMissileFab = Obj("PhoenixMissile", prefabs).AddComponent<ShotBehavior>().gameObject;
+        events.m_PK4Fab = Obj("PK4Laser", prefabs).AddComponent<ShotBehavior>().gameObject;
+        events.w_impulseMissiles = Obj("ImpulseMissiles", events.transform);
+        events.w_phoenixMissiles = Obj("PhoenixMissiles", events.transform);
+        events.w_PK4Lasers = Obj("PK4Lasers", events.transform);
+
+        // Arena side, as far as leaving a game on logout reaches it.
+        Obj("ArenaPool").AddComponent<ArenaPool>();
+        Obj("Distances").AddComponent<Distances>();
+        Obj("MinePool").AddComponent<MinePool>();
+
+        Obj("EventSystem").AddComponent<EventSystem>();
+
+        screens.introScreen = intro;
+        screens.lobbyScreens = lobbies;
+        screens.lobbyScreen = lobby;
+        screens.teamCreateForm = teamCreate;
+        screens.teamScreen = team;
+        screens.arenaSelectScreen = arenaSelect;
+        screens.arenaUI = arenaUI;
+        screens.arenaScene = Obj("ArenaScene").transform;
+        screens.playerController = controllerObject;
+        screens.lobbyCamera = Obj("LobbyCamera");
+        screens.lobbyCamera.AddComponent<Camera>();
+        screens.gameCamera = Obj("GameCamera", null, false);
+        screens.gameCamera.AddComponent<Camera>();
+
+        Engine.Wake();
+    }
+
+    // Tanks by tank id: 0 Jackal, 1 Lite, 2 Phantom, 3 Mammoth; the turret is child 0, under a turret base for the Mammoth.
+    static void Tanks(Transform parent)
+    {
+        foreach (string name in new[] { "Jackal", "Lite", "Phantom", "Mammoth" })
+        {
+            GameObject tank = Obj(name, parent, false);
+            tank.tag = "Player";
+            Obj("Turret", name == "Mammoth" ? Obj("TurretBase", tank.transform).transform : tank.transform);
+        }
+    }
+
+    static GameObject Obj(string name, Transform parent = null, bool active = true)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        return go;
+    }
+
+    static GameObject Ui(string name, Transform parent, bool active = true)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        go.SetActive(active);
+        go.layer = 5;
+        return go;
+    }
+
+    static TextMeshProUGUI Text(string name, Transform parent, string text = "")
+    {
+        TextMeshProUGUI label = Ui(name, parent).AddComponent<TextMeshProUGUI>();
+        label.text = text;
+        return label;
+    }
+
+    // The label sits on the button's own object.
+    static Button Button(string name, Transform parent, string label)
+    {
+        Button button = Ui(name, parent).AddComponent<Button>();
+        button.gameObject.AddComponent<TextMeshProUGUI>().text = label;
+        return button;
+    }
+
+    static TMP_InputField Field(string name, Transform parent) => Ui(name, parent).AddComponent<TMP_InputField>();
+
+    // A private serialized field, as the inspector sets it.
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+}
