@@ -1,0 +1,124 @@
+extern alias server;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The game as the host runs it: the host's scene and input commands, against the server stand-in in this process on a
+/// free loopback port. Each frame ticks the server once and the game by 1/120 s.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+    public readonly server::GameServer server;
+    public readonly StringWriter screen = new StringWriter();
+    public readonly CommandReader input;
+    public readonly ushort port;
+
+    public GameRun(bool serverUp = true)
+    {
+        Engine.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString());
+        server = new server::GameServer(server::GameServer.defaultVersion);
+        server.Start(0);
+        port = server.server.Port;
+        if (!serverUp)
+            server.Stop();
+        Scene.Build("127.0.0.1", port);
+        input = new CommandReader(Step, screen);
+        Do("wait 0.5");
+    }
+
+    readonly Stopwatch clock = Stopwatch.StartNew();
+
+    // Game time keeps pace with real time, as in the host, so the network has the time the game gives it.
+    void Step()
+    {
+        server.Update();
+        Engine.Frame(1f / 120f);
+        double ahead = Time.realtimeSinceStartup - clock.Elapsed.TotalSeconds;
+        if (ahead > 0)
+            Thread.Sleep(TimeSpan.FromSeconds(ahead));
+    }
+
+    public void Do(string commands)
+    {
+        foreach (string line in commands.Split('\n'))
+            input.Execute(line);
+    }
+
+    // What `show PATH` prints, without the echoed command.
+    public string Show(string path)
+    {
+        StringBuilder shown = screen.GetStringBuilder();
+        shown.Clear();
+        input.Execute("show " + path);
+        string text = shown.ToString();
+        return text.Substring(text.IndexOf('\n') + 1);
+    }
+
+    public void WaitUntil(Func<bool> done, float seconds = 15f)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+            Step();
+        Assert.True(done(), "timed out");
+    }
+
+    public void LogIn(string name, string password = "pw")
+    {
+        Do("click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect");
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        server.Stop();
+    }
+}
+
+/// <summary>
+/// A second player: the host program itself, started beside the test with its commands on standard input.
+/// </summary>
+public sealed class OtherPlayer : IDisposable
+{
+    readonly Process process;
+    readonly StringBuilder output = new StringBuilder();
+
+    public OtherPlayer(ushort port)
+    {
+        string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
+        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString());
+        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --server 127.0.0.1:{port} --data \"{data}\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            UseShellExecute = false,
+        });
+        process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+        process.BeginOutputReadLine();
+    }
+
+    public string Output { get { lock (output) return output.ToString(); } }
+
+    public void Do(string commands) => process.StandardInput.WriteLine(commands);
+
+    // End of input: the host quits as the player's Quit does.
+    public void Quit() => process.StandardInput.Close();
+
+    public bool Ended => process.HasExited;
+
+    public void Dispose()
+    {
+        if (!process.HasExited)
+            process.Kill();
+        process.Dispose();
+    }
+}
