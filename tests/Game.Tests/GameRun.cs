@@ -72,10 +72,11 @@ public sealed class GameRun : IDisposable
         Assert.True(done(), "timed out");
     }
 
-    public void LogIn(string name, string password = "pw")
-    {
-        Do("click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect");
-    }
+    // The player's commands from the intro to a sent login.
+    public static string LogInCommands(string name, string password = "pw") =>
+        "click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect";
+
+    public void LogIn(string name) => Do(LogInCommands(name));
 
     public void Dispose()
     {

@@ -95,7 +95,7 @@ public class StartAndLoginTests
         game.server.buildVersion = 1;
 
         using var bob = new OtherPlayer(game.port);
-        bob.Do("click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName bob\ntype /UI/Intro/Connect/Password pw\nclick /UI/Intro/Connect/Connect");
+        bob.Do(GameRun.LogInCommands("bob"));
         game.WaitUntil(() => game.server.Online("bob")?.loggedIn == true);
         Assert.Contains("Username already logged in", Try("bob", "pw"));
         Assert.False(game.Show("/UI/Intro").StartsWith("/UI/Intro (inactive)"));
@@ -113,7 +113,7 @@ public class StartAndLoginTests
         Assert.Matches(@"Ping ""\d+\.\d%\\n\d+ms""", game.Show("/UI/Status/Ping"));
 
         using var bob = new OtherPlayer(game.port);
-        bob.Do("click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName bob\ntype /UI/Intro/Connect/Password pw\nclick /UI/Intro/Connect/Connect");
+        bob.Do(GameRun.LogInCommands("bob"));
         game.WaitUntil(() => game.Show("/UI/Status/Players").Contains("Yes</color>\\n2"));
         Assert.Contains("Name \"bob\"", game.Show("/UI/Lobbies/Lobby/Players"));
 
@@ -148,7 +148,7 @@ public class StartAndLoginTests
             game.Do("wait 1");
 
             using var other = new OtherPlayer(game.port);
-            other.Do("click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName alice\ntype /UI/Intro/Connect/Password pw\nclick /UI/Intro/Connect/Connect");
+            other.Do(GameRun.LogInCommands("alice"));
             game.WaitUntil(() => !game.Show("/UI/Intro").StartsWith("/UI/Intro (inactive)"));
             game.Do("wait 0.5");
             Assert.Contains("No</color>", game.Show("/UI/Status/Players"));
