@@ -214,6 +214,10 @@ public class CommandReader
                 text += toggle.isOn ? " [toggle on]" : " [toggle off]";
             else if (c is Slider slider)
                 text += " [slider " + slider.value.ToString(CultureInfo.InvariantCulture) + "]";
+            else if (c is Image image)
+                text += " [image " + image.color + "]";
+            else if (c is ScrollRect scroll)
+                text += " [scroll " + scroll.normalizedPosition.y.ToString(CultureInfo.InvariantCulture) + "]";
             else if (c is TMP_Dropdown dropdown)
                 text += " [dropdown " + dropdown.value + "]";
             else if (c is NetworkManager network)

@@ -121,6 +121,14 @@ public static class Scene
         teamData.teamName = Text("Name", team.transform);
         teamData.teamStats = Text("Stats", team.transform);
         teamData.teamRoster = Text("Roster", team.transform);
+        // The Team button opens the team screen and its Back shows the lobby again, wired as the editor does.
+        Button teamOpen = teamButtons.teamButton.GetComponent<Button>();
+        teamOpen.onClick.AddListener(() => lobby.SetActive(false));
+        teamOpen.onClick.AddListener(() => team.SetActive(true));
+        Button teamBack = Button("Back", team.transform, "Back");
+        teamBack.onClick.AddListener(() => team.SetActive(false));
+        teamBack.onClick.AddListener(() => lobby.SetActive(true));
+        teamBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
         GameObject arenaSelect = Ui("ArenaSelect", lobbies.transform, false);
         EnterGame enterGame = arenaSelect.AddComponent<EnterGame>();
         enterGame.colorButtons = Ui("Colors", arenaSelect.transform).transform;

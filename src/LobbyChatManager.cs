@@ -183,7 +183,7 @@ public class LobbyChatManager : MonoBehaviour {
               if (toClientId != NetworkManager.Singleton.client.Id) {
                 target = playerPool.players[toClientId].info.displayName;
                 int location = playerPool.players[toClientId].info.location;
-                string locationString = $"{target} is in ";
+                string locationString = $"{target} is ";
                 // Location codes 127, 126 and 125 are screens. Codes above 9 are named by
                 // ArenaPool and 1 is the lobby. Anything else gets the generic text.
                 if (location == 127) {

@@ -250,6 +250,7 @@ public class PlayerPool : MonoBehaviour
     public void DisconnectPlayer(ushort clientId)
     {
         players[clientId].gameObject.SetActive(false);
+        NetworkManager.Singleton.playersOnline -= 1;
     }
 
     public void EnterArena(ushort clientId, ushort arenaId, ushort colorIdInput, ushort arenaPlayerId, ushort arenaColorPlayerId)

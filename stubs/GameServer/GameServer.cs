@@ -1,9 +1,10 @@
-// Game-server stand-in: accounts, who is online, and the answers to the client's login messages.
+// Game-server stand-in: the store's accounts, who is online, the answers to the client's login messages and the relays of its events.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Riptide;
 
-public class GameServer
+public partial class GameServer
 {
     // No port or build version is set in src (both are inspector values), so the stand-in picks them.
     public const ushort defaultPort = 7777;
@@ -18,6 +19,9 @@ public class GameServer
     public Server server;
     // Names match without regard to case, as the client compares them.
     public Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+    public List<Team> teams = new List<Team>();
+    // The store's file; without one the store lives in memory only.
+    public string dataFile;
     public Dictionary<ushort, Session> sessions = new Dictionary<ushort, Session>();
     // The fields of the last message received per ClientToServerId, the sender's id first.
     public Dictionary<ushort, object[]> lastReceived = new Dictionary<ushort, object[]>();
@@ -52,6 +56,23 @@ public class GameServer
     public void Stop()
     {
         server.Stop();
+    }
+
+    public void Load(string file)
+    {
+        dataFile = file;
+        Store store = Store.Load(file);
+        accounts.Clear();
+        foreach (Account account in store.accounts)
+            accounts[account.name] = account;
+        teams = store.teams;
+    }
+
+    // Called on every change of an account.
+    public void Save()
+    {
+        if (dataFile != null)
+            new Store { accounts = accounts.Values.ToList(), teams = teams }.Save(dataFile);
     }
 
     public IEnumerable<Session> LoggedIn()
@@ -116,11 +137,34 @@ public class GameServer
             return;
         session.lastEventIds[eventId] = sequence;
         session.location = location;
+        // Any event ends the afk state, as it does on the client.
+        session.afk = false;
+        bool muted = session.account.shutup;
 
         switch ((ClientEventId)eventId)
         {
             case ClientEventId.Logout:
                 current.LogOut(session, clientTick);
+                break;
+            case ClientEventId.LobbyChatbox:
+                // Read by PlayerPool.ClientEventAction case 6 at the sender's location.
+                string text = message.GetString();
+                if (!muted)
+                    current.Relay(session, ClientEventId.LobbyChatbox, clientTick, current.LoggedIn().Where(other => other != session && other.location == location),
+                        relay => relay.AddString(text));
+                break;
+            case ClientEventId.UpdateLocation:
+                current.Relay(session, ClientEventId.UpdateLocation, clientTick, current.LoggedIn().Where(other => other != session), relay => { });
+                break;
+            case ClientEventId.PrivateMessage:
+                ushort toClientId = message.GetUShort();
+                string whisper = message.GetString();
+                if (!muted && current.sessions.TryGetValue(toClientId, out Session recipient) && recipient.loggedIn && recipient != session)
+                    current.Relay(session, ClientEventId.PrivateMessage, clientTick, new[] { recipient }, relay =>
+                    {
+                        relay.AddUShort(toClientId);
+                        relay.AddString(whisper);
+                    });
                 break;
         }
     }
@@ -166,8 +210,13 @@ public class GameServer
 
         if (account == null)
         {
-            account = new Account(name, password, (uint)accounts.Count + 1);
+            // A new account with an empty password is given one, told in the lobby chat after login.
+            session.newPassword = password.Length == 0;
+            if (session.newPassword)
+                password = NewPassword();
+            account = new Account(name, password, (uint)accounts.Values.Select(a => (int)a.serverPId).DefaultIfEmpty().Max() + 1);
             accounts[name] = account;
+            Save();
         }
         session.account = account;
         SendConnected(session.id, code, account.name);
@@ -192,6 +241,33 @@ public class GameServer
         foreach (Session receiver in LoggedIn())
             SendClientRank(receiver.id, session);
         SendIgnoredPlayerIds(session);
+        if (session.newPassword)
+            SendNewAccountNotice(session);
+        session.newPassword = false;
+    }
+
+    private static string NewPassword()
+    {
+        const string characters = "abcdefghijkmnpqrstuvwxyz23456789";
+        char[] password = new char[8];
+        for (int i = 0; i < password.Length; i++)
+            password[i] = characters[Random.Shared.Next(characters.Length)];
+        return new string(password);
+    }
+
+    /// <summary>
+    /// An event of one client to others, with a server packet id that only grows per event type; the body follows
+    /// the header as the client's handler reads it.
+    /// </summary>
+    private void Relay(Session session, ClientEventId eventId, uint eventTick, IEnumerable<Session> receivers, Action<Message> body)
+    {
+        uint packetId = ++relayPacketIds[(int)eventId];
+        foreach (Session receiver in receivers.ToList())
+        {
+            Message message = NewEventMessage(session.id, eventTick, eventId, session.location, packetId);
+            body(message);
+            server.Send(message, receiver.id);
+        }
     }
 
     private void LogOut(Session session, uint eventTick)
@@ -201,9 +277,7 @@ public class GameServer
         if (wasLoggedIn)
         {
             Console.WriteLine($"{session.account.name} (client {session.id}) logged out");
-            uint packetId = ++relayPacketIds[(int)ClientEventId.Logout];
-            foreach (Session other in LoggedIn())
-                SendLogoutEvent(other.id, session, eventTick, packetId);
+            Relay(session, ClientEventId.Logout, eventTick, LoggedIn(), message => { });
         }
         session.account = null;
     }
@@ -226,33 +300,56 @@ public class GameServer
     }
 
     /// <summary>
-    /// Read by SendClientUpdates.ClientLogin (loggedIn). Arena, colour, tank, ranks and teams have no
-    /// source on the server yet and go as zero / false.
+    /// Read by SendClientUpdates.ClientLogin (loggedIn): the running event, then each other player with ranks,
+    /// emblems and team. Arena, colour and tank have no source on the server yet and go as zero / false.
     /// </summary>
     private void SendLoggedIn(Session session, List<Session> others)
     {
         Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.loggedIn);
         message.AddString(session.account.name);
         message.AddBool(false); // no padding follows
-        message.AddBits(0u, 4); // no event running
+        AddEvent(message, false);
         message.AddBits((ushort)others.Count, 12);
         foreach (Session other in others)
         {
+            Account account = other.account;
             message.AddBits(other.id, 12);
-            message.AddBits(other.account.serverPId, 14);
-            message.AddString(other.account.name);
+            message.AddBits(account.serverPId, 14);
+            message.AddString(account.name);
             message.AddBool(false); // in game
-            message.AddBool(false); // afk
+            message.AddBool(other.afk);
             message.AddBits(other.location, 8);
             message.AddBits(0u, 4); // colour
             message.AddBits(0u, 3); // tank
-            message.AddShort(0); // lobby rank
-            for (int i = 0; i < 7; i++)
-                message.AddBits(0u, 5); // ranks and emblems
-            message.AddBool(false); // team
+            AddRanks(message, account);
+            Team team = TeamOf(account);
+            message.AddBool(team != null);
+            if (team != null)
+            {
+                message.AddString(team.name);
+                message.AddUShort(team.id);
+                message.AddBits(0u, 2); // ranking
+                message.AddBool(!string.IsNullOrEmpty(team.tag));
+                if (!string.IsNullOrEmpty(team.tag))
+                {
+                    message.AddString(team.tag);
+                    message.AddBool(false); // tag mandatory
+                    message.AddBool(false); // tag on
+                }
+            }
         }
         server.Send(message, session.id);
     }
+
+    // Lobby rank, then the seven 5-bit ranks and emblems, as loggedIn and clientRank carry them.
+    private static void AddRanks(Message message, Account account)
+    {
+        message.AddShort(account.lobbyRank);
+        foreach (int rank in account.ranks.Concat(account.emblems))
+            message.AddBits((uint)rank, 5);
+    }
+
+    private Team TeamOf(Account account) => teams.FirstOrDefault(team => team.id == account.team && account.team != 0);
 
     // Read by PlayerPool.PlayerConnected (playerConnected).
     private void SendPlayerConnected(ushort toClientId, Session session)
@@ -263,21 +360,20 @@ public class GameServer
         server.Send(message, toClientId);
     }
 
-    // Read by PlayerPool.GetClientRank (clientRank). Ranks, emblems, team and subscription have no source yet.
+    // Read by PlayerPool.GetClientRank (clientRank). Team invites and subscriptions have no source.
     private void SendClientRank(ushort toClientId, Session session)
     {
         Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.clientRank);
         message.AddBits(session.id, 12);
         message.AddUInt(session.account.serverPId);
-        message.AddShort(0); // lobby rank
-        for (int i = 0; i < 7; i++)
-            message.AddBits(0u, 5); // ranks and emblems
+        AddRanks(message, session.account);
+        Team team = TeamOf(session.account);
         message.AddUShort(0); // team invite
-        message.AddUShort(0); // team id
-        message.AddString(""); // team name
+        message.AddUShort(team?.id ?? 0);
+        message.AddString(team?.name ?? "");
         message.AddBits(0u, 2); // team ranking
-        message.AddBool(false); // tag present
-        message.AddString(""); // tag
+        message.AddBool(!string.IsNullOrEmpty(team?.tag));
+        message.AddString(team?.tag ?? "");
         message.AddBool(false); // tag mandatory
         message.AddBool(false); // tag on
         message.AddBool(false); // subbed
@@ -310,16 +406,26 @@ public class GameServer
         server.Send(message, toClientId);
     }
 
-    // Read by PlayerPool.ClientEventAction, case 4 (clientEventAction).
-    private void SendLogoutEvent(ushort toClientId, Session session, uint eventTick, uint packetId)
+    // The header of PlayerPool.ClientEventAction (clientEventAction), as the client's own event header.
+    private static Message NewEventMessage(ushort clientId, uint eventTick, ClientEventId eventId, ushort location, uint packetId)
     {
         Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.clientEventAction);
-        message.AddBits(session.id, 12);
+        message.AddBits(clientId, 12);
         message.AddBits(eventTick, 28);
-        message.AddBits((ushort)ClientEventId.Logout, 6);
-        message.AddBits(session.location, 8);
+        message.AddBits((ushort)eventId, 6);
+        message.AddBits(location, 8);
         message.AddBits(packetId, 20);
-        server.Send(message, toClientId);
+        return message;
+    }
+
+    // Read by PlayerPool.ClientEventAction case 6: the server's notice (client id 4095, location 63) with the name and
+    // the password given.
+    private void SendNewAccountNotice(Session session)
+    {
+        Message message = NewEventMessage((1 << 12) - 1, tick, ClientEventId.LobbyChatbox, (1 << 6) - 1, ++relayPacketIds[(int)ClientEventId.LobbyChatbox]);
+        message.AddString(session.account.name);
+        message.AddString(session.account.password);
+        server.Send(message, session.id);
     }
     #endregion
 }

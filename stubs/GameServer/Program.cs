@@ -13,12 +13,15 @@ public static class Program
     {
         ushort port = GameServer.defaultPort;
         ushort version = GameServer.defaultVersion;
+        string data = "server-data.json";
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port")
                 port = ushort.Parse(args[i + 1]);
             if (args[i] == "--version")
                 version = ushort.Parse(args[i + 1]);
+            if (args[i] == "--data")
+                data = args[i + 1];
         }
 
         using PosixSignalRegistration sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
@@ -26,8 +29,9 @@ public static class Program
 
         RiptideLogger.Initialize(Console.WriteLine, Console.WriteLine, Console.WriteLine, Console.WriteLine, false);
         GameServer gameServer = new GameServer(version);
+        gameServer.Load(data);
         gameServer.Start(port);
-        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}");
+        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}");
 
         Stopwatch clock = Stopwatch.StartNew();
         long ticks = 0;

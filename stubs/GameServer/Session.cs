@@ -7,6 +7,10 @@ public class Session
     public bool loggedIn;
     // The location from the client's last event header; 1 is the main lobby.
     public ushort location;
+    // Set by #afk, cleared by the client's next event.
+    public bool afk;
+    // The account was made with a password given by the server, told after login.
+    public bool newPassword;
     // Last sequence number per ClientEventId, so a repeated event is dropped.
     public uint[] lastEventIds = new uint[64];
 

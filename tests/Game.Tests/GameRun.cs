@@ -78,6 +78,9 @@ public sealed class GameRun : IDisposable
 
     public void LogIn(string name) => Do(LogInCommands(name));
 
+    // A line typed into the lobby chat and sent with Return.
+    public static string Say(string text) => "type /UI/Lobbies/Lobby/Chat/Input " + text + "\nkey Return";
+
     public void Dispose()
     {
         Engine.Reset();
@@ -110,6 +113,16 @@ public sealed class OtherPlayer : IDisposable
     public string Output { get { lock (output) return output.ToString(); } }
 
     public void Do(string commands) => process.StandardInput.WriteLine(commands);
+
+    // What `show PATH` prints in this player's program, the test's game running meanwhile.
+    public string Show(GameRun game, string path)
+    {
+        int start = Output.Length;
+        Do("show " + path + "\nshow /end");
+        game.WaitUntil(() => Output.IndexOf("no object at /end", start, StringComparison.Ordinal) >= 0);
+        string shown = Output.Substring(start);
+        return shown.Substring(0, shown.IndexOf("> show /end"));
+    }
 
     // End of input: the host quits as the player's Quit does.
     public void Quit() => process.StandardInput.Close();
