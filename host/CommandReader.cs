@@ -48,6 +48,9 @@ public class CommandReader
                 case "key":
                     Key(rest);
                     break;
+                case "set":
+                    Set(rest);
+                    break;
                 case "hold":
                     string[] hold = rest.Split(' ');
                     KeyCode held = ParseKey(hold[0]);
@@ -118,8 +121,34 @@ public class CommandReader
         IPointerClickHandler[] handlers = target.GetComponents<IPointerClickHandler>();
         if (handlers.Length == 0)
             output.WriteLine("nothing to click at " + path);
+        // The press selects the control under it, so a focused field loses the focus, as Unity's input module does.
+        else if (target.activeInHierarchy)
+            EventSystem.current?.SetSelectedGameObject(target);
         foreach (IPointerClickHandler handler in handlers)
             handler.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+    }
+
+    // A slider's value, or a dropdown's option by its text or index; the control takes the focus, as a drag does.
+    void Set(string rest)
+    {
+        string[] words = rest.Split(' ', 2);
+        GameObject target = Find(words[0]);
+        if (target == null || !target.activeInHierarchy)
+        {
+            output.WriteLine("no control on screen at " + words[0]);
+            return;
+        }
+        EventSystem.current?.SetSelectedGameObject(target);
+        string value = words.Length > 1 ? words[1].Trim() : "";
+        if (target.GetComponent<Slider>() is Slider slider)
+            slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+        else if (target.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown)
+        {
+            int index = dropdown.options.FindIndex(option => option.text == value);
+            dropdown.value = index >= 0 ? index : int.Parse(value);
+        }
+        else
+            output.WriteLine("nothing to set at " + words[0]);
     }
 
     // Clicks into the field and types the text over what it held.
@@ -219,11 +248,15 @@ public class CommandReader
             else if (c is ScrollRect scroll)
                 text += " [scroll " + scroll.normalizedPosition.y.ToString(CultureInfo.InvariantCulture) + "]";
             else if (c is TMP_Dropdown dropdown)
-                text += " [dropdown " + dropdown.value + "]";
+                text += " [dropdown " + dropdown.value + ": " + string.Join(", ", dropdown.options.ConvertAll(option => option.text)) + "]";
             else if (c is NetworkManager network)
                 text += " [ServerTick " + network.ServerTick + "]";
             else if (c is AudioSource audio)
-                text += audio.isPlaying ? " [playing]" : " [stopped]";
+                text += (audio.isPlaying ? " [playing" : " [stopped") + ", volume " + audio.volume.ToString(CultureInfo.InvariantCulture) + "]";
+            else if (c is AudioListener)
+                text += " [listener volume " + AudioListener.volume.ToString(CultureInfo.InvariantCulture) + "]";
+            else if (c is UserPrefs)
+                text += $" [screen {Screen.width}x{Screen.height}{(Screen.fullScreen ? " full screen" : " windowed")}]";
         }
         return text;
     }

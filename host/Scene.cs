@@ -137,7 +137,7 @@ public static class Scene
         GameObject arenaUI = Ui("ArenaUI", ui.transform, false);
         arenaUI.AddComponent<Canvas>();
 
-        // Options and controls panels (opened in game); UserPrefs and CustomInputManager fill them at load.
+        // Options and controls panels (opened from the lobby or in game); UserPrefs and CustomInputManager fill them.
         GameObject options = Ui("Options", ui.transform, false);
         GameObject controls = Ui("Controls", ui.transform, false);
 
@@ -158,7 +158,7 @@ public static class Scene
         post.AddComponent<ToggleBeautifySettings>();
         GameObject music = Obj("AudioTrackController");
         music.AddComponent<AudioTrackController>();
-        for (int i = 1; i <= 2; i++)
+        for (int i = 1; i <= 3; i++)
             Obj("Track" + i, music.transform).AddComponent<AudioSource>().loop = true;
 
         UserPrefs prefs = Obj("UserPrefs").AddComponent<UserPrefs>();
@@ -180,20 +180,54 @@ public static class Scene
             }
         }
         prefs.screenResolution = Ui("screenResolution", options.transform).AddComponent<TMP_Dropdown>();
+        prefs.screenResolution.captionText = Text("Label", prefs.screenResolution.transform);
         prefs.screenResolution.gameObject.AddComponent<GetResolutions>();
+        OtherSlidersVals sliderLabels = options.AddComponent<OtherSlidersVals>();
+        sliderLabels.shotCounterSlider = prefs.shotCounterResetTimer;
+        sliderLabels.shotCounterSliderText = Text("shotCounterResetTimerValue", options.transform);
+        options.AddComponent<OptionsUI>().volumetricQuality = prefs.volumetricQuality;
+        VideoUI video = options.AddComponent<VideoUI>();
+        video.videoUI = (RectTransform)options.transform;
+        video.borderBox = Ui("Border", options.transform).AddComponent<Image>();
+        video.settingsColor = Color.white;
+        video.inGameColor = Color.black;
+        video.statusText = Text("Status", options.transform);
+        // The buttons call UserPrefs, as the editor wires them; X (in game only) and Back close the panel.
+        Button optionsClose = Button("X", options.transform, "x");
+        optionsClose.onClick.AddListener(prefs.ToggleOff);
+        video.x = optionsClose.gameObject;
+        Button("Save", options.transform, "Save").onClick.AddListener(() => prefs.Save(false));
+        Button("Reset", options.transform, "Reset").onClick.AddListener(() => prefs.Reset(true));
+        Button("Defaults", options.transform, "Defaults").onClick.AddListener(() => prefs.Reset(false));
+        Button("Back", options.transform, "Back").onClick.AddListener(() => options.SetActive(false));
+        Button("Options", lobby.transform, "Options").onClick.AddListener(() => options.SetActive(true));
 
-        // Key binding fields; each placeholder shows the default binding, which the first save takes.
+        // Key binding fields: a focused field takes the next key pressed; the placeholders show the saved bindings.
         CustomInputManager input = Obj("CustomInputManager").AddComponent<CustomInputManager>();
         input.version = 1;
-        KeybindingActionsObject defaults = new KeybindingActionsObject(input.version);
+        KeyBinderUI binder = controls.AddComponent<KeyBinderUI>();
+        binder.keyCodesPanel = (RectTransform)controls.transform;
+        binder.borderBox = Ui("Border", controls.transform).AddComponent<Image>();
+        binder.settingsColor = Color.white;
+        binder.inGameColor = Color.black;
+        binder.statusText = Text("Status", controls.transform);
         foreach (FieldInfo field in typeof(CustomInputManager).GetFields())
             if (field.FieldType == typeof(TMP_InputField))
             {
-                string action = field.Name.Substring("input".Length);
-                TMP_InputField binding = Field(action, controls.transform);
-                binding.placeholder = Text("Placeholder", binding.transform, (string)typeof(KeybindingActionsObject).GetField(action).GetValue(defaults));
+                TMP_InputField binding = Field(field.Name.Substring("input".Length), controls.transform);
+                binding.placeholder = Text("Placeholder", binding.transform);
+                KeyCodeToString capture = binding.gameObject.AddComponent<KeyCodeToString>();
+                binding.onSelect.AddListener(text => capture.ClearKeyCode());
+                binding.onDeselect.AddListener(text => capture.RestorePlaceHolder());
                 field.SetValue(input, binding);
             }
+        Button controlsClose = Button("X", controls.transform, "x");
+        controlsClose.onClick.AddListener(prefs.ToggleOff);
+        binder.closeButton = controlsClose.gameObject;
+        Button("Save", controls.transform, "Save").onClick.AddListener(input.Save);
+        Button("Reset", controls.transform, "Reset").onClick.AddListener(() => input.Reset(true));
+        Button("Back", controls.transform, "Back").onClick.AddListener(() => controls.SetActive(false));
+        Button("Controls", lobby.transform, "Controls").onClick.AddListener(() => controls.SetActive(true));
 
         LobbyChatManager lobbyChat = Obj("LobbyChatManager").AddComponent<LobbyChatManager>();
         lobbyChat.chatPanel = chatLines.gameObject;

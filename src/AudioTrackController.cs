@@ -52,8 +52,8 @@ public class AudioTrackController : MonoBehaviour
 
     public void Play(float atVolume = 1f)
     {
-        // The same track can be picked twice in a row, and tracks already playing are not stopped
-        // first.
+        // The same track can be picked twice in a row; a track already playing is stopped first.
+        Stop();
         currentAudioTrack = rand.Next(0, audioTracks.Length);
         audioTracks[currentAudioTrack].Play();
         // Volume is set after Play starts and is applied to every track, not only the chosen one.

@@ -542,6 +542,8 @@ public class CustomInputManager : MonoBehaviour
         // written.
         if (overwrite)
         {
+            // The fields show the defaults first, as Save falls back to their placeholders.
+            Read();
             Save();
         }
         else

@@ -180,7 +180,14 @@ namespace UnityEngine
     public static class Screen
     {
         public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
-        public static Resolution[] resolutions { get; set; } = { currentResolution };
+        // The display's modes; GetResolutions lists those at the current refresh rate.
+        public static Resolution[] resolutions { get; set; } =
+        {
+            new Resolution { width = 1280, height = 720, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
+            new Resolution { width = 1600, height = 900, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
+            currentResolution,
+            new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 144, denominator = 1 } },
+        };
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static bool fullScreen { get; set; } = true;

@@ -108,7 +108,13 @@ namespace UnityEngine.EventSystems
             if (old == selected) return;
             currentSelectedGameObject = selected;
             TMPro.TMP_InputField field = old != null ? old.GetComponent<TMPro.TMP_InputField>() : null;
-            if (field != null) field.onEndEdit.Invoke(field.text);
+            if (field != null)
+            {
+                field.onEndEdit.Invoke(field.text);
+                field.onDeselect.Invoke(field.text);
+            }
+            field = selected != null ? selected.GetComponent<TMPro.TMP_InputField>() : null;
+            if (field != null) field.onSelect.Invoke(field.text);
         }
         void OnEnable() { if (current == null) current = this; }
         void OnDisable() { if (current == this) current = null; }
@@ -179,6 +185,9 @@ namespace TMPro
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
+        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
+        public class SelectionEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
         public bool isFocused => IsActive() && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
@@ -216,6 +225,7 @@ namespace TMPro
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public class DropdownEvent : UnityEvent<int> { }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+        void Start() => RefreshShownValue();
         public void AddOptions(List<string> options)
         {
             foreach (string o in options) m_Options.Add(new OptionData(o));

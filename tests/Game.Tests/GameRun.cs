@@ -36,6 +36,16 @@ public sealed class GameRun : IDisposable
         Do("wait 0.5");
     }
 
+    // A new start of the game with the same saved files, as the player starts it again.
+    public void Restart()
+    {
+        Do("quit");
+        Engine.Reset();
+        clock.Restart();
+        Scene.Build("127.0.0.1", port);
+        Do("wait 0.5");
+    }
+
     readonly Stopwatch clock = Stopwatch.StartNew();
 
     // Game time keeps pace with real time, as in the host, so the network has the time the game gives it.

@@ -10,7 +10,7 @@ public class StartAndLoginTests
         using var game = new GameRun();
 
         Assert.Contains("Build \"Build 1\"", game.Show("/UI/Intro"));
-        Assert.Contains("[playing]", game.Show("/AudioTrackController"));
+        Assert.Contains("[playing, volume 1]", game.Show("/AudioTrackController"));
     }
 
     [Fact]
