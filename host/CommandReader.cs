@@ -234,7 +234,7 @@ public class CommandReader
         foreach (Component c in go.GetComponents<Component>())
         {
             if (c is TMP_Text label)
-                text += " \"" + label.text.Replace("\n", "\\n") + "\"";
+                text += " \"" + label.text.Replace("\n", "\\n") + "\"" + (label.color != Color.white ? " [color " + label.color + "]" : "");
             else if (c is TMP_InputField field)
                 text += " [input \"" + field.text + "\"" + (field.isFocused ? ", focused" : "") + "]";
             else if (c is Button)

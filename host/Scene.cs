@@ -34,10 +34,15 @@ public static class Scene
         Button playerButton = Ui("PlayerButton", prefabs).AddComponent<Button>();
         Text("Name", playerButton.transform);
         Text("Rank", playerButton.transform);
-        Transform emblems = Ui("Emblems", playerButton.transform).transform;
-        Ui("None", emblems);
-        for (int i = 1; i <= 5; i++)
-            Ui("Emblem" + i, emblems).AddComponent<Image>();
+        Emblems("Emblems", playerButton.transform);
+        // Leaderboard rows: the player board's texts and emblem, the team board's texts.
+        Button scoreRow = Ui("ScoreRow", prefabs).AddComponent<Button>();
+        foreach (string column in new[] { "Position", "Name", "Kills", "Deaths", "Score", "Rank", "Team" })
+            Text(column, scoreRow.transform);
+        Emblems("Emblem", scoreRow.transform);
+        Button teamRow = Ui("TeamRow", prefabs).AddComponent<Button>();
+        foreach (string column in new[] { "Position", "Name", "Tag", "Member", "Members", "Kills", "Deaths", "Score" })
+            Text(column, teamRow.transform);
 
         // Network manager, player pool and the local player; the local Controller wakes on arena entry.
         GameObject networkObject = Obj("NetworkManager");
@@ -129,11 +134,64 @@ public static class Scene
         teamBack.onClick.AddListener(() => team.SetActive(false));
         teamBack.onClick.AddListener(() => lobby.SetActive(true));
         teamBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+        Transform teamModes = Ui("Modes", team.transform).transform;
+        string[] modes = { "Combined", "Regular", "Phoenix", "Impulse", "Lasers" };
+        for (int mode = 0; mode < modes.Length; mode++)
+        {
+            int shown = mode;
+            Button(modes[mode], teamModes, modes[mode]).onClick.AddListener(() => teamData.RequestTeamData(shown));
+        }
+
+        // The leaderboards, opened from the lobby: their filter toggles (a mode group and a period group) and Back.
+        GameObject board = Ui("Leaderboard", lobbies.transform, false);
+        GetHighScores scores = board.AddComponent<GetHighScores>();
+        scores.highScoreEntry = scoreRow.gameObject;
+        scores.dateText = Text("Header", board.transform);
+        scores.scrollRect = Ui("List", board.transform).AddComponent<ScrollRect>();
+        scores.highScoreEntries = Ui("Rows", scores.scrollRect.transform).transform;
+        GameObject teamBoard = Ui("TeamLeaderboard", lobbies.transform, false);
+        GetTeamHighScores teamScores = teamBoard.AddComponent<GetTeamHighScores>();
+        teamScores.teamScreen = team;
+        teamScores.highScoreEntry = teamRow.gameObject;
+        teamScores.dateText = Text("Header", teamBoard.transform);
+        teamScores.scrollRect = Ui("List", teamBoard.transform).AddComponent<ScrollRect>();
+        teamScores.highScoreEntries = Ui("Rows", teamScores.scrollRect.transform).transform;
+        string[] periods = { "All-Time", "Daily", "Weekly", "Monthly" };
+        int[] days = { 0, 1, 7, 30 };
+        foreach (GameObject shownBoard in new[] { board, teamBoard })
+        {
+            ToggleGroup modeGroup = Ui("Modes", shownBoard.transform).AddComponent<ToggleGroup>();
+            ToggleGroup periodGroup = Ui("Periods", shownBoard.transform).AddComponent<ToggleGroup>();
+            for (int mode = 0; mode < modes.Length; mode++)
+                Filter(modes[mode], modeGroup, shownBoard == board, mode, -1);
+            for (int period = 0; period < periods.Length; period++)
+                Filter(periods[period], periodGroup, shownBoard == board, -1, days[period]);
+            GameObject back = shownBoard;
+            Button boardBack = Button("Back", shownBoard.transform, "Back");
+            boardBack.onClick.AddListener(() => back.SetActive(false));
+            boardBack.onClick.AddListener(() => lobby.SetActive(true));
+            boardBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+            Button open = Button(shownBoard.name, lobby.transform, shownBoard == board ? "Leaderboard" : "Team Leaderboard");
+            open.onClick.AddListener(() => lobby.SetActive(false));
+            open.onClick.AddListener(() => back.SetActive(true));
+        }
         GameObject arenaSelect = Ui("ArenaSelect", lobbies.transform, false);
         EnterGame enterGame = arenaSelect.AddComponent<EnterGame>();
         enterGame.colorButtons = Ui("Colors", arenaSelect.transform).transform;
         for (int colorId = 1; colorId <= 4; colorId++)
             Button(ColorConversion.colorIdToString(colorId), enterGame.colorButtons, ColorConversion.colorIdToString(colorId));
+        // The stat sheet, opened from a leaderboard row, on an object that is always active.
+        StatsBoxHandlerUI statSheet = Ui("StatSheet", ui.transform).AddComponent<StatsBoxHandlerUI>();
+        statSheet.playerStatSheet = Ui("Sheet", statSheet.transform, false);
+        foreach (FieldInfo field in typeof(StatsBoxHandlerUI).GetFields())
+        {
+            if (field.FieldType == typeof(TextMeshProUGUI))
+                field.SetValue(statSheet, Text(field.Name, statSheet.playerStatSheet.transform));
+            if (field.FieldType == typeof(Transform))
+                field.SetValue(statSheet, Emblems(field.Name, statSheet.playerStatSheet.transform));
+        }
+        GameObject sheet = statSheet.playerStatSheet;
+        Button("Close", sheet.transform, "Close").onClick.AddListener(() => sheet.SetActive(false));
         GameObject arenaUI = Ui("ArenaUI", ui.transform, false);
         arenaUI.AddComponent<Canvas>();
 
@@ -284,6 +342,37 @@ public static class Scene
             GameObject tank = Obj(name, parent, false);
             tank.tag = "Player";
             Obj("Turret", name == "Mammoth" ? Obj("TurretBase", tank.transform).transform : tank.transform);
+        }
+    }
+
+    // An emblem holder: child 0 is no emblem, children 1 to 5 the tiers, tinted by the code.
+    static Transform Emblems(string name, Transform parent)
+    {
+        Transform emblems = Ui(name, parent).transform;
+        Ui("None", emblems);
+        for (int i = 1; i <= 5; i++)
+            Ui("Emblem" + i, emblems).AddComponent<Image>();
+        return emblems;
+    }
+
+    // A leaderboard filter toggle in its group, with the mode or period it sets (-1 for the other); the first of each
+    // group starts on.
+    static void Filter(string name, ToggleGroup group, bool players, int mode, int period)
+    {
+        Toggle toggle = Ui(name, group.transform).AddComponent<Toggle>();
+        toggle.group = group;
+        toggle.isOn = group.transform.childCount == 1;
+        if (players)
+        {
+            HighScoresUpdate filter = toggle.gameObject.AddComponent<HighScoresUpdate>();
+            filter.gameMode = mode;
+            filter.period = period;
+        }
+        else
+        {
+            TeamHighScoresUpdate filter = toggle.gameObject.AddComponent<TeamHighScoresUpdate>();
+            filter.gameMode = mode;
+            filter.period = period;
         }
     }
 

@@ -72,8 +72,8 @@ public class GetHighScores : MonoBehaviour
         }
         
         
-        // The timestamp request runs alongside the score request and is not awaited, so the first
-        // header may be built from timestamps not yet received.
+        // The timestamp request runs alongside the score request and is not awaited; the header
+        // is built again when the timestamps arrive.
         if (!DataCache.Singleton.timestampsReceived)
         {
             StartCoroutine(IGetTimestamp());
@@ -605,6 +605,7 @@ public class GetHighScores : MonoBehaviour
                 case UnityWebRequest.Result.Success:
                     jsonInfo = JsonUtility.FromJson<JsonTimestamp>(webRequest.downloadHandler.text);
                     _SetTimeStamp();
+                    _SetHighScoresDateHeader();
                     break;
             }
         }

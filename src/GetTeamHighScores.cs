@@ -529,8 +529,8 @@ public class GetTeamHighScores : MonoBehaviour
                 break;
             default: break;
         }
-        // If the timestamp fetch started in OnEnable has not finished yet, this header is built
-        // from whatever stamps DataCache already holds.
+        // If the timestamp fetch started in OnEnable has not finished yet, the header is built
+        // again when it arrives.
         _SetHighScoresDateHeader();
     }
 
@@ -560,6 +560,7 @@ public class GetTeamHighScores : MonoBehaviour
                 case UnityWebRequest.Result.Success:
                     jsonInfo = JsonUtility.FromJson<JsonTimestamp>( webRequest.downloadHandler.text );
                     _SetTimeStamp( );
+                    _SetHighScoresDateHeader( );
                     break;
             }
         }

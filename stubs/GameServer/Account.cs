@@ -15,6 +15,7 @@ public class Account
     // 0 is no team.
     public ushort team;
     public List<uint> ignoredPlayerIds = new List<uint>();
+    public List<StatRecord> stats = new List<StatRecord>();
     public DateTime renamed;
     // Set by staff commands: zero and harmless are for the arena; shutup stops the account's chat relays.
     public bool zero;

@@ -43,19 +43,24 @@ public partial class GameServer
         server.ClientConnected += (sender, e) => sessions[e.Client.Id] = new Session(e.Client.Id);
         server.ClientDisconnected += (sender, e) => ClientGone(e.Client.Id);
         server.Start(port, maxClientCount);
+        StartHttp();
     }
 
     public void Update()
     {
-        server.Update();
-        tick++;
-        foreach (Session session in LoggedIn())
-            SendSync(session.id);
+        lock (gate)
+        {
+            server.Update();
+            tick++;
+            foreach (Session session in LoggedIn())
+                SendSync(session.id);
+        }
     }
 
     public void Stop()
     {
         server.Stop();
+        StopHttp();
     }
 
     public void Load(string file)

@@ -1,4 +1,5 @@
 // Game-server stand-in: the store, the plainest form of the game server's database, kept in one JSON file.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -8,6 +9,22 @@ public class Team
     public ushort id;
     public string name;
     public string tag;
+}
+
+/// <summary>
+/// One dated stat record of an account: the arena (its mode follows as ArenaPool groups the arenas), the tank id
+/// (0 Jackal, 1 Lite, 2 Phantom, 3 Mammoth), and counts keyed as the stat sheet names them (e.g. flag_captures,
+/// pack1_fired; a max_ key keeps its highest value).
+/// </summary>
+public class StatRecord
+{
+    public DateTime date;
+    public int arena;
+    public int tank;
+    public int kills;
+    public int deaths;
+    public int score;
+    public Dictionary<string, int> counts = new Dictionary<string, int>();
 }
 
 public class Store

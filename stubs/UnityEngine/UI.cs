@@ -22,6 +22,8 @@ namespace UnityEngine.UI
     public class Toggle : Selectable, IPointerClickHandler
     {
         bool m_IsOn;
+        ToggleGroup m_Group;
+        // In an active group one toggle at most is on, and without allowSwitchOff the last one stays on.
         public bool isOn
         {
             get => m_IsOn;
@@ -29,7 +31,22 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                onValueChanged.Invoke(value);
+                if (m_Group != null && m_Group.IsActive() && IsActive() && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+                {
+                    m_IsOn = true;
+                    m_Group.NotifyToggleOn(this);
+                }
+                onValueChanged.Invoke(m_IsOn);
+            }
+        }
+        public ToggleGroup group
+        {
+            get => m_Group;
+            set
+            {
+                m_Group?.toggles.Remove(this);
+                m_Group = value;
+                m_Group?.toggles.Add(this);
             }
         }
         public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
@@ -38,6 +55,17 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) isOn = !isOn;
+        }
+    }
+    public class ToggleGroup : UIBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+        public bool allowSwitchOff { get; set; }
+        public bool AnyTogglesOn() => toggles.Exists(t => t.isOn);
+        internal void NotifyToggleOn(Toggle toggle)
+        {
+            foreach (Toggle other in toggles.ToArray())
+                if (other != toggle) other.isOn = false;
         }
     }
     public class Slider : Selectable
