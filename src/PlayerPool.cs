@@ -113,6 +113,7 @@ public class PlayerPool : MonoBehaviour
         players[clientId].info.location = arenaId;
 
         players[clientId].color.arenaPlayerId = arenaPlayerId;
+        players[clientId].color.colorId = colorId;
         players[clientId].color.color = ColorConversion.getRGBColor(colorId);
         players[clientId].color.tankId = tankId;
 

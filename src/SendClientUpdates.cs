@@ -640,13 +640,13 @@ public class SendClientUpdates : MonoBehaviour
                 // Each quaternion component is scaled by 1000 and offset by 1000, then packed into
                 // 11 bits, which hold at most 2047. The receiver inverts this as value / 1000 - 1,
                 // as in ClientEnterArena, so 0.5 travels as 1500.
-                uint tempValue = (uint)(tempRotation.x * 1000) + 1000;
+                uint tempValue = (uint)(tempRotation.x * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.y * 1000) + 1000;
+                tempValue = (uint)(tempRotation.y * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.z * 1000) + 1000;
+                tempValue = (uint)(tempRotation.z * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.w * 1000) + 1000;
+                tempValue = (uint)(tempRotation.w * 1000 + 1000);
                 message.AddBits(tempValue, 11);
                 cachedTurretRotation = tempRotation;
             }
@@ -681,13 +681,13 @@ public class SendClientUpdates : MonoBehaviour
             message.AddBool(dataPacketFlag);
             if (dataPacketFlag)
             {
-                uint tempValue = (uint)(tempRotation.x * 1000) + 1000;
+                uint tempValue = (uint)(tempRotation.x * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.y * 1000) + 1000;
+                tempValue = (uint)(tempRotation.y * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.z * 1000) + 1000;
+                tempValue = (uint)(tempRotation.z * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.w * 1000) + 1000;
+                tempValue = (uint)(tempRotation.w * 1000 + 1000);
                 message.AddBits(tempValue, 11);
                 cachedRotation = tempRotation;
             }
@@ -696,13 +696,13 @@ public class SendClientUpdates : MonoBehaviour
             message.AddBool(dataPacketFlag);
             if (dataPacketFlag)
             {
-                uint tempValue = (uint)(tempRotation.x * 1000f) + 1000;
+                uint tempValue = (uint)(tempRotation.x * 1000f + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.y * 1000f) + 1000;
+                tempValue = (uint)(tempRotation.y * 1000f + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.z * 1000f) + 1000;
+                tempValue = (uint)(tempRotation.z * 1000f + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(tempRotation.w * 1000f) + 1000;
+                tempValue = (uint)(tempRotation.w * 1000f + 1000);
                 message.AddBits(tempValue, 11);
                 cachedTurretRotation = tempRotation;
             }
@@ -739,19 +739,19 @@ public class SendClientUpdates : MonoBehaviour
                 message.AddShort(tempShort);
                 // The shot rotation and forward vector use the same offset-1000, 11-bit encoding
                 // as the tank rotations.
-                uint tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.x * 1000) + 1000;
+                uint tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.x * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.y * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.y * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.z * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.z * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.w * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredRot.w * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.x * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.x * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.y * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.y * 1000 + 1000);
                 message.AddBits(tempValue, 11);
-                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.z * 1000) + 1000;
+                tempValue = (uint)(playerController.playerWeapons.lastWeaponFiredForward.z * 1000 + 1000);
                 message.AddBits(tempValue, 11);
             }
             else
