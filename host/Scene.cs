@@ -179,7 +179,30 @@ public static class Scene
         EnterGame enterGame = arenaSelect.AddComponent<EnterGame>();
         enterGame.colorButtons = Ui("Colors", arenaSelect.transform).transform;
         for (int colorId = 1; colorId <= 4; colorId++)
-            Button(ColorConversion.colorIdToString(colorId), enterGame.colorButtons, ColorConversion.colorIdToString(colorId));
+        {
+            int joined = colorId;
+            Button(ColorConversion.colorIdToString(colorId), enterGame.colorButtons, ColorConversion.colorIdToString(colorId))
+                .onClick.AddListener(() => enterGame.JoinArena(joined));
+        }
+        // The arena list (a button per arena, made once ArenaPool has woken), the arena-select chat, Back to the lobby.
+        enterGame.arenaList = Ui("Arenas", arenaSelect.transform).transform;
+        GameObject arenasChat = Ui("Chat", arenaSelect.transform);
+        ArenasChatManager arenasChatManager = arenasChat.AddComponent<ArenasChatManager>();
+        arenasChatManager.scrollRect = arenasChat.AddComponent<ScrollRect>();
+        arenasChatManager.chatPanel = Ui("Content", arenasChat.transform);
+        arenasChatManager.textObject = Text("Line", arenasChatManager.chatPanel.transform).gameObject;
+        arenasChatManager.chatBox = Field("Input", arenasChat.transform);
+        arenasChatManager.playerMessageColor = Color.white;
+        arenasChatManager.infoColor = Color.yellow;
+        arenasChatManager.privateMessage = Color.cyan;
+        arenasChatManager.bountyAlert = Color.red;
+        Button arenasBack = Button("Back", arenaSelect.transform, "Back");
+        arenasBack.onClick.AddListener(() => arenaSelect.SetActive(false));
+        arenasBack.onClick.AddListener(() => lobby.SetActive(true));
+        arenasBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+        Button arenasOpen = Button("Arenas", lobby.transform, "Arenas");
+        arenasOpen.onClick.AddListener(() => lobby.SetActive(false));
+        arenasOpen.onClick.AddListener(() => arenaSelect.SetActive(true));
         // The stat sheet, opened from a leaderboard row, on an object that is always active.
         StatsBoxHandlerUI statSheet = Ui("StatSheet", ui.transform).AddComponent<StatsBoxHandlerUI>();
         statSheet.playerStatSheet = Ui("Sheet", statSheet.transform, false);
@@ -332,6 +355,11 @@ public static class Scene
         screens.gameCamera.AddComponent<Camera>();
 
         Engine.Wake();
+
+        // A button per arena, in ArenaPool's order, that moves the player to the arena's lobby.
+        foreach (int arenaId in ArenaPool.Singleton.arenaLocationIds)
+            Button("Arena" + arenaId, enterGame.arenaList, ArenaPool.Singleton.arenaData[arenaId].name)
+                .onClick.AddListener(() => pool.UpdateClientLocation(arenaId + 10));
     }
 
     // Tanks by tank id: 0 Jackal, 1 Lite, 2 Phantom, 3 Mammoth; the turret is child 0, under a turret base for the Mammoth.
