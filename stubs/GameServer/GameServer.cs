@@ -279,6 +279,9 @@ public partial class GameServer
     {
         bool wasLoggedIn = session.loggedIn;
         session.loggedIn = false;
+        // The logout relay tells the others; the arena only loses the player.
+        ArenaPlayer player = ArenaPlayerOf(session.id);
+        player?.arena.players.Remove(player);
         if (wasLoggedIn)
         {
             Console.WriteLine($"{session.account.name} (client {session.id}) logged out");

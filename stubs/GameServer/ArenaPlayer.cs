@@ -1,0 +1,54 @@
+// Game-server stand-in: a player in an arena: colour, slots, tank, bounty, inventory and the last state its
+// StateChange messages told, which the entry snapshot of a newcomer carries.
+public class ArenaPlayer
+{
+    public Session session;
+    public Arena arena;
+    // 1..4, as the client keeps it (the wire carries it zero-based).
+    public ushort colorId;
+    // The slot within the colour (arenaColorPlayerId, 5 bits) and in the arena (arenaPlayerId, 7 bits):
+    // arenaPlayerId = (colorId - 1) * maxPlayersPerColor + colorSlot.
+    public ushort colorSlot;
+    public ushort arenaPlayerId;
+    public ushort tankId;
+    public uint bounty;
+    public Inventory inventory;
+    // The server tick of the player's last StateChange or event, for the afk timeout.
+    public uint lastHeard;
+
+    // The last state, in the StateChange's own units: positions in hundredths (16 bits), quaternion parts as
+    // (q * 1000) + 1000 in 11 bits, the chassis and the turret (camera) rotation.
+    public ushort[] position = new ushort[3];
+    public ushort[] chassisRotation = { 1000, 1000, 1000, 2000 };
+    public ushort[] turretRotation = { 1000, 1000, 1000, 2000 };
+    public bool inRecon;
+    public bool smoking;
+    public bool onFire;
+    public byte shieldsFront;
+    public byte shieldsRear;
+    // The low 16 bits of the tick of the player's last shot, so a newcomer draws no shot already fired.
+    public ushort lastFireTick;
+    // The modules as the StateChange tells them, in the order of PlayerManager.PlayerModules(bool[]).
+    public bool cloak;
+    public bool decoySmoke;
+    public bool flagHolder;
+    public bool shieldsDoubler;
+    public bool stealth;
+    public bool dopplerRadar;
+    // Zoom in tenths; the client starts at 10 (CameraCulling).
+    public byte magnified = 10;
+
+    public ArenaPlayer(Session session, Arena arena, ushort colorId, ushort colorSlot, uint tick)
+    {
+        this.session = session;
+        this.arena = arena;
+        this.colorId = colorId;
+        this.colorSlot = colorSlot;
+        arenaPlayerId = (ushort)((colorId - 1) * arena.maxPlayersPerColor + colorSlot);
+        tankId = arena.DefaultTank;
+        bounty = arena.StartingBounty;
+        lastHeard = tick;
+    }
+
+    public bool[] Modules => new[] { cloak, decoySmoke, flagHolder, shieldsDoubler, stealth, dopplerRadar };
+}
