@@ -1,4 +1,4 @@
-// Game-server stand-in: the arena side: joins, the players' state relays and inventories.
+// Game-server stand-in: the arena side: joins, the players' state relays and inventories, leaving and the afk timeout.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,11 @@ using Riptide;
 
 public partial class GameServer
 {
+    public const int defaultAfkSeconds = 300;
+
     public Dictionary<ushort, Arena> arenas = ArenaTable.Make();
+    // Idle time (no StateChange or event) after which a player is taken out of the arena.
+    public int afkSeconds = defaultAfkSeconds;
 
     public ArenaPlayer ArenaPlayerOf(ushort clientId) =>
         arenas.Values.SelectMany(arena => arena.players).FirstOrDefault(player => player.session.id == clientId);
@@ -85,6 +89,42 @@ public partial class GameServer
         foreach (Session other in LoggedIn())
             if (other != session)
                 SendPlayerEnterArena(other.id, player);
+    }
+
+    /// <summary>
+    /// Takes the player out of its arena and tells every other player with event 3 (PlayerPool.ClientEventAction):
+    /// bool disconnect (false: the stand-in awards no kill for a disconnect, the logout relay tells of those), then
+    /// bool arenaClosing, which moves the player to the arena's lobby as afk on the readers, as the afk timeout does.
+    /// </summary>
+    private void LeaveArena(Session session, uint eventTick, bool toLobbyAfk)
+    {
+        ArenaPlayer player = ArenaPlayerOf(session.id);
+        if (player == null)
+            return;
+        player.arena.players.Remove(player);
+        Console.WriteLine($"{session.account.name} left arena {player.arena.id}{(toLobbyAfk ? " (afk)" : "")}");
+        Relay(session, ClientEventId.LeaveArena, eventTick, LoggedIn().Where(other => other != session), relay =>
+        {
+            relay.AddBool(false); // disconnect
+            relay.AddBool(toLobbyAfk);
+        });
+    }
+
+    // A player quiet for afkSeconds is sent out of the arena to its lobby, marked afk, as AFKLeaveArena does it on
+    // the client without telling the server its new location.
+    private void CheckAfk()
+    {
+        uint limit = (uint)(afkSeconds * tickRate);
+        foreach (ArenaPlayer player in arenas.Values.SelectMany(arena => arena.players).ToList())
+        {
+            if (tick - player.lastHeard < limit)
+                continue;
+            Session session = player.session;
+            server.Send(Message.Create(MessageSendMode.Reliable, ServerToClientId.AFKLeaveArena), session.id);
+            LeaveArena(session, tick, true);
+            session.location = player.arena.Lobby;
+            session.afk = true;
+        }
     }
 
     /// <summary>

@@ -54,6 +54,7 @@ public partial class GameServer
             tick++;
             foreach (Session session in LoggedIn())
                 SendSync(session.id);
+            CheckAfk();
         }
     }
 
@@ -145,6 +146,9 @@ public partial class GameServer
         // Any event ends the afk state, as it does on the client.
         session.afk = false;
         bool muted = session.account.shutup;
+        ArenaPlayer player = current.ArenaPlayerOf(fromClientId);
+        if (player != null)
+            player.lastHeard = current.tick;
 
         switch ((ClientEventId)eventId)
         {
@@ -158,8 +162,53 @@ public partial class GameServer
                     current.Relay(session, ClientEventId.LobbyChatbox, clientTick, current.LoggedIn().Where(other => other != session && other.location == location),
                         relay => relay.AddString(text));
                 break;
+            case ClientEventId.LeaveArena:
+                // AltQ writes two bools (false, false), the quit of NetworkManager one (true, forced); the relay is
+                // the server's own (see LeaveArena).
+                message.GetBool();
+                current.LeaveArena(session, clientTick, false);
+                break;
+            case ClientEventId.Chatbox:
+                // Read by PlayerPool.ClientEventAction case 5 in the arena: team lines to the sender's colour only.
+                bool isTeam = message.GetBool();
+                string line = message.GetString();
+                if (!muted && player != null)
+                    current.Relay(session, ClientEventId.Chatbox, clientTick,
+                        player.arena.players.Where(other => other != player && (!isTeam || other.colorId == player.colorId)).Select(other => other.session),
+                        relay =>
+                        {
+                            relay.AddBool(isTeam);
+                            relay.AddString(line);
+                        });
+                break;
             case ClientEventId.UpdateLocation:
+                // A location outside the player's arena takes it out; the readers leave it there themselves.
+                if (player != null && location != player.arena.id)
+                    player.arena.players.Remove(player);
                 current.Relay(session, ClientEventId.UpdateLocation, clientTick, current.LoggedIn().Where(other => other != session), relay => { });
+                break;
+            case ClientEventId.ArenasChatbox:
+                // Read by PlayerPool.ClientEventAction case 8 at the sender's location (an arena's lobby).
+                string arenasLine = message.GetString();
+                if (!muted)
+                    current.Relay(session, ClientEventId.ArenasChatbox, clientTick, current.LoggedIn().Where(other => other != session && other.location == location),
+                        relay => relay.AddString(arenasLine));
+                break;
+            case ClientEventId.TankCollision:
+                // PlayerPool.ClientEventAction case 10 reads nothing; the body goes on as TankCollider wrote it
+                // (12-bit target id, 12-bit momentum, velocity x, y, z in hundredths).
+                message.GetBits(12, out ushort targetId);
+                message.GetBits(12, out ushort momentum);
+                short[] velocity = { message.GetShort(), message.GetShort(), message.GetShort() };
+                if (player != null)
+                    current.Relay(session, ClientEventId.TankCollision, clientTick, player.arena.players.Where(other => other != player).Select(other => other.session),
+                        relay =>
+                        {
+                            relay.AddBits(targetId, 12);
+                            relay.AddBits(momentum, 12);
+                            foreach (short part in velocity)
+                                relay.AddShort(part);
+                        });
                 break;
             case ClientEventId.PrivateMessage:
                 ushort toClientId = message.GetUShort();

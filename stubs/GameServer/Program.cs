@@ -14,6 +14,7 @@ public static class Program
         ushort port = GameServer.defaultPort;
         ushort version = GameServer.defaultVersion;
         string data = "server-data.json";
+        int afk = GameServer.defaultAfkSeconds;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port")
@@ -22,16 +23,18 @@ public static class Program
                 version = ushort.Parse(args[i + 1]);
             if (args[i] == "--data")
                 data = args[i + 1];
+            if (args[i] == "--afk")
+                afk = int.Parse(args[i + 1]);
         }
 
         using PosixSignalRegistration sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
         using PosixSignalRegistration sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
 
         RiptideLogger.Initialize(Console.WriteLine, Console.WriteLine, Console.WriteLine, Console.WriteLine, false);
-        GameServer gameServer = new GameServer(version);
+        GameServer gameServer = new GameServer(version) { afkSeconds = afk };
         gameServer.Load(data);
         gameServer.Start(port);
-        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}");
+        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}, afk after {afk} s");
 
         Stopwatch clock = Stopwatch.StartNew();
         long ticks = 0;
