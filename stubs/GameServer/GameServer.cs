@@ -358,7 +358,7 @@ public partial class GameServer
 
     /// <summary>
     /// Read by SendClientUpdates.ClientLogin (loggedIn): the running event, then each other player with ranks,
-    /// emblems and team. Arena, colour and tank have no source on the server yet and go as zero / false.
+    /// emblems and team. A player in an arena goes with its arena slot, the arena as location, its colour and tank.
     /// </summary>
     private void SendLoggedIn(Session session, List<Session> others)
     {
@@ -373,11 +373,14 @@ public partial class GameServer
             message.AddBits(other.id, 12);
             message.AddBits(account.serverPId, 14);
             message.AddString(account.name);
-            message.AddBool(false); // in game
+            ArenaPlayer player = ArenaPlayerOf(other.id);
+            message.AddBool(player != null); // in game
+            if (player != null)
+                message.AddBits(player.arenaPlayerId, 7);
             message.AddBool(other.afk);
-            message.AddBits(other.location, 8);
-            message.AddBits(0u, 4); // colour
-            message.AddBits(0u, 3); // tank
+            message.AddBits(player?.arena.id ?? other.location, 8);
+            message.AddBits(player?.colorId ?? 0, 4);
+            message.AddBits(player?.tankId ?? 0, 3);
             AddRanks(message, account);
             Team team = TeamOf(account);
             message.AddBool(team != null);

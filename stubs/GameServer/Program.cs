@@ -14,6 +14,7 @@ public static class Program
         ushort port = GameServer.defaultPort;
         ushort version = GameServer.defaultVersion;
         string data = "server-data.json";
+        uint tick = 0;
         int afk = GameServer.defaultAfkSeconds;
         for (int i = 0; i + 1 < args.Length; i++)
         {
@@ -23,6 +24,9 @@ public static class Program
                 version = ushort.Parse(args[i + 1]);
             if (args[i] == "--data")
                 data = args[i + 1];
+            // The clock's first tick, so a run can choose the hour (864000 ticks a day, see SkyboxSetter).
+            if (args[i] == "--tick")
+                tick = uint.Parse(args[i + 1]);
             if (args[i] == "--afk")
                 afk = int.Parse(args[i + 1]);
         }
@@ -31,10 +35,10 @@ public static class Program
         using PosixSignalRegistration sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
 
         RiptideLogger.Initialize(Console.WriteLine, Console.WriteLine, Console.WriteLine, Console.WriteLine, false);
-        GameServer gameServer = new GameServer(version) { afkSeconds = afk };
+        GameServer gameServer = new GameServer(version) { tick = tick, afkSeconds = afk };
         gameServer.Load(data);
         gameServer.Start(port);
-        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}, afk after {afk} s");
+        Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}, tick {tick}, afk after {afk} s");
 
         Stopwatch clock = Stopwatch.StartNew();
         long ticks = 0;
