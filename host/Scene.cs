@@ -14,7 +14,7 @@ using UnityEngine.UI;
 /// objects, sets the serialized values and references, then wakes the active behaviours as a scene load does; Start
 /// follows in the first Engine.Frame. Screens and controls sit under /UI (see the README for their paths).
 /// </summary>
-public static class Scene
+public static partial class Scene
 {
     public static void Build(string ip, ushort port)
     {
@@ -56,8 +56,7 @@ public static class Scene
         PlayerManager localPlayer = Obj("LocalPlayer", pool.transform).AddComponent<PlayerManager>();
         localPlayer.isLocal = true;
         GameObject controllerObject = Obj("Controller", localPlayer.transform, false);
-        Controller controller = controllerObject.AddComponent<Controller>();
-        Tanks(controllerObject.transform);
+        Controller controller = LocalTank(controllerObject);
         SoundsController sounds = Obj("Sounds", controllerObject.transform).AddComponent<SoundsController>();
         foreach (FieldInfo field in typeof(SoundsController).GetFields())
             field.SetValue(sounds, Obj(field.Name, sounds.transform).AddComponent<AudioSource>());
@@ -347,30 +346,18 @@ public static class Scene
         screens.teamScreen = team;
         screens.arenaSelectScreen = arenaSelect;
         screens.arenaUI = arenaUI;
-        screens.arenaScene = Obj("ArenaScene").transform;
         screens.playerController = controllerObject;
         screens.lobbyCamera = Obj("LobbyCamera");
         screens.lobbyCamera.AddComponent<Camera>();
-        screens.gameCamera = Obj("GameCamera", null, false);
-        screens.gameCamera.AddComponent<Camera>();
+        GameObject arenaLayout = Arena(network, screens, prefabs);
 
         Engine.Wake();
+        ArenaCopies(arenaLayout);
 
         // A button per arena, in ArenaPool's order, that moves the player to the arena's lobby.
         foreach (int arenaId in ArenaPool.Singleton.arenaLocationIds)
             Button("Arena" + arenaId, enterGame.arenaList, ArenaPool.Singleton.arenaData[arenaId].name)
                 .onClick.AddListener(() => pool.UpdateClientLocation(arenaId + 10));
-    }
-
-    // Tanks by tank id: 0 Jackal, 1 Lite, 2 Phantom, 3 Mammoth; the turret is child 0, under a turret base for the Mammoth.
-    static void Tanks(Transform parent)
-    {
-        foreach (string name in new[] { "Jackal", "Lite", "Phantom", "Mammoth" })
-        {
-            GameObject tank = Obj(name, parent, false);
-            tank.tag = "Player";
-            Obj("Turret", name == "Mammoth" ? Obj("TurretBase", tank.transform).transform : tank.transform);
-        }
     }
 
     // An emblem holder: child 0 is no emblem, children 1 to 5 the tiers, tinted by the code.
