@@ -1,33 +1,10 @@
-// Engine stand-in (UnityEngine): physics, rendering, audio and particle components; they keep their values and draw or play nothing.
+// Engine stand-in (UnityEngine): rendering, audio and particle components (physics is in Physics.cs); they keep their values and draw or play nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RigidbodyConstraints { None = 0, FreezePositionY = 4, FreezeRotation = 112, FreezeAll = 126 }
-    public class Rigidbody : Component
-    {
-        public Vector3 linearVelocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float linearDamping { get; set; }
-        public float angularDamping { get; set; } = 0.05f;
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public float maxAngularVelocity { get; set; } = 7f;
-        public Vector3 centerOfMass { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public Vector3 position { get; set; }
-        public Quaternion rotation { get; set; }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) { }
-        public void MoveRotation(Quaternion rot) => rotation = rot;
-    }
-    public class Collider : Component { public bool enabled { get; set; } = true; }
-    public class BoxCollider : Collider { }
-    public class MeshCollider : Collider { }
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
@@ -112,19 +89,9 @@ namespace UnityEngine
         public Color GetColor(string name) => properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
         public float GetFloat(string name) => properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
     }
-    public class PhysicsMaterial : Object { public float dynamicFriction { get; set; } = 0.6f; public float bounciness { get; set; } }
     public class Texture : Object { public virtual int width { get; set; } public virtual int height { get; set; } }
     public class Texture2D : Texture { }
     public class RenderTexture : Texture { public void Release() { } }
-    public struct ContactPoint { public Vector3 point { get; set; } public Vector3 normal { get; set; } }
-    public class Collision
-    {
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Collider collider { get; set; }
-        public ContactPoint[] contacts { get; set; }
-        public Vector3 relativeVelocity { get; set; }
-    }
     public class AnimationCurve { public float Evaluate(float time) => 0f; }
     public class Gradient { public Color Evaluate(float time) => default; }
     // The GUI event being handled (set around OnGUI calls).

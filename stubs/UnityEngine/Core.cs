@@ -142,6 +142,7 @@ namespace UnityEngine
             if (m_Active == value) return;
             bool was = activeInHierarchy;
             m_Active = value;
+            Physics.dirty = true;
             if (was != activeInHierarchy) Engine.RefreshTree(this);
         }
 
@@ -171,6 +172,7 @@ namespace UnityEngine
             c.go = this;
             m_Components.Add(c);
             if (c is MonoBehaviour b) Engine.behaviours.Add(b);
+            if (c is Collider || c is Rigidbody) Physics.Register(c);
         }
         void SwapToRect()
         {
@@ -402,16 +404,18 @@ namespace UnityEngine
     ///   Prefabs: keep the template active under an inactive root object, so it never wakes; Instantiate copies
     ///   activeSelf, so the clone is live wherever it is put.
     /// - Step: set Time.fixedDeltaTime (default 0.02), then call Engine.Frame(seconds) per frame: Start of new
-    ///   behaviours, FixedUpdate steps for the time passed (WaitForFixedUpdate after each), Update, coroutines,
-    ///   LateUpdate, OnGUI (once per key pressed, then once), WaitForEndOfFrame coroutines, pending Destroys. The
-    ///   host passes real elapsed time; a test may pass a fixed frame time.
+    ///   behaviours, FixedUpdate steps for the time passed (each followed by the physics step with its collision and
+    ///   trigger messages, then WaitForFixedUpdate), Update, coroutines, LateUpdate, OnGUI (once per key pressed, then
+    ///   once), WaitForEndOfFrame coroutines, pending Destroys. The host passes real elapsed time; a test may pass a
+    ///   fixed frame time.
     /// - Input: Input.SetKey(KeyCode, pressed) between frames (GetKeyDown/Up are true during the next Frame),
     ///   Input.SetAxis(name, value) for mouse and joystick axes (kept until set again), Input.mousePosition, and
     ///   the Input.axes table (virtual button/axis name to keys).
     /// - Quit: after Application.Quit, quitRequested is true and OnApplicationQuit is sent at the end of the frame.
     /// - Tear down: Engine.Reset() sends OnApplicationQuit if Quit was asked, then OnDisable/OnDestroy to every
-    ///   behaviour, destroys every object (so they all equal null) and clears the registries, time and input.
-    ///   Settings (Time.fixedDeltaTime, Input.axes, Application.persistentDataPath) are kept.
+    ///   behaviour, destroys every object (so they all equal null) and clears the registries, the physics world, time
+    ///   and input. Settings (Time.fixedDeltaTime, Input.axes, Application.persistentDataPath, the layer collision
+    ///   matrix) are kept.
     /// Exceptions thrown by behaviours and coroutines are logged (Debug.LogException) and the loop goes on, as in Unity.
     /// </summary>
     public static class Engine
@@ -454,6 +458,7 @@ namespace UnityEngine
                 Time.time = Time.fixedTime = (float)fixedNow;
                 Time.deltaTime = Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
+                Physics.Simulate(Time.fixedDeltaTime);
                 Resume(0);
             }
             now = end;
@@ -491,6 +496,7 @@ namespace UnityEngine
             behaviours.Clear();
             routines.Clear();
             pendingDestroys.Clear();
+            Physics.Clear();
             now = fixedNow = realNow = 0;
             Time.time = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0f;
             Time.frameCount = 0;
@@ -625,6 +631,7 @@ namespace UnityEngine
         static void DestroyNow(Object o)
         {
             if (o.destroyed) return;
+            Physics.dirty = true;
             if (o is GameObject g)
             {
                 List<GameObject> tree = new List<GameObject>();

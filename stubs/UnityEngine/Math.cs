@@ -252,7 +252,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { mask = intVal };
     }
-    public struct RaycastHit { public float distance { get; set; } public Vector3 point { get; set; } public Vector3 normal { get; set; } public Transform transform => collider != null ? collider.transform : null; public Collider collider { get; set; } }
     public struct Resolution { public int width { get; set; } public int height { get; set; } public RefreshRate refreshRateRatio { get; set; } }
     public struct RefreshRate { public uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
     public struct Ray

@@ -1,4 +1,4 @@
-// Engine stand-in (UnityEngine): Time, Debug, Input, KeyCode, Physics, Screen, Application, Cursor, QualitySettings; the frame loop is Engine in Core.cs.
+// Engine stand-in (UnityEngine): Time, Debug, Input, KeyCode, Screen, Application, Cursor, QualitySettings; the frame loop is Engine in Core.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace UnityEngine
         Joystick7Button0 = 470, Joystick7Button1, Joystick7Button2, Joystick7Button3, Joystick7Button4, Joystick7Button5, Joystick7Button6, Joystick7Button7, Joystick7Button8, Joystick7Button9, Joystick7Button10, Joystick7Button11, Joystick7Button12, Joystick7Button13, Joystick7Button14, Joystick7Button15, Joystick7Button16, Joystick7Button17, Joystick7Button18, Joystick7Button19,
         Joystick8Button0 = 490, Joystick8Button1, Joystick8Button2, Joystick8Button3, Joystick8Button4, Joystick8Button5, Joystick8Button6, Joystick8Button7, Joystick8Button8, Joystick8Button9, Joystick8Button10, Joystick8Button11, Joystick8Button12, Joystick8Button13, Joystick8Button14, Joystick8Button15, Joystick8Button16, Joystick8Button17, Joystick8Button18, Joystick8Button19
     }
-    public enum ForceMode { Force, Acceleration, Impulse }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     // ---- static services
@@ -168,13 +167,6 @@ namespace UnityEngine
             if (!char.IsDigit(n[0]) && Enum.TryParse(n.Replace(" ", ""), true, out KeyCode k)) return k;
             throw new ArgumentException("Input Key named: " + name + " is unknown");
         }
-    }
-    // Raycasts hit nothing until the arena issues bring physics.
-    public static class Physics
-    {
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5) { hitInfo = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5) { hitInfo = default; return false; }
     }
     // Plain values; the host may set the display's resolutions.
     public static class Screen
