@@ -21,6 +21,13 @@ public static partial class Scene
         LayerMask.layerNames[17] = "NpcShells";
         LayerMask.layerNames[20] = "Levels";
         LayerMask.layerNames[31] = "FastLanes";
+        // The collision matrix the code relies on: shells never hit shells, the local tank's shells not the local
+        // tank (they leave the muzzle inside it), remote shells not remote tanks (they spawn inside the shooter's copy).
+        foreach (int a in new[] { 7, 13, 17 })
+            foreach (int b in new[] { 7, 13, 17 })
+                Physics.IgnoreLayerCollision(a, b);
+        Physics.IgnoreLayerCollision(13, 6);
+        Physics.IgnoreLayerCollision(7, 8);
 
         Controller controller = network.playerController;
         WeaponPool weapons = Pools(prefabs);
@@ -41,7 +48,7 @@ public static partial class Scene
         effects.respawnAudio.AddComponent<AudioSource>();
         Tuning();
         GameObject layout = ArenaLayoutTemplate(prefabs);
-        typeof(BoxCollider).GetProperty("sharedMaterial")?.SetValue(layout.transform.Find("Level/Wall").GetComponent<BoxCollider>(), controller.wallPhysics);
+        layout.transform.Find("Level/Wall").GetComponent<BoxCollider>().sharedMaterial = controller.wallPhysics;
         ArenaPool arenas = GameObject.Find("/ArenaPool").GetComponent<ArenaPool>();
         arenas.goldenFlagAlertSound = arenas.gameObject.AddComponent<AudioSource>();
         // Leaving an arena deactivates every child of the arena scene: the arenas.

@@ -127,8 +127,8 @@ public static partial class Scene
     static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
     {
         BoxCollider box = go.AddComponent<BoxCollider>();
-        typeof(BoxCollider).GetProperty("size")?.SetValue(box, size);
-        typeof(BoxCollider).GetProperty("isTrigger")?.SetValue(box, trigger);
+        box.size = size;
+        box.isTrigger = trigger;
         return box;
     }
 

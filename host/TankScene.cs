@@ -72,7 +72,7 @@ public static partial class Scene
             Props(props, id);
             body.linearDamping = props.defaultDrag;
             body.angularDamping = props.defaultAngularDrag;
-            typeof(BoxCollider).GetProperty("sharedMaterial")?.SetValue(hull, props.tankPhysics);
+            hull.sharedMaterial = props.tankPhysics;
             props.controller = controller;
             props.rigidBody = body;
             props.tankCamera = camera;
