@@ -253,6 +253,8 @@ public class CommandReader
                 text += " [ServerTick " + network.ServerTick + "]";
             else if (c is AudioSource audio)
                 text += (audio.isPlaying ? " [playing" : " [stopped") + ", volume " + audio.volume.ToString(CultureInfo.InvariantCulture) + "]";
+            else if (c is Rigidbody body)
+                text += $" [at {body.position}, speed {body.linearVelocity.magnitude.ToString("0.0", CultureInfo.InvariantCulture)}]";
             else if (c is AudioListener)
                 text += " [listener volume " + AudioListener.volume.ToString(CultureInfo.InvariantCulture) + "]";
             else if (c is UserPrefs)
