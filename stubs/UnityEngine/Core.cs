@@ -275,7 +275,8 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get => m_Pos; set => m_Pos = value; }
-        public Quaternion localRotation { get => m_Rot; set => m_Rot = value; }
+        // Rotations are normalised on assignment, as Unity does (a rotation built from rounded parts arrives whole).
+        public Quaternion localRotation { get => m_Rot; set => m_Rot = value.normalized; }
         public Vector3 localScale { get => m_Scale; set => m_Scale = value; }
         public Vector3 localEulerAngles { get => m_Rot.eulerAngles; set => m_Rot = Quaternion.Euler(value); }
         public Vector3 position
@@ -286,7 +287,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parentT is null ? m_Rot : parentT.rotation * m_Rot;
-            set => m_Rot = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
+            set => m_Rot = (parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value).normalized;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT is null ? m_Scale : Vector3.Scale(parentT.lossyScale, m_Scale);
