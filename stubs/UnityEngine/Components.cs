@@ -92,7 +92,37 @@ namespace UnityEngine
     public class Texture : Object { public virtual int width { get; set; } public virtual int height { get; set; } }
     public class Texture2D : Texture { }
     public class RenderTexture : Texture { public void Release() { } }
-    public class AnimationCurve { public float Evaluate(float time) => 0f; }
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value, float inTangent = 0f, float outTangent = 0f)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+    // Unity's evaluation: Hermite between neighbouring keys (an infinite tangent holds the left key's value), the end
+    // values outside the keys.
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys = new Keyframe[0];
+        public AnimationCurve(params Keyframe[] keys) { this.keys = (Keyframe[])keys.Clone(); Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
+        public float Evaluate(float time)
+        {
+            if (keys.Length == 0) return 0f;
+            if (time <= keys[0].time) return keys[0].value;
+            if (time >= keys[keys.Length - 1].time) return keys[keys.Length - 1].value;
+            int i = 1;
+            while (keys[i].time < time) i++;
+            Keyframe a = keys[i - 1], b = keys[i];
+            float dt = b.time - a.time;
+            if (dt <= 0f || float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+            float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+            return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * a.outTangent * dt
+                + (3f * t2 - 2f * t3) * b.value + (t3 - t2) * b.inTangent * dt;
+        }
+    }
     public class Gradient { public Color Evaluate(float time) => default; }
     // The GUI event being handled (set around OnGUI calls).
     public class Event { public static Event current { get; set; } public bool isKey { get; set; } public KeyCode keyCode { get; set; } }

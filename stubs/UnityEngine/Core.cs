@@ -158,11 +158,12 @@ namespace UnityEngine
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(r.m_Type0) is null) AddComponent(r.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
-            // Unity's serialization leaves no serialized string null: a public or [SerializeField] string starts as "".
+            // Unity's serialization leaves no serialized string or curve null: a public or [SerializeField] string starts as
+            // "", a curve as one without keys.
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if (f.FieldType == typeof(string) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
-                        f.SetValue(c, "");
+                    if ((f.FieldType == typeof(string) || f.FieldType == typeof(AnimationCurve)) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
+                        f.SetValue(c, f.FieldType == typeof(string) ? (object)"" : new AnimationCurve());
             Attach(c);
             if (c is MonoBehaviour b) Engine.Refresh(b);
             return c;
