@@ -17,6 +17,13 @@ namespace Enviro
         public bool isNight;
         public float solarTime;
         void Awake() => instance = this;
+        // The asset derives the day's state from its time each frame: night before 6 and from 18; the sun's height
+        // 0 at midnight, 0.5 at sunrise and sunset, 1 at noon.
+        void Update()
+        {
+            isNight = Time.hours < 6 || Time.hours >= 18;
+            solarTime = (1f - (float)Math.Cos(Time.GetTimeOfDay() / 24.0 * 2.0 * Math.PI)) * 0.5f;
+        }
         void OnDestroy() { if (instance == this) instance = null; }
     }
     public class EnviroTimeModule
