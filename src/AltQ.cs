@@ -38,8 +38,9 @@ public class AltQ : MonoBehaviour
     
     public void ManagedUpdate()
     {
-        // A logout can only start while grounded and not in recon.
-        if (Input.GetKey(KeyCode.LeftAlt) && Input.GetKeyDown(KeyCode.Q) 
+        // A logout can only start while grounded and not in recon, and not again while one counts
+        // down (Escape must stop the one running).
+        if (Input.GetKey(KeyCode.LeftAlt) && Input.GetKeyDown(KeyCode.Q) && !logoutStarted
             && NetworkManager.Singleton.playerController.grounded
             && !NetworkManager.Singleton.playerController.inRecon)
         {
