@@ -158,11 +158,12 @@ namespace UnityEngine
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(r.m_Type0) is null) AddComponent(r.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
-            // Unity's serialization leaves no serialized string null: a public or [SerializeField] string starts as "".
+            // Unity's serialization leaves no serialized string or curve null: a public or [SerializeField] string starts as
+            // "", a curve as one without keys.
             for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if (f.FieldType == typeof(string) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
-                        f.SetValue(c, "");
+                    if ((f.FieldType == typeof(string) || f.FieldType == typeof(AnimationCurve)) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
+                        f.SetValue(c, f.FieldType == typeof(string) ? (object)"" : new AnimationCurve());
             Attach(c);
             if (c is MonoBehaviour b) Engine.Refresh(b);
             return c;
@@ -275,7 +276,8 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get => m_Pos; set => m_Pos = value; }
-        public Quaternion localRotation { get => m_Rot; set => m_Rot = value; }
+        // Rotations are normalised on assignment, as Unity does (a rotation built from rounded parts arrives whole).
+        public Quaternion localRotation { get => m_Rot; set => m_Rot = value.normalized; }
         public Vector3 localScale { get => m_Scale; set => m_Scale = value; }
         public Vector3 localEulerAngles { get => m_Rot.eulerAngles; set => m_Rot = Quaternion.Euler(value); }
         public Vector3 position
@@ -286,7 +288,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get => parentT is null ? m_Rot : parentT.rotation * m_Rot;
-            set => m_Rot = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
+            set => m_Rot = (parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value).normalized;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT is null ? m_Scale : Vector3.Scale(parentT.lossyScale, m_Scale);
