@@ -1,5 +1,7 @@
 // Game-server stand-in: a player in an arena: colour, slots, tank, bounty, inventory and the last state its
 // StateChange messages told, which the entry snapshot of a newcomer carries.
+using System;
+
 public class ArenaPlayer
 {
     public Session session;
@@ -48,6 +50,14 @@ public class ArenaPlayer
         tankId = arena.DefaultTank;
         bounty = arena.StartingBounty;
         lastHeard = tick;
+        // The player starts in recon at its spawn point, whose height a recon StateChange need never tell, facing its
+        // colour's spawn heading, which only a StateChange out of recon tells (Controller._setSpawnRotation).
+        float[] spawn = ArenaLayout.Spawn(colorId, colorSlot);
+        for (int i = 0; i < 3; i++)
+            position[i] = (ushort)(short)Math.Round(spawn[i] * 100);
+        double heading = (colorId switch { 1 => 45, 2 => 135, 3 => 225, 4 => -45, _ => 0 }) * Math.PI / 360;
+        chassisRotation[1] = (ushort)Math.Round(Math.Sin(heading) * 1000 + 1000);
+        chassisRotation[3] = (ushort)Math.Round(Math.Cos(heading) * 1000 + 1000);
     }
 
     public bool[] Modules => new[] { cloak, decoySmoke, flagHolder, shieldsDoubler, stealth, dopplerRadar };
