@@ -120,6 +120,7 @@ public class PlayerPool : MonoBehaviour
         Transform tank = players[clientId].transform.GetChild(tankId);
         tank.position = position;
         players[clientId].cache.position = position;
+        players[clientId].uIntDataBuffer[1] = (ushort)(short)(position.y * 100);
         tank.rotation = rotation;
         players[clientId].cache.rotation = rotation;
         (tankId == 3 ? tank.GetChild(0).GetChild(0) : tank.GetChild(0)).localRotation = turretRotation;
