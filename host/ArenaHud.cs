@@ -1,6 +1,7 @@
 // Host: the arena's screen and camera: /UI/ArenaUI with the HUD scripts and the in-arena chat, the game camera, and the wiring of the arena objects into the scene.
 using System.Reflection;
 using TMPro;
+using Enviro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -49,6 +50,7 @@ public static partial class Scene
         Tuning();
         GameObject layout = ArenaLayoutTemplate(prefabs);
         layout.transform.Find("Level/Wall").GetComponent<BoxCollider>().sharedMaterial = controller.wallPhysics;
+        World(layout.transform);
         ArenaPool arenas = GameObject.Find("/ArenaPool").GetComponent<ArenaPool>();
         arenas.goldenFlagAlertSound = arenas.gameObject.AddComponent<AudioSource>();
         // Leaving an arena deactivates every child of the arena scene: the arenas.
@@ -222,8 +224,35 @@ public static partial class Scene
         descriptions.descriptions = Ui("Descriptions", hud).transform;
         for (int i = 0; i < 4; i++)
             Text(tankNames[i], descriptions.descriptions, tankNames[i]).gameObject.SetActive(false);
+        // 21: the shot counter (#counter in the arena chat), hidden until turned on.
+        ShotCounterUI shotCounter = Ui("ShotCounter", hud).AddComponent<ShotCounterUI>();
+        shotCounter.counterText = Text("Count", shotCounter.transform, "0");
+        shotCounter.counterText.gameObject.SetActive(false);
         while (hud.childCount < 30)
             Ui("Place" + hud.childCount, hud);
+    }
+
+    // Each arena's sky, which sets the time of day from the server's clock as the arena opens, and its night lights
+    // (on from 18 through 5 h, ArenaLightingManager's default hours). Enviro's weather types carry two effects
+    // (snow) and three sounds (rain), as SkyboxSetter sets them.
+    static void World(Transform arena)
+    {
+        Obj("Sky", arena).AddComponent<SkyboxSetter>();
+        ArenaLightingManager lighting = Obj("Lighting", arena).AddComponent<ArenaLightingManager>();
+        lighting.lightingObjects = Obj("Lights", lighting.transform, false);
+        for (int b = 0; b < 5; b++)
+            Obj("Light" + b, lighting.lightingObjects.transform).AddComponent<Light>();
+        EnviroManager enviro = GameObject.Find("/EnviroManager").GetComponent<EnviroManager>();
+        // Enviro's clock keeps pace with the server's, from which SkyboxSetter starts it: a day of 864000 ticks at 120 a
+        // second (two hours), an hour of daylight 63000 ticks (525 s), of night 9000 (75 s).
+        enviro.Time.Settings.cycleLengthInMinutes = 120f;
+        enviro.Time.Settings.dayLengthModifier = 300f / 525f;
+        enviro.Time.Settings.nightLengthModifier = 300f / 75f;
+        EnviroWeatherType weather = enviro.Weather.targetWeatherType;
+        while (weather.effectsOverride.effectsOverride.Count < 2)
+            weather.effectsOverride.effectsOverride.Add(new EnviroEffectOverride());
+        while (weather.audioOverride.weatherOverride.Count < 3)
+            weather.audioOverride.weatherOverride.Add(new EnviroAudioClipOverride());
     }
 
     // The radar: pools of dots (a prefab each: an Image, a tank's highlight, a drone's colour) under child 0, the player's icon, compass, field of view, zoom labels and tick.

@@ -18,15 +18,40 @@ namespace Enviro
         public float solarTime;
         void Awake() => instance = this;
         void OnDestroy() { if (instance == this) instance = null; }
+        // Enviro's clock: with simulate on, it runs a day in cycleLengthInMinutes, times dayLengthModifier while the sun
+        // is up and nightLengthModifier while it is down (18 to 6 h).
+        void Update()
+        {
+            isNight = Time.hours < 6 || Time.hours >= 18;
+            if (!Time.Settings.simulate || Time.Settings.cycleLengthInMinutes <= 0f)
+                return;
+            float speed = (isNight ? Time.Settings.nightLengthModifier : Time.Settings.dayLengthModifier) * 1440f / Time.Settings.cycleLengthInMinutes;
+            Time.Advance(speed * UnityEngine.Time.deltaTime);
+        }
     }
     public class EnviroTimeModule
     {
         public int seconds, minutes, hours, days, months, years;
         public EnviroTimeSettings Settings = new EnviroTimeSettings();
+        float fraction;
         // Hours of the day, 0 to 24.
         public float GetTimeOfDay() => hours + minutes / 60f + seconds / 3600f;
+        // Moves the clock on by game seconds, carrying into minutes, hours and days.
+        public void Advance(float gameSeconds)
+        {
+            fraction += gameSeconds;
+            int whole = (int)fraction;
+            fraction -= whole;
+            int total = seconds + whole;
+            seconds = total % 60;
+            total = minutes + total / 60;
+            minutes = total % 60;
+            total = hours + total / 60;
+            hours = total % 24;
+            days += total / 24;
+        }
     }
-    public class EnviroTimeSettings { public bool simulate; public float latitude; public float longitude; }
+    public class EnviroTimeSettings { public bool simulate; public float latitude; public float longitude; public float cycleLengthInMinutes = 10f; public float dayLengthModifier = 1f; public float nightLengthModifier = 1f; }
     // The weather's effect and audio lists are scene content that the host gives; changing weather draws nothing.
     public class EnviroWeatherModule { public EnviroWeatherType targetWeatherType = new EnviroWeatherType(); public void ChangeWeather(string weatherTypeName) { } }
     public class EnviroWeatherType { public EnviroEffectsOverride effectsOverride = new EnviroEffectsOverride(); public EnviroAudioOverride audioOverride = new EnviroAudioOverride(); }
