@@ -124,6 +124,8 @@ public partial class GameServer
             LeaveArena(session, tick, true);
             session.location = player.arena.Lobby;
             session.afk = true;
+            // The others learn the new location as from a location change, which recounts the arena select's players.
+            Relay(session, ClientEventId.UpdateLocation, tick, LoggedIn().Where(other => other != session), relay => { });
         }
     }
 
