@@ -17,17 +17,18 @@ namespace Enviro
         public bool isNight;
         public float solarTime;
         void Awake() => instance = this;
-        void OnDestroy() { if (instance == this) instance = null; }
-        // Enviro's clock: with simulate on, it runs a day in cycleLengthInMinutes, times dayLengthModifier while the sun
-        // is up and nightLengthModifier while it is down (18 to 6 h).
+        // The asset derives the day's state from its time each frame: night before 6 and from 18; the sun's height
+        // 0 at midnight, 0.5 at sunrise and sunset, 1 at noon. With simulate on, its clock runs a day in
+        // cycleLengthInMinutes, times dayLengthModifier while the sun is up and nightLengthModifier while it is down.
         void Update()
         {
             isNight = Time.hours < 6 || Time.hours >= 18;
-            if (!Time.Settings.simulate || Time.Settings.cycleLengthInMinutes <= 0f)
-                return;
-            float speed = (isNight ? Time.Settings.nightLengthModifier : Time.Settings.dayLengthModifier) * 1440f / Time.Settings.cycleLengthInMinutes;
-            Time.Advance(speed * UnityEngine.Time.deltaTime);
+            solarTime = (1f - (float)Math.Cos(Time.GetTimeOfDay() / 24.0 * 2.0 * Math.PI)) * 0.5f;
+            if (Time.Settings.simulate && Time.Settings.cycleLengthInMinutes > 0f)
+                Time.Advance((isNight ? Time.Settings.nightLengthModifier : Time.Settings.dayLengthModifier) * 1440f
+                    / Time.Settings.cycleLengthInMinutes * UnityEngine.Time.deltaTime);
         }
+        void OnDestroy() { if (instance == this) instance = null; }
     }
     public class EnviroTimeModule
     {
