@@ -18,11 +18,15 @@ namespace Enviro
         public float solarTime;
         void Awake() => instance = this;
         // The asset derives the day's state from its time each frame: night before 6 and from 18; the sun's height
-        // 0 at midnight, 0.5 at sunrise and sunset, 1 at noon.
+        // 0 at midnight, 0.5 at sunrise and sunset, 1 at noon. With simulate on, its clock runs a day in
+        // cycleLengthInMinutes, times dayLengthModifier while the sun is up and nightLengthModifier while it is down.
         void Update()
         {
             isNight = Time.hours < 6 || Time.hours >= 18;
             solarTime = (1f - (float)Math.Cos(Time.GetTimeOfDay() / 24.0 * 2.0 * Math.PI)) * 0.5f;
+            if (Time.Settings.simulate && Time.Settings.cycleLengthInMinutes > 0f)
+                Time.Advance((isNight ? Time.Settings.nightLengthModifier : Time.Settings.dayLengthModifier) * 1440f
+                    / Time.Settings.cycleLengthInMinutes * UnityEngine.Time.deltaTime);
         }
         void OnDestroy() { if (instance == this) instance = null; }
     }
@@ -30,10 +34,25 @@ namespace Enviro
     {
         public int seconds, minutes, hours, days, months, years;
         public EnviroTimeSettings Settings = new EnviroTimeSettings();
+        float fraction;
         // Hours of the day, 0 to 24.
         public float GetTimeOfDay() => hours + minutes / 60f + seconds / 3600f;
+        // Moves the clock on by game seconds, carrying into minutes, hours and days.
+        public void Advance(float gameSeconds)
+        {
+            fraction += gameSeconds;
+            int whole = (int)fraction;
+            fraction -= whole;
+            int total = seconds + whole;
+            seconds = total % 60;
+            total = minutes + total / 60;
+            minutes = total % 60;
+            total = hours + total / 60;
+            hours = total % 24;
+            days += total / 24;
+        }
     }
-    public class EnviroTimeSettings { public bool simulate; public float latitude; public float longitude; }
+    public class EnviroTimeSettings { public bool simulate; public float latitude; public float longitude; public float cycleLengthInMinutes = 10f; public float dayLengthModifier = 1f; public float nightLengthModifier = 1f; }
     // The weather's effect and audio lists are scene content that the host gives; changing weather draws nothing.
     public class EnviroWeatherModule { public EnviroWeatherType targetWeatherType = new EnviroWeatherType(); public void ChangeWeather(string weatherTypeName) { } }
     public class EnviroWeatherType { public EnviroEffectsOverride effectsOverride = new EnviroEffectsOverride(); public EnviroAudioOverride audioOverride = new EnviroAudioOverride(); }
