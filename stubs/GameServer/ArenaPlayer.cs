@@ -15,7 +15,7 @@ public class ArenaPlayer
     public ushort tankId;
     public uint bounty;
     public Inventory inventory;
-    // The server tick of the player's last StateChange or event, for the afk timeout.
+    // The server tick of the player's last move, turn or event, for the afk timeout.
     public uint lastHeard;
 
     // The last state, in the StateChange's own units: positions in hundredths (16 bits), quaternion parts as
@@ -59,6 +59,9 @@ public class ArenaPlayer
         chassisRotation[1] = (ushort)Math.Round(Math.Sin(heading) * 1000 + 1000);
         chassisRotation[3] = (ushort)Math.Round(Math.Cos(heading) * 1000 + 1000);
     }
+
+    // The position, chassis and turret rotation, to tell a move from a repeated state.
+    public string Pose => string.Join(",", position) + ";" + string.Join(",", chassisRotation) + ";" + string.Join(",", turretRotation);
 
     public bool[] Modules => new[] { cloak, decoySmoke, flagHolder, shieldsDoubler, stealth, dopplerRadar };
 }

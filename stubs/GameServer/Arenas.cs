@@ -41,9 +41,12 @@ public partial class GameServer
         ArenaPlayer player = current.ArenaPlayerOf(fromClientId);
         if (player == null)
             return;
-        player.lastHeard = current.tick;
+        // A player in recon keeps sending its unchanged state, so only a move or a turn counts as heard.
+        string before = player.Pose;
         Message relay = Message.Create(MessageSendMode.Unreliable, ServerToClientId.playerStateChanged);
         ReadState(player, message, relay);
+        if (player.Pose != before)
+            player.lastHeard = current.tick;
         foreach (ArenaPlayer other in player.arena.players)
             if (other != player)
                 current.server.Send(relay, other.session.id);

@@ -1,4 +1,5 @@
 extern alias server;
+using UnityEngine;
 using Xunit;
 using static GameRun;
 
@@ -74,5 +75,55 @@ public class ArenaTests
         Assert.Contains("(inactive)", game.Show("/UI/ArenaUI").Split('\n')[0]);
         Assert.DoesNotContain("(inactive)", game.Show(Select).Split('\n')[0]);
         game.WaitUntil(() => game.server.Online("alice").location == 20);
+    }
+
+    const string ArenaChat = "/UI/ArenaUI/Bottom/Chat";
+
+    [Fact]
+    public void PlayersInAnArenaSeeEachOtherChatByTeamMoveAndLeave()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red"));
+        using var bob = new OtherPlayer(game.port);
+        bob.Do(LogInCommands("bob") + "\nwait 1\n" + Enter(10, "Green"));
+        game.WaitUntil(() => game.Show(ArenaChat + "/Content").Contains("bob has joined the arena"));
+
+        // Each sees the other's tank at its base, in its colour.
+        ushort bobId = game.server.Online("bob").id;
+        PlayerManager bobCopy = PlayerPool.Singleton.players[bobId];
+        Assert.Equal(2, bobCopy.color.colorId);
+        game.WaitUntil(() => bobCopy.tankObject.activeInHierarchy && Vector3.Distance(bobCopy.tankObject.transform.position, new Vector3(-60f, 1.75f, 60f)) < 0.1f);
+        game.WaitUntil(() => bob.Show(game, "/NetworkManager/PlayerPool").Contains("[at (-60.00, 1.75, -60.00), heading 45"));
+
+        // A team line reaches the same colour only; an arena line reaches everyone.
+        game.Do("key Quote\ntype " + ArenaChat + "/TeamInput red only\nkey Return\nwait 0.2\nkey Slash\ntype " + ArenaChat + "/Input hi all\nkey Return");
+        game.WaitUntil(() => bob.Show(game, ArenaChat + "/Content").Contains("Line(Clone) \"alice: hi all\""));
+        Assert.DoesNotContain("red only", bob.Show(game, ArenaChat + "/Content"));
+
+        // bob drives: alice's copy follows him.
+        bob.Do("key Escape\nwait 1\nhold UpArrow 2\nwait 1");
+        game.WaitUntil(() => Vector3.Distance(bobCopy.tankObject.transform.position, new Vector3(-60f, 0.5f, 60f)) > 2f);
+
+        // bob leaves with Alt+Q: alice sees him go.
+        bob.Do("key LeftAlt+Q\nwait 7");
+        game.WaitUntil(() => game.Show(ArenaChat + "/Content").Contains("bob has left the arena"));
+        Assert.False(bobCopy.tankObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void TheServerClockGivesTheHourAndNightLightsAndAnIdlePlayerIsSentOut()
+    {
+        using var game = new GameRun();
+        game.server.tick = 808000;
+        game.server.afkSeconds = 3;
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red"));
+
+        Assert.Contains("The approximate time is 1700 hours evening", game.Show(ArenaChat + "/Content"));
+        Assert.Contains("Lights (inactive)", game.Show("/ArenaPool/Arch/Lighting"));
+
+        game.WaitUntil(() => !game.Show(Select).Split('\n')[0].Contains("(inactive)"), 60f);
+        Assert.Contains("(inactive)", game.Show("/UI/ArenaUI").Split('\n')[0]);
     }
 }
