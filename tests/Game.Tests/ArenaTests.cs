@@ -115,14 +115,16 @@ public class ArenaTests
     public void TheServerClockGivesTheHourAndNightLightsAndAnIdlePlayerIsSentOut()
     {
         using var game = new GameRun();
+        // 808000 ticks is two minutes before 18:00, when night falls.
         game.server.tick = 808000;
-        game.server.afkSeconds = 3;
         game.LogIn("alice");
         game.Do("wait 1\n" + Enter(10, "Red"));
 
         Assert.Contains("The approximate time is 1700 hours evening", game.Show(ArenaChat + "/Content"));
         Assert.Contains("Lights (inactive)", game.Show("/ArenaPool/Arch/Lighting"));
+        game.WaitUntil(() => !game.Show("/ArenaPool/Arch/Lighting").Contains("Lights (inactive)"), 40f);
 
+        game.server.afkSeconds = 3;
         game.WaitUntil(() => !game.Show(Select).Split('\n')[0].Contains("(inactive)"), 60f);
         Assert.Contains("(inactive)", game.Show("/UI/ArenaUI").Split('\n')[0]);
     }
