@@ -56,8 +56,10 @@ public static partial class Scene
             con.colorId = ArenaLayout.stationColors[s];
             con.baseStation = ArenaLayout.baseStations[s];
             con.gunActive = true;
+            // The gun stands in the pad's outer corner, away from the centre, out of the way of a tank leaving its base.
             GameObject gun = Obj("Gun", station.transform);
-            gun.transform.localPosition = new Vector3(5f, 1.5f, 5f);
+            float[] at = ArenaLayout.stations[s];
+            gun.transform.localPosition = new Vector3(at[0] < 0f ? -5f : 5f, 1.5f, at[2] < 0f ? -5f : 5f);
             gun.AddComponent<BoxCollider>();
             ReconGun reconGun = gun.AddComponent<ReconGun>();
             reconGun.model = Obj("Model", gun.transform).transform;

@@ -108,7 +108,7 @@ public static partial class Scene
                 interpolator.turretBase = turret.parent;
             interpolator.tankSound = tank.AddComponent<AudioSource>();
             interpolator.baseVolume = 0.5f;
-            interpolator.volumeDampener = 0.1f;
+            interpolator.volumeDampener = 20f;
             GameObject bumper = Obj("Bumper", tank.transform);
             Box(bumper, tankSizes[id] + new Vector3(0.4f, 0.2f, 0.4f), true);
             bumper.AddComponent<TankCollider>().tankOnTankCollision = new AudioClip();
@@ -133,13 +133,14 @@ public static partial class Scene
             Layer(child, layer);
     }
 
-    // Tank values the code leaves to the scene (README, "Scene values"): top speed = speed / defaultDrag, turning in
-    // degrees per step up to turningSpeed, ground casts just past half the hull's height.
+    // Tank values the code leaves to the scene (README, "Scene values"): top speed = (speed - 9.5) / defaultDrag (ground
+    // friction takes 9.5 m/s² of the drive), turning in degrees per step up to turningSpeed, ground casts just past half
+    // the hull's height.
     static void Props(TankProps p, int id)
     {
         float half = tankSizes[id].y / 2f;
         p.acceleration = new[] { 0.8f, 1f, 1f, 0.6f }[id];
-        p.speed = new[] { 24f, 30f, 28f, 18f }[id];
+        p.speed = new[] { 34f, 40f, 38f, 28f }[id];
         p.defaultDrag = 2f;
         p.backwardsDrag = 0.6f;
         p.turningSpeed = new[] { 0.9f, 1f, 1f, 0.7f }[id];
@@ -169,7 +170,7 @@ public static partial class Scene
         p.torqueFactor = 50f;
         p.turretRecenterTimer = 0.5f;
         p.baseVolume = 0.5f;
-        p.volumeDampener = 0.1f;
+        p.volumeDampener = 20f;
         p.com = new Vector3(0f, -half / 2f, 0f);
         p.tankPhysics = new PhysicsMaterial();
     }

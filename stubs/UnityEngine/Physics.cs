@@ -217,12 +217,6 @@ namespace UnityEngine
         {
             Sync();
             foreach (Rigidbody rb in bodies) if (rb.body != null) rb.Push(dt);
-            foreach (ref ContactData d in world.RawData.ActiveContacts)
-                if (byShape.TryGetValue(d.Key.Key1, out Collider a) && byShape.TryGetValue(d.Key.Key2, out Collider b))
-                {
-                    d.Friction = (a.body.Friction + b.body.Friction) * 0.5f;
-                    d.Restitution = a.body.Restitution + b.body.Restitution;
-                }
             world.Step(dt, false);
             foreach (Rigidbody rb in bodies) if (rb.body != null) rb.Pull();
             Contacts();
@@ -232,7 +226,11 @@ namespace UnityEngine
         internal static void Sync()
         {
             dirty = false;
-            world ??= new World { Gravity = new JVector(0f, -9.81f, 0f), AllowDeactivation = false, BroadPhaseFilter = new LayerFilter() };
+            if (world == null)
+            {
+                world = new World { Gravity = new JVector(0f, -9.81f, 0f), AllowDeactivation = false, BroadPhaseFilter = new LayerFilter() };
+                world.PreSubStep += _ => Combine();
+            }
             colliders.RemoveAll(c => c.destroyed && c.shape == null);
             foreach (Rigidbody rb in bodies)
             {
@@ -350,9 +348,19 @@ namespace UnityEngine
             c.owner = null;
         }
 
-        // Unity's defaults without a material: friction 0.6, no bounce. Unity combines two materials by their average. Jitter
-        // takes the larger value when a contact begins: a body bounces with half its bounciness, so a new contact gets the
-        // average when one side does not bounce; Combine gives every contact the averages before each step.
+        // Unity's defaults without a material: friction 0.6, no bounce. Unity combines two materials by their average;
+        // Jitter takes the larger value when a contact begins, so Combine gives every contact, the ones the step has just
+        // found included, the averages before it is solved (a body keeps half its bounciness: the sum is the average).
+        static void Combine()
+        {
+            foreach (ref ContactData d in world.RawData.ActiveContacts)
+                if (byShape.TryGetValue(d.Key.Key1, out Collider a) && byShape.TryGetValue(d.Key.Key2, out Collider b))
+                {
+                    d.Friction = (a.body.Friction + b.body.Friction) * 0.5f;
+                    d.Restitution = a.body.Restitution + b.body.Restitution;
+                }
+        }
+
         static void Surface(JBody b, PhysicsMaterial m)
         {
             float f = m != null ? Math.Max(0f, m.dynamicFriction) : 0.6f, e = m != null ? Mathf.Clamp01(m.bounciness) * 0.5f : 0f;
