@@ -29,9 +29,10 @@ public static class ArenaLayout
     public static readonly int[] stationColors = { 1, 2, 3, 4, 0, 0 };
     public static readonly bool[] baseStations = { true, true, true, true, false, false };
 
-    // A recon pad is a square of this side around its station; its top is this high.
+    // A recon pad is a square of this side around its station; its top is this high, low enough for a tank's box to
+    // drive onto it.
     public const float padSize = 12f;
-    public const float padTop = 0.2f;
+    public const float padTop = 0.02f;
 
     // Drones hover on a ring around their base, drone i at angle 40 * i degrees.
     public const float droneRing = 10f;

@@ -21,8 +21,10 @@ public static partial class Scene
         spectator.transform.LookAt(Vector3.zero);
         spectator.AddComponent<Camera>().enabled = false;
         spectator.AddComponent<AudioListener>().enabled = false;
+        spectator.AddComponent<CameraFly>();
 
-        // 1: the level: ground (its top at y = 0), a ramp, a wall and the fast lanes (sibling index = colour - 1, 4 = everyone).
+        // 1: the level: ground (its top at y = 0), a ramp, a wall and the fast lanes (sibling index = colour - 1, 4 = everyone;
+        // 0.02 high, so that a tank's box drives onto them).
         Transform level = Obj("Level", arena.transform).transform;
         Block("Ground", level, new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f), 0);
         GameObject ramp = Block("Ramp", level, new Vector3(30f, 0.5f, 0f), new Vector3(8f, 1f, 14f), 0);
@@ -31,7 +33,22 @@ public static partial class Scene
         Block("Wall", level, new Vector3(0f, 2f, 95f), new Vector3(190f, 4f, 1f), 10);
         Transform lanes = Obj("FastLanes", level).transform;
         for (int i = 0; i < 5; i++)
-            Block(i < 4 ? colorNames[i] : "All", lanes, new Vector3(-30f + 6f * i, 0.05f, -20f), new Vector3(3f, 0.1f, 30f), 31);
+            Block(i < 4 ? colorNames[i] : "All", lanes, new Vector3(-30f + 6f * i, 0.01f, -20f), new Vector3(3f, 0.02f, 30f), 31);
+        // Barriers (layer 10, like walls), one per colour 40 units from its base on the diagonal to the centre, across
+        // it; TankBarrierInitializer opens the player's own (child colour - 1, its first child's MeshCollider).
+        GameObject barriers = Obj("Barriers", level);
+        for (int c = 0; c < 4; c++)
+        {
+            GameObject gate = Obj(colorNames[c], barriers.transform);
+            gate.transform.position = Position(ArenaLayout.bases[c]) * (1f / 3f) + new Vector3(0f, 1.5f, 0f);
+            gate.transform.rotation = Quaternion.Euler(0f, c % 2 == 0 ? 45f : -45f, 0f);
+            GameObject field = Obj("Field", gate.transform);
+            field.transform.localScale = new Vector3(8f, 3f, 0.5f);
+            field.AddComponent<MeshCollider>();
+            field.AddComponent<MeshRenderer>();
+            Layer(gate.transform, 10);
+        }
+        barriers.AddComponent<TankBarrierInitializer>();
         Obj("Effects", arena.transform);
 
         // 3: the bases, each with its flag (child 0) and drones (children 1 to 9, as many as an arena has per base).
@@ -56,10 +73,11 @@ public static partial class Scene
             con.colorId = ArenaLayout.stationColors[s];
             con.baseStation = ArenaLayout.baseStations[s];
             con.gunActive = true;
-            // The gun stands in the pad's outer corner, away from the centre, out of the way of a tank leaving its base.
+            // The gun stands in a corner off the pad's diagonal to the centre, clear of a tank leaving its base forwards or
+            // backwards.
             GameObject gun = Obj("Gun", station.transform);
             float[] at = ArenaLayout.stations[s];
-            gun.transform.localPosition = new Vector3(at[0] < 0f ? -5f : 5f, 1.5f, at[2] < 0f ? -5f : 5f);
+            gun.transform.localPosition = new Vector3(at[0] < 0f ? -5f : 5f, 1.5f, at[2] < 0f ? 5f : -5f);
             gun.AddComponent<BoxCollider>();
             ReconGun reconGun = gun.AddComponent<ReconGun>();
             reconGun.model = Obj("Model", gun.transform).transform;
@@ -75,7 +93,8 @@ public static partial class Scene
         for (int t = 0; t < 2; t++)
         {
             GameObject pad = Obj("Teleporter" + t, teleporters);
-            pad.transform.position = new Vector3(t == 0 ? -30f : 30f, 0.5f, 70f);
+            // The first behind the Red spawn (a Red tank backs into it), the second in the north-east, short of the wall.
+            pad.transform.position = t == 0 ? new Vector3(-72f, 0.5f, -72f) : new Vector3(30f, 0.5f, 70f);
             pad.AddComponent<MeshRenderer>();
             Box(pad, new Vector3(4f, 1f, 4f), true);
             pads[t] = pad.AddComponent<TeleportController>();
@@ -212,6 +231,10 @@ public static partial class Scene
     // recovery, air boost (a speed change of power / mass) and falling damage.
     static void Tuning()
     {
+        // The fast lanes and recon pads are plates on the ground that the tank's rays read; the local tank runs over them
+        // and never touches them, or its box would catch on a plate's edge.
+        Physics.IgnoreLayerCollision(6, 31);
+        Physics.IgnoreLayerCollision(6, 9);
         ImpulseParams p = Obj("ImpulseParams").AddComponent<ImpulseParams>();
         p.minWallBounciness = 0.1f;
         p.wallBounceScaler = 0.5f;
@@ -251,7 +274,7 @@ public static partial class Scene
         p.missilePowerPhx = 4000f;
         p.modTimerPhx = 1f;
         p.airBoostPower = 4800f;
-        p.fallingDamageVelocity = 4.2f;
+        p.fallingDamageVelocity = 6f;
         p.fallingDamagePlanarMod = 0.5f;
         p.fallingDamageGlobalMod = 1f;
         p.fallingDamageImmunityTimer = 1f;
