@@ -77,6 +77,24 @@ public class ArenaTests
         game.WaitUntil(() => game.server.Online("alice").location == 20);
     }
 
+    [Fact]
+    public void UpDrivesTheTankForwardOnTheGround()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1");
+        Transform tank = GameObject.Find(Tank).transform;
+        Vector3 start = tank.position;
+
+        game.Do("hold UpArrow 2");
+
+        Vector3 moved = tank.position - start;
+        Assert.True(Vector3.Dot(moved, tank.forward) > 5f, "moved " + moved);
+        Assert.InRange(tank.position.y, 0f, 1.5f);
+        Assert.True(NetworkManager.Singleton.playerController.grounded);
+        Assert.Matches("Value \"[1-9][0-9]*%\"", game.Show("/UI/ArenaUI/Speed"));
+    }
+
     const string ArenaChat = "/UI/ArenaUI/Bottom/Chat";
 
     [Fact]
@@ -127,5 +145,91 @@ public class ArenaTests
         game.server.afkSeconds = 3;
         game.WaitUntil(() => !game.Show(Select).Split('\n')[0].Contains("(inactive)"), 60f);
         Assert.Contains("(inactive)", game.Show("/UI/ArenaUI").Split('\n')[0]);
+    }
+
+    [Fact]
+    public void TheCameraFollowsTheTurretAimsAndSpectatorModeFlies()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1\nhold UpArrow 1");
+        Controller controller = NetworkManager.Singleton.playerController;
+        Transform camera = UIController.Singleton.gameCamera.transform;
+        Assert.InRange(Vector3.Distance(camera.position, controller.playerTank.transform.position), 2f, 10f);
+
+        float aim = controller.playerAim.cameraTransform.eulerAngles.y;
+        game.Do("hold A 0.5");
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0f, aim, 0f), Quaternion.Euler(0f, controller.playerAim.cameraTransform.eulerAngles.y, 0f)) > 10f);
+
+        Transform spectator = ArenaPool.Singleton.currentArena.GetChild(0);
+        Vector3 start = spectator.position;
+        game.Do("key LeftControl+Alpha0\nhold UpArrow 1");
+        Assert.True(controller.inSpecMode);
+        Assert.True(Vector3.Distance(start, spectator.position) > 1f);
+        Assert.InRange(Vector3.Distance(camera.position, controller.playerTank.transform.position), 2f, 10f);
+    }
+
+    [Fact]
+    public void TeleportersBarriersAndWallsActOnTheTankByColour()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1");
+        Transform tank = NetworkManager.Singleton.playerController.playerTank.transform;
+
+        // Backwards onto the Red teleporter behind the spawn: it moves the tank to its linked pad.
+        game.Do("hold DownArrow 4");
+        Assert.InRange(Vector3.Distance(tank.position, new Vector3(30f, 0.5f, 70f)), 0f, 5f);
+
+        // From the spawn towards the centre: through the Red barrier, stopped by the Blue one.
+        game.Do("quit");
+        game.Restart();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1\nhold UpArrow 12");
+        tank = NetworkManager.Singleton.playerController.playerTank.transform;
+        Assert.InRange(tank.position.x, -10f, 25f);
+        Assert.True(tank.position.x < 20f, "past the Blue barrier at " + tank.position);
+    }
+
+    [Fact]
+    public void OnlyAGroundedTankDrivesAndAnOverturnedOneFlipsBack()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1");
+        Controller controller = NetworkManager.Singleton.playerController;
+        Rigidbody body = controller.tankProps.rigidBody;
+        Assert.True(controller.grounded);
+
+        // High in the air the throttle drives nothing.
+        body.position = body.position + new Vector3(0f, 30f, 0f);
+        game.Do("wait 0.1\nhold UpArrow 0.5");
+        Assert.False(controller.grounded);
+        Assert.InRange(new Vector3(body.linearVelocity.x, 0f, body.linearVelocity.z).magnitude, 0f, 0.5f);
+        game.Do("wait 4");
+        Assert.True(controller.grounded);
+
+        // On its roof: the flip notice shows, and turning flips it back.
+        body.rotation = Quaternion.Euler(0f, 45f, 180f);
+        body.position = body.position + new Vector3(0f, 1f, 0f);
+        game.Do("wait 1");
+        Assert.True(controller.upsideDown);
+        Assert.DoesNotContain("Panel [image RGBA(1.000, 1.000, 1.000, 1.000)] (inactive)", game.Show("/UI/ArenaUI/Flipping"));
+        game.Do("hold LeftArrow 4\nwait 2");
+        Assert.False(controller.upsideDown);
+        Assert.True(body.transform.up.y > 0.5f);
+    }
+
+    [Fact]
+    public void QuittingInAnArenaLeavesItAndLogsOut()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red"));
+        Assert.Single(game.server.arenas[10].players);
+
+        game.Do("quit");
+        game.WaitUntil(() => game.server.Online("alice") == null);
+        Assert.Empty(game.server.arenas[10].players);
     }
 }
