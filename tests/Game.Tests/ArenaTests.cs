@@ -232,4 +232,30 @@ public class ArenaTests
         game.WaitUntil(() => game.server.Online("alice") == null);
         Assert.Empty(game.server.arenas[10].players);
     }
+
+    [Fact]
+    public void ARampBouncesAKnockedBackTankOnly()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1");
+        Controller controller = NetworkManager.Singleton.playerController;
+        Rigidbody body = controller.tankProps.rigidBody;
+
+        // Driven onto the ramp (at (30, 0, 0), rising along z), the tank only climbs it.
+        body.position = new Vector3(30f, 1f, -16f);
+        body.rotation = Quaternion.identity;
+        game.Do("wait 1.5\nhold UpArrow 3");
+        Assert.Equal(0, controller.bounces);
+
+        // Knocked towards it, as a hit's knock-back does, the ramp bounces the tank.
+        body.position = new Vector3(30f, 1f, -11f);
+        body.rotation = Quaternion.identity;
+        body.linearVelocity = Vector3.zero;
+        game.Do("wait 1.5");
+        controller.playerHealth.HitByForce(new Vector3(0f, 0f, 18f * body.mass), Vector3.zero, true);
+        game.Do("wait 0.6");
+        Assert.Equal(1, controller.bounces);
+        Assert.True(body.linearVelocity.y > 1f);
+    }
 }
