@@ -29,11 +29,29 @@ public static partial class Scene
                 Physics.IgnoreLayerCollision(a, b);
         Physics.IgnoreLayerCollision(13, 6);
         Physics.IgnoreLayerCollision(7, 8);
+        // NPC shells (17) leave from inside the drone or station gun that fires them: those stand on layer 18.
+        LayerMask.layerNames[18] = "Drones";
+        Physics.IgnoreLayerCollision(17, 18);
 
         Controller controller = network.playerController;
         WeaponPool weapons = Pools(prefabs);
         network.weaponPool = weapons;
         controller.playerWeapons.weaponPool = weapons;
+        // The event weapons are the pooled shells of the impulse and phoenix missiles and the PackIV laser: the
+        // events change the prefab that the pool copies and the copies already under its manager.
+        EventsController events = GameObject.Find("/EventsController").GetComponent<EventsController>();
+        foreach (GameObject stand in new[] { events.m_forceMissileFab, events.m_phoenixMissileFab, events.m_PK4Fab,
+            events.w_impulseMissiles, events.w_phoenixMissiles, events.w_PK4Lasers })
+        {
+            stand.transform.SetParent(null, false);
+            Object.Destroy(stand);
+        }
+        events.m_forceMissileFab = weapons.transform.GetChild(10).GetComponent<WeaponPoolManager>().m_Prefab;
+        events.w_impulseMissiles = weapons.transform.GetChild(10).gameObject;
+        events.m_phoenixMissileFab = weapons.transform.GetChild(11).GetComponent<WeaponPoolManager>().m_Prefab;
+        events.w_phoenixMissiles = weapons.transform.GetChild(11).gameObject;
+        events.m_PK4Fab = weapons.transform.GetChild(6).GetComponent<WeaponPoolManager>().m_Prefab;
+        events.w_PK4Lasers = weapons.transform.GetChild(6).gameObject;
         network.dronePool = Obj("DronePool").AddComponent<DronePool>();
         // Distances tracks the missiles in flight: the pooled shells of the missile weapon ids.
         Distances distances = GameObject.Find("/Distances").GetComponent<Distances>();

@@ -79,6 +79,7 @@ public static partial class Scene
             float[] at = ArenaLayout.stations[s];
             gun.transform.localPosition = new Vector3(at[0] < 0f ? -5f : 5f, 1.5f, at[2] < 0f ? 5f : -5f);
             gun.AddComponent<BoxCollider>();
+            gun.layer = 18;
             ReconGun reconGun = gun.AddComponent<ReconGun>();
             reconGun.model = Obj("Model", gun.transform).transform;
             reconGun.model.gameObject.AddComponent<MeshRenderer>();
@@ -119,6 +120,7 @@ public static partial class Scene
         float angle = 40f * d * Mathf.Deg2Rad;
         drone.transform.localPosition = new Vector3(ArenaLayout.droneRing * Mathf.Cos(angle), ArenaLayout.droneHeight, ArenaLayout.droneRing * Mathf.Sin(angle));
         drone.AddComponent<BoxCollider>();
+        drone.layer = 18;
         DroneGun gun = drone.AddComponent<DroneGun>();
         gun.spawnLocation = drone.transform.position;
         gun.movingTo = gun.spawnLocation;
@@ -213,13 +215,17 @@ public static partial class Scene
             manager.m_Prefab = shell;
             manager.poolSize = 20;
         }
+        // Explosion ids are the child indices: 0 guns, 1 pack lasers, 2 lancer, 3 ion, 4 to 11 the missiles, AP and HEAT
+        // (the shots' explosionId above), 12 to 14 spare, 15 a tank's or bot's explosion (PlayerManager, BotControllers).
         GameObject explosions = Obj("ExplosionPool");
         explosions.AddComponent<ExplosionPool>();
         for (int id = 0; id < 16; id++)
         {
-            GameObject boom = Obj("Explosion" + id, prefabs);
-            boom.AddComponent<ObjectBehavior>().lifetime = 1.5f;
-            ObjectPoolManager manager = Obj("Explosion" + id, explosions.transform).AddComponent<ObjectPoolManager>();
+            string name = id == 15 ? "TankExplosion" : "Explosion" + id;
+            GameObject boom = Obj(name, prefabs);
+            boom.AddComponent<ObjectBehavior>().lifetime = id == 15 ? 3f : 1.5f;
+            Obj("Visual", boom.transform).AddComponent<MeshRenderer>();
+            ObjectPoolManager manager = Obj(name, explosions.transform).AddComponent<ObjectPoolManager>();
             manager.m_Prefab = boom;
             manager.poolSize = 5;
             manager.maxSize = 20;
