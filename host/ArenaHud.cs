@@ -175,6 +175,20 @@ public static partial class Scene
         stats.controller = controller;
         stats.statsText = Text("Text", stats.transform);
         stats.statsBoard = Ui("Board", stats.transform, false);
+        // The board (F5): a column per colour, two headings, then PlayerStatsList's ten rows (name, bounty, emblem).
+        GameObject statsRow = Ui("StatsRow", prefabs);
+        Text("Name", statsRow.transform);
+        Text("Bounty", statsRow.transform);
+        Emblems("Emblem", statsRow.transform);
+        for (int c = 0; c < 4; c++)
+        {
+            GameObject column = Ui(colorNames[c], stats.statsBoard.transform);
+            Text("Team", column.transform, colorNames[c]);
+            Text("Heading", column.transform, "Bounty");
+            PlayerStatsList list = column.AddComponent<PlayerStatsList>();
+            list.colorId = c + 1;
+            list.statsPrefab = statsRow;
+        }
         Ui("Zone", stats.transform);
         // 10: the radar: its pools (child 0), icons, zoom labels and clock.
         Radar(Ui("Radar", hud).transform, prefabs);
@@ -246,8 +260,104 @@ public static partial class Scene
         ShotCounterUI shotCounter = Ui("ShotCounter", hud).AddComponent<ShotCounterUI>();
         shotCounter.counterText = Text("Count", shotCounter.transform, "0");
         shotCounter.counterText.gameObject.SetActive(false);
+        // 22: armour, health and the shield bars (ShieldUI finds its parts by name).
+        ShieldUI shield = Ui("Shields", hud).AddComponent<ShieldUI>();
+        Ui("Lower", shield.transform).AddComponent<Image>();
+        Ui("Upper", shield.transform).AddComponent<Image>();
+        Text("TextLower", shield.transform, "0");
+        Text("TextUpper", shield.transform, "0");
+        Text("Armor", shield.transform, "0");
+        Text("Crits", shield.transform, "0");
+        shield.allocUIBackText = Text("AllocLower", shield.transform, "0");
+        shield.allocUIFrontText = Text("AllocUpper", shield.transform, "0");
+        // 23: the target box on the spotted or auto-targeted tank and its info panel; 24: the practice bots' box.
+        RadarUIv2 radar = hud.GetChild(10).GetComponent<RadarUIv2>();
+        EnemyBox(Ui("EnemyBox", hud).transform, radar);
+        BotBox(Ui("BotBox", hud).transform, radar);
+        prox.autoTargetMethod = hud.Find("EnemyBox").GetComponent<EnemyBoxUIv2>();
+        // 25: the auto-target label and the bot radar's.
+        AutoTargetUI autoTarget = Ui("AutoTarget", hud).AddComponent<AutoTargetUI>();
+        autoTarget.text = Text("Label", autoTarget.transform, "AUTO TARGET");
+        autoTarget.textEnabled = "AUTO TARGET";
+        autoTarget.colorEnabled = Color.green;
+        autoTarget.textDisabled = "MANUAL TARGET";
+        autoTarget.colorDisabled = Color.grey;
+        autoTarget.botRadarText = Text("BotRadar", autoTarget.transform, "REZNET RADAR").gameObject;
+        autoTarget.botRadarText.SetActive(false);
+        // 26 and 27: the flashed and deactivated screens, each a hidden panel with its countdown under an active holder.
+        FlashedUI flashed = Ui("Flashed", hud).AddComponent<FlashedUI>();
+        flashed.parentScreen = Ui("Screen", flashed.transform, false);
+        flashed.textOutput = Text("Text", flashed.parentScreen.transform);
+        DeactivatorUI deact = Ui("Deactivated", hud).AddComponent<DeactivatorUI>();
+        deact.parentObj = Ui("Screen", deact.transform, false);
+        deact.textOutput = Text("Text", deact.parentObj.transform);
         while (hud.childCount < 30)
             Ui("Place" + hud.childCount, hud);
+    }
+
+    // The four corners (Images) of a target box and its name under them.
+    static void Corners(Transform box, out Image ul, out Image ur, out Image ll, out Image lr)
+    {
+        ul = Ui("UL", box).AddComponent<Image>();
+        ur = Ui("UR", box).AddComponent<Image>();
+        ll = Ui("LL", box).AddComponent<Image>();
+        lr = Ui("LR", box).AddComponent<Image>();
+    }
+
+    // A tank icon per tank id.
+    static Transform TankIcons(Transform parent)
+    {
+        Transform icons = Ui("TankIcons", parent).transform;
+        foreach (string tank in tankNames)
+            Ui(tank, icons, false).AddComponent<Image>();
+        return icons;
+    }
+
+    // EnemyBoxUIv2: the box (corners and name), the info panel (name, range and bounty, tank icon, shields, critical,
+    // emblem) and the one-line summary; the radar's tank dots are highlighted by arena player id.
+    static void EnemyBox(Transform holder, RadarUIv2 radar)
+    {
+        EnemyBoxUIv2 box = holder.gameObject.AddComponent<EnemyBoxUIv2>();
+        box.targetBox = Ui("TargetBox", holder, false);
+        Corners(box.targetBox.transform, out box.UL, out box.UR, out box.LL, out box.LR);
+        box.targetBoxName = Text("Name", box.targetBox.transform);
+        box.enemyInfoBox = Ui("InfoBox", holder, false);
+        Transform info = box.enemyInfoBox.transform;
+        box.enemyInfoBoxName = Text("Name", info);
+        box.enemyInfoBoxInfo = Text("Info", info);
+        box.enemyTankIcons = TankIcons(info);
+        box.shieldUIBack = Ui("ShieldRear", info).AddComponent<Image>();
+        box.shieldUIBackText = Text("ShieldRearText", info);
+        box.shieldUIFront = Ui("ShieldFront", info).AddComponent<Image>();
+        box.shieldUIFrontText = Text("ShieldFrontText", info);
+        box.isCriticalText = Text("Critical", info, "CRITICAL").gameObject;
+        box.isCriticalText.SetActive(false);
+        box.emblemTransform = Emblems("Emblem", info);
+        box.minEnemyInfoBoxName = Text("Summary", holder);
+        box.colorEnemy = Color.red;
+        box.colorFriendly = Color.green;
+        box.radarTankObjects = radar.tankObjects.transform;
+    }
+
+    // BotTargetBox: the practice bots' box and info panel, with the bot's health bar and heart; the radar's bot dots.
+    static void BotBox(Transform holder, RadarUIv2 radar)
+    {
+        BotTargetBox box = holder.gameObject.AddComponent<BotTargetBox>();
+        box.targetBox = Ui("TargetBox", holder, false);
+        box.targetBox.AddComponent<Image>();
+        box.targetBoxName = Text("Name", box.targetBox.transform);
+        box.botInfoBox = Ui("InfoBox", holder, false);
+        Transform info = box.botInfoBox.transform;
+        box.botInfoBoxName = Text("Name", info);
+        box.botInfoBoxInfo = Text("Info", info);
+        box.enemyTankIcons = TankIcons(info);
+        box.isCriticalNotifText = Text("Critical", info, "CRITICAL").gameObject;
+        box.isCriticalNotifText.SetActive(false);
+        box.hpBar = Ui("HpBar", info, false).AddComponent<Slider>();
+        box.heartTransform = Ui("Heart", info, false);
+        box.heartTransform.AddComponent<Image>();
+        box.minEnemyInfoBoxName = Text("Summary", holder);
+        box.rezNetTankObjects = radar.rezNetTankObjects.transform;
     }
 
     // Each arena's sky, which sets the time of day from the server's clock as the arena opens, and its night lights
@@ -285,9 +395,11 @@ public static partial class Scene
                 pool.m_Prefab = Ui(field.Name, prefabs);
                 pool.m_Prefab.AddComponent<Image>();
                 if (field.Name == "tankObjects")
-                    pool.m_Prefab.AddComponent<Highlighted>();
+                    pool.m_Prefab.AddComponent<Highlighted>().highlightColor = Color.white;
                 if (field.Name == "droneObjects")
                     pool.m_Prefab.AddComponent<RadarDroneColor>();
+                if (field.Name == "rezNetTankObjects")
+                    pool.m_Prefab.AddComponent<BotHighlighter>().highlightColor = Color.white;
                 field.SetValue(r, pool);
             }
         r.playerIcon = Ui("PlayerIcon", radar).AddComponent<Image>();
