@@ -199,7 +199,8 @@ public static partial class Scene
         for (int id = 0; id < weapons.Length; id++)
         {
             GameObject shell = Obj(weapons[id], prefabs);
-            shell.AddComponent<Rigidbody>();
+            // A shell of mass 1 flies straight at its speed (the impulse is speed x mass 1), where the crosshair aims.
+            shell.AddComponent<Rigidbody>().useGravity = false;
             Box(shell, new Vector3(0.3f, 0.3f, 0.6f));
             ShotBehavior shot = shell.AddComponent<ShotBehavior>();
             shot.m_weaponId = (ushort)id;
