@@ -104,6 +104,8 @@ public class WeaponsController : MonoBehaviour
         {
             InventoryUI.Singleton.UpdateWeaponsText();
         }
+        if (CrosshairsUI.Singleton != null)
+            CrosshairsUI.Singleton.ActivateNewCrosshair(); // the crosshair follows the first loaded weapon, as Tab's does
     }
 
     public bool InCoolDownMode()
