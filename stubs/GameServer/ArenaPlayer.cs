@@ -39,6 +39,14 @@ public class ArenaPlayer
     public bool dopplerRadar;
     // Zoom in tenths; the client starts at 10 (CameraCulling).
     public byte magnified = 10;
+    // The distance band from its own base (0 safe .. 3 edge) and the air-shot flag of the last StateChange out of recon.
+    public byte baseZone;
+    public bool airShotCapable;
+    // The last two players whose hits were relayed to this one, the latest first (client id, server tick, weapon),
+    // for the killer's assist and the kill wording.
+    public ushort[] attackers = new ushort[2];
+    public uint[] attackTicks = new uint[2];
+    public ushort[] attackWeapons = new ushort[2];
 
     public ArenaPlayer(Session session, Arena arena, ushort colorId, ushort colorSlot, uint tick)
     {
@@ -48,7 +56,7 @@ public class ArenaPlayer
         this.colorSlot = colorSlot;
         arenaPlayerId = (ushort)((colorId - 1) * arena.maxPlayersPerColor + colorSlot);
         tankId = arena.DefaultTank;
-        bounty = arena.StartingBounty;
+        bounty = session.account != null && session.account.zero ? 0 : arena.StartingBounty;
         lastHeard = tick;
         // The player starts in recon at its spawn point, whose height a recon StateChange need never tell, facing its
         // colour's spawn heading, which only a StateChange out of recon tells (Controller._setSpawnRotation).

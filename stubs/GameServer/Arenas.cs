@@ -175,12 +175,12 @@ public partial class GameServer
             CopyRotation(message, relay, player.chassisRotation);
         if (Copy(message, relay, 1) != 0)
             CopyRotation(message, relay, player.turretRotation);
-        Copy(message, relay, 2); // base zone
+        player.baseZone = (byte)Copy(message, relay, 2); // base zone: 0 safe, 1 zone, 2 danger, 3 edge (Distances)
         Copy(message, relay, 1); // grounded turning
         Copy(message, relay, 1); // thrusters
         if (Copy(message, relay, 1) != 0) // air boost
             Copy(message, relay, 3);
-        Copy(message, relay, 1); // air shot capable
+        player.airShotCapable = Copy(message, relay, 1) != 0;
         player.lastFireTick = (ushort)Copy(message, relay, 16);
         if (Copy(message, relay, 1) != 0) // shot: position (3 x 16), rotation and forward (7 x 11)
         {
