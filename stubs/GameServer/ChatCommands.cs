@@ -79,6 +79,10 @@ public partial class GameServer
             case ClientCommand.Zero:
             case ClientCommand.UnZero:
                 target.account.zero = command == ClientCommand.Zero;
+                // A zeroed player's bounty is kept at 0 (SetBounty) from now on.
+                ArenaPlayer zeroed = ArenaPlayerOf(target.id);
+                if (zeroed != null && target.account.zero)
+                    SetBounty(zeroed, 0);
                 break;
             case ClientCommand.Harmless:
             case ClientCommand.UnHarmless:

@@ -155,6 +155,13 @@ public partial class GameServer
             case ClientEventId.Logout:
                 current.LogOut(session, clientTick);
                 break;
+            case ClientEventId.Exploded:
+                // HealthController (or the flag-captured handler) writes the killer's id: a client id, 10000 for a
+                // fall, 10001 for a lost flag, or a mine owner's id in the 20000..40000 bands.
+                ushort killerId = message.GetUShort();
+                if (player != null)
+                    current.Exploded(player, clientTick, killerId);
+                break;
             case ClientEventId.LobbyChatbox:
                 // Read by PlayerPool.ClientEventAction case 6 at the sender's location.
                 string text = message.GetString();
