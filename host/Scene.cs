@@ -129,10 +129,7 @@ public static partial class Scene
         Button teamOpen = teamButtons.teamButton.GetComponent<Button>();
         teamOpen.onClick.AddListener(() => lobby.SetActive(false));
         teamOpen.onClick.AddListener(() => team.SetActive(true));
-        Button teamBack = Button("Back", team.transform, "Back");
-        teamBack.onClick.AddListener(() => team.SetActive(false));
-        teamBack.onClick.AddListener(() => lobby.SetActive(true));
-        teamBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+        BackToLobby(team, lobby, pool);
         Transform teamModes = Ui("Modes", team.transform).transform;
         string[] modes = { "Combined", "Regular", "Phoenix", "Impulse", "Lasers" };
         for (int mode = 0; mode < modes.Length; mode++)
@@ -166,10 +163,7 @@ public static partial class Scene
             for (int period = 0; period < periods.Length; period++)
                 Filter(periods[period], periodGroup, shownBoard == board, -1, days[period]);
             GameObject back = shownBoard;
-            Button boardBack = Button("Back", shownBoard.transform, "Back");
-            boardBack.onClick.AddListener(() => back.SetActive(false));
-            boardBack.onClick.AddListener(() => lobby.SetActive(true));
-            boardBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+            BackToLobby(shownBoard, lobby, pool);
             Button open = Button(shownBoard.name, lobby.transform, shownBoard == board ? "Leaderboard" : "Team Leaderboard");
             open.onClick.AddListener(() => lobby.SetActive(false));
             open.onClick.AddListener(() => back.SetActive(true));
@@ -195,10 +189,7 @@ public static partial class Scene
         arenasChatManager.infoColor = Color.yellow;
         arenasChatManager.privateMessage = Color.cyan;
         arenasChatManager.bountyAlert = Color.red;
-        Button arenasBack = Button("Back", arenaSelect.transform, "Back");
-        arenasBack.onClick.AddListener(() => arenaSelect.SetActive(false));
-        arenasBack.onClick.AddListener(() => lobby.SetActive(true));
-        arenasBack.onClick.AddListener(() => pool.UpdateClientLocation(1));
+        BackToLobby(arenaSelect, lobby, pool);
         Button arenasOpen = Button("Arenas", lobby.transform, "Arenas");
         arenasOpen.onClick.AddListener(() => lobby.SetActive(false));
         arenasOpen.onClick.AddListener(() => arenaSelect.SetActive(true));
@@ -358,6 +349,15 @@ public static partial class Scene
         foreach (int arenaId in ArenaPool.Singleton.arenaLocationIds)
             Button("Arena" + arenaId, enterGame.arenaList, ArenaPool.Singleton.arenaData[arenaId].name)
                 .onClick.AddListener(() => pool.UpdateClientLocation(arenaId + 10));
+    }
+
+    // A lobby screen's Back, wired as the editor does: the screen off, the lobby on, the player back at location 1.
+    static void BackToLobby(GameObject screen, GameObject lobby, PlayerPool pool)
+    {
+        Button back = Button("Back", screen.transform, "Back");
+        back.onClick.AddListener(() => screen.SetActive(false));
+        back.onClick.AddListener(() => lobby.SetActive(true));
+        back.onClick.AddListener(() => pool.UpdateClientLocation(1));
     }
 
     // An emblem holder: child 0 is no emblem, children 1 to 5 the tiers, tinted by the code.
