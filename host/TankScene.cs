@@ -123,6 +123,10 @@ public static partial class Scene
         Transform mount = id == 3 ? Obj("TurretBase", tank.transform).transform : tank.transform;
         GameObject turret = Obj("Turret", mount);
         turret.transform.localPosition = new Vector3(0f, tankSizes[id].y / 2f, 0f);
+        // The turret's box stands on the hull, up to above the barrel's height (0.6), so that a level shot hits it; a
+        // shot reads the tank's tag from the part it hits.
+        turret.tag = "Player";
+        Box(turret, new Vector3(tankSizes[id].x / 2f, 0.8f, tankSizes[id].z / 2f)).center = new Vector3(0f, 0.4f, 0f);
         return turret.transform;
     }
 

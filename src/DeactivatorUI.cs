@@ -27,6 +27,11 @@ public class DeactivatorUI : MonoBehaviour
     public GameObject parentObj;
 
     bool isDeacted;
+
+    void Awake()
+    {
+        Singleton = this;
+    }
     
     void _SetStatus(bool toggle)
     {

@@ -637,7 +637,7 @@ public class HealthController : MonoBehaviour
 
         controller.playerTank.SetActive(true);
 
-        controller.InitTank(false);
+        controller.InitTank(true);
 
         isAlive = true;
 
@@ -1189,9 +1189,9 @@ public class HealthController : MonoBehaviour
             message.GetBits(10, out ushort p_y);
             message.GetBits(10, out ushort p_z);
 
-            // Contact point components are 10-bit values offset by 20 in hundredths, so 0..1023
-            // maps to -0.20..10.03; for example 120 decodes to 1.0.
-            var localContactPoint = new Vector3((p_x - 20) / 100f, (p_y - 20) / 100f, (p_z - 20) / 100f);
+            // Contact point components are 10-bit values scaled by 20 and offset by 100, as the
+            // shooter sends them, so 0..1023 maps to -5.00..46.15; for example 120 decodes to 1.0.
+            var localContactPoint = new Vector3((p_x - 100) / 20f, (p_y - 100) / 20f, (p_z - 100) / 20f);
             bool isMissile = weaponId == 10 || weaponId == 15;
 
             if (!isMissile)

@@ -259,6 +259,8 @@ public class PlayerManager : MonoBehaviour
         info.location = arenaId;
         info.isInGame = true;
         info.isRespawning = false;
+        // A player enters with the bounty a death leaves (the server's starting bounty).
+        ResetBounty();
 
         color.colorId = colorId;
         color.color = ColorConversion.getRGBColor(colorId);

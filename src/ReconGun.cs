@@ -123,7 +123,7 @@ public class ReconGun : MonoBehaviour
             Vector3 pos = transform.position;
             WeaponPool.Singleton.SpawnWeapon(1, pos, 
                 Quaternion.identity, target.normalized, 
-                _npcId);
+                _npcId, false, true);
             // The timestamp only moves when a shot is fired, so the turret keeps searching every
             // fixed step until it finds a target.
             m_shootRateTimeStamp = Time.time;

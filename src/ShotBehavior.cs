@@ -210,9 +210,9 @@ public class ShotBehavior : MonoBehaviour
                 playerHealthMessage.AddBool(fromFront);
                 // Force is sent in 14 bits, so values from 0 to 16383; anything larger wraps.
                 playerHealthMessage.AddBits((ushort)force, 14);
-                // Plasma shots send their flight direction; other weapons send the normalised
-                // target.
-                Vector3 shotTarget = m_weaponId == (ushort)WeaponId.PlasmaCannon ? transform.GetComponentInParent<Rigidbody>().linearVelocity.normalized : m_target.normalized;
+                // Plasma shots send their flight direction (explode() has already zeroed the
+                // velocity); other weapons send the normalised target.
+                Vector3 shotTarget = m_weaponId == (ushort)WeaponId.PlasmaCannon ? transform.forward : m_target.normalized;
                 // Each component of a unit vector, from -1 to 1, maps to a value from 0 to 200
                 // that fits 8 bits; -0.5 becomes 50.
                 playerHealthMessage.AddBits((ushort)(shotTarget.x * 100f + 100f), 8);

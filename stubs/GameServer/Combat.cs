@@ -12,8 +12,7 @@ public partial class GameServer
     /// Read as ShotBehavior writes it on a hit of another player: 12 victim id, 5 weapon, bool front, 14 force, direction
     /// x, y, z (8 bits each, c * 100 + 100), victim-local contact x, y, z (10 bits each, c * 20 + 100), 12 shooter id.
     /// Relayed to the victim only as attackReport (HealthController.ClientEventAction) in the same order and widths,
-    /// the shooter id being the sender's own. The contact point is re-encoded in the reader's units ((c + 0.2) * 100,
-    /// clamped to 10 bits) so the victim reads the point the shooter measured. A harmless shooter's hits are dropped,
+    /// the shooter id being the sender's own. A harmless shooter's hits are dropped,
     /// as are hits across arenas, on oneself or on one's own colour (the shooter's client never sends those).
     /// </summary>
     [MessageHandler((ushort)ClientToServerId.PlayerHealthUpdate)]
@@ -60,11 +59,7 @@ public partial class GameServer
         foreach (ushort part in direction)
             report.AddBits(part, 8);
         foreach (ushort part in contact)
-        {
-            // Sent as local * 20 + 100, read as (value - 20) / 100.
-            double local = (part - 100) / 20.0;
-            report.AddBits((ushort)Math.Clamp(Math.Round(local * 100 + 20), 0, 1023), 10);
-        }
+            report.AddBits(part, 10);
         report.AddBits(shooterId, 12);
         server.Send(report, victimId);
     }
