@@ -93,6 +93,7 @@ public static partial class Scene
         controller.tankCam = view;
 
         Hud(screens.arenaUI, controller, prefabs);
+        ModulesHud(screens.arenaUI.transform, controller, layout.transform);
         return layout;
     }
 

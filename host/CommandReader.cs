@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Commands, one a line, PATH an object path "/A/B/C" that reaches inactive objects too:
-/// click PATH, type PATH TEXT, submit PATH, key NAME[+NAME], hold NAME SECONDS, wait SECONDS, show PATH, quit.
+/// click PATH, dclick PATH (a double click), type PATH TEXT, submit PATH, key NAME[+NAME], hold NAME SECONDS, wait SECONDS, show PATH, quit.
 /// step runs one frame of the loop; the host runs it in real time, a test may step with a fixed frame time.
 /// </summary>
 public class CommandReader
@@ -38,6 +38,9 @@ public class CommandReader
             {
                 case "click":
                     Click(rest);
+                    break;
+                case "dclick":
+                    DoubleClick(rest);
                     break;
                 case "type":
                     Type(rest);
@@ -126,6 +129,20 @@ public class CommandReader
             EventSystem.current?.SetSelectedGameObject(target);
         foreach (IPointerClickHandler handler in handlers)
             handler.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+    }
+
+    // Two clicks a frame apart, which the code reads as a double click; not on a hidden control.
+    void DoubleClick(string path)
+    {
+        GameObject target = Find(path);
+        if (target != null && !target.activeInHierarchy)
+        {
+            output.WriteLine("not on screen: " + path);
+            return;
+        }
+        Click(path);
+        step();
+        Click(path);
     }
 
     // A slider's value, or a dropdown's option by its text or index; the control takes the focus, as a drag does.
@@ -237,8 +254,8 @@ public class CommandReader
                 text += " \"" + label.text.Replace("\n", "\\n") + "\"" + (label.color != Color.white ? " [color " + label.color + "]" : "");
             else if (c is TMP_InputField field)
                 text += " [input \"" + field.text + "\"" + (field.isFocused ? ", focused" : "") + "]";
-            else if (c is Button)
-                text += " [button]";
+            else if (c is Button button)
+                text += button.interactable ? " [button]" : " [button, not interactable]";
             else if (c is Toggle toggle)
                 text += toggle.isOn ? " [toggle on]" : " [toggle off]";
             else if (c is Slider slider)
@@ -259,6 +276,10 @@ public class CommandReader
                 text += $" [at {remote.transform.position}, heading {remote.transform.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}, turret {remote.turret.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}]";
             else if (c is AudioListener)
                 text += " [listener volume " + AudioListener.volume.ToString(CultureInfo.InvariantCulture) + "]";
+            else if (c is UnityEngine.Rendering.Volume volume)
+                text += volume.enabled ? " [volume on]" : " [volume off]";
+            else if (c is Renderer renderer && !renderer.enabled)
+                text += " [hidden]";
             else if (c is UserPrefs)
                 text += $" [screen {Screen.width}x{Screen.height}{(Screen.fullScreen ? " full screen" : " windowed")}]";
         }

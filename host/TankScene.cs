@@ -112,6 +112,7 @@ public static partial class Scene
             GameObject bumper = Obj("Bumper", tank.transform);
             Box(bumper, tankSizes[id] + new Vector3(0.4f, 0.2f, 0.4f), true);
             bumper.AddComponent<TankCollider>().tankOnTankCollision = new AudioClip();
+            RemoteTankLook(tank);
             Layer(tank.transform, 8);
         }
     }
