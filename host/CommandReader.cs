@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Commands, one a line, PATH an object path "/A/B/C" that reaches inactive objects too:
-/// click PATH, dclick PATH (a double click), type PATH TEXT, submit PATH, key NAME[+NAME], hold NAME SECONDS, wait SECONDS, show PATH, quit.
+/// click PATH, dclick PATH (a double click), rdclick PATH (with the right button), type PATH TEXT, submit PATH, key NAME[+NAME], hold NAME SECONDS, wait SECONDS, show PATH, quit.
 /// step runs one frame of the loop; the host runs it in real time, a test may step with a fixed frame time.
 /// </summary>
 public class CommandReader
@@ -40,7 +40,10 @@ public class CommandReader
                     Click(rest);
                     break;
                 case "dclick":
-                    DoubleClick(rest);
+                    DoubleClick(rest, PointerEventData.InputButton.Left);
+                    break;
+                case "rdclick":
+                    DoubleClick(rest, PointerEventData.InputButton.Right);
                     break;
                 case "type":
                     Type(rest);
@@ -113,7 +116,7 @@ public class CommandReader
     }
 
     // A Button's click or a Toggle's flip, through the UI's click handler; the UI ignores clicks on hidden controls.
-    void Click(string path)
+    void Click(string path, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
     {
         GameObject target = Find(path);
         if (target == null)
@@ -128,11 +131,12 @@ public class CommandReader
         else if (target.activeInHierarchy)
             EventSystem.current?.SetSelectedGameObject(target);
         foreach (IPointerClickHandler handler in handlers)
-            handler.OnPointerClick(new PointerEventData { button = PointerEventData.InputButton.Left });
+            handler.OnPointerClick(new PointerEventData { button = button });
     }
 
-    // Two clicks a frame apart, which the code reads as a double click; not on a hidden control.
-    void DoubleClick(string path)
+    // Two clicks a frame apart, which the code reads as a double click (rdclick: with the right button); not on a hidden
+    // control.
+    void DoubleClick(string path, PointerEventData.InputButton button)
     {
         GameObject target = Find(path);
         if (target != null && !target.activeInHierarchy)
@@ -140,9 +144,9 @@ public class CommandReader
             output.WriteLine("not on screen: " + path);
             return;
         }
-        Click(path);
+        Click(path, button);
         step();
-        Click(path);
+        Click(path, button);
     }
 
     // A slider's value, or a dropdown's option by its text or index; the control takes the focus, as a drag does.

@@ -168,6 +168,7 @@ public class ModulesController : ModulesIds
                 if (TankIconUI.Singleton != null)
                 {
                     TankIconUI.Singleton.SetTurretColoring(value);
+                    TankIconUI.Singleton.SetTurretAlpha(cloakEnabled);
                 }
             }
         }
@@ -1195,10 +1196,9 @@ public class ModulesController : ModulesIds
 
             if (AvailableMissileSlots() < missilesCount)
             {
+                openSlots += equippedModules[i].slots;
                 equippedModules.RemoveAt(i);
                 equippedModulesNames.RemoveAt(i);
-                // The refund is a fixed 1 slot per removed module, not the module's own slot cost.
-                openSlots += 1;
             }
         }
     }
@@ -1258,7 +1258,7 @@ public class ModulesController : ModulesIds
                 {
                     equippedModules.RemoveAt(i);
                     equippedModulesNames.RemoveAt(i);
-                    openSlots += 1;
+                    openSlots += modules["Air Boost"].slots;
                 }
             }
         }
