@@ -283,8 +283,10 @@ public class UserPrefs : MonoBehaviour
             data.ControllerRawInput = toggleControllerRawInput.isOn;
             data.FullScreen = toggleFullScreen.isOn;
             // Dropdown entries must read "width x height", e.g. "1920 x 1080" gives 1920 and 1080;
-            // any other text throws on parse and nothing is saved.
-            string[] dims = screenResolution.options[screenResolution.value].text.Split('x');
+            // any other text throws on parse and nothing is saved. Empty until the options panel
+            // first opens (GetResolutions fills it), then the saved size is kept.
+            string[] dims = screenResolution.options.Count == 0 ? new[] { userOptions.ScreenWidth.ToString(), userOptions.ScreenHeight.ToString() }
+                : screenResolution.options[screenResolution.value].text.Split('x');
             data.ScreenWidth = int.Parse(dims[0].Trim());
             data.ScreenHeight = int.Parse(dims[1].Trim());
             data.VSync = toggleVSync.isOn;
