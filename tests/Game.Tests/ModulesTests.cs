@@ -40,7 +40,9 @@ public class ModulesTests
         game.Do("key Escape\nwait 1");
         Assert.Contains("Modules \"Pack Multiplier\\nCloak\\nPackI Laser\\nThrusters Pack\\nAir Boost\\nDecoy Smoke\"", game.Show(Hud + "/Inventory"));
 
-        game.Do("key Alpha2\nkey Alpha8\nkey Alpha4\nkey Alpha5\nkey L\nwait 0.2");
+        game.Do("key Alpha2\nkey Alpha8\nkey Alpha4\nkey Alpha5\nkey Z\nwait 0.2");
+        Assert.Contains("Label \"MANUAL TARGET\"", game.Show(Hud + "/AutoTarget"));
+        game.Do("key L\nwait 0.2");
         Assert.Contains("Turret [image RGBA(1.000, 1.000, 1.000, 0.200)]", game.Show(Hud + "/TankIcon"));
         Assert.Contains("DecoySmoke \"DECOY SMOKE\" [image RGBA(0.000, 1.000, 0.000, 1.000)]", game.Show(Hud + "/Modules"));
         Assert.Contains("NightVision [volume on]", game.Show("/PostProcessing"));
