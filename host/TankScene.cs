@@ -58,7 +58,10 @@ public static partial class Scene
             Transform holder = Obj("CameraHolder", turret).transform;
             holder.localPosition = new Vector3(0f, 0.6f, 0f);
             GameObject view = Obj("Camera", holder);
-            view.transform.localPosition = new Vector3(0f, 1.5f, -5f);
+            // Just above and behind the barrel, tilted so that its line of sight (the crosshair) crosses the shots' line
+            // about 40 ahead and falls on a tank from about 24 out.
+            view.transform.localPosition = new Vector3(0f, 0.5f, -5f);
+            view.transform.localRotation = Quaternion.Euler(0.6f, 0f, 0f);
             Camera camera = view.AddComponent<Camera>();
             camera.enabled = false;
             Obj("Barrel", holder);

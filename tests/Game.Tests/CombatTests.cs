@@ -11,14 +11,22 @@ public class CombatTests
         $"click /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena{arena}\nwait 0.3\nclick /UI/Lobbies/ArenaSelect/Colors/{colour}\nwait 2";
 
     // alice (this process) and bob (another host) in one arena, out of recon; alice stands 40 units in front of bob's
-    // turret, out of the drones' reach, facing him. bob first picks a standard loadout in recon when one is given.
-    internal static OtherPlayer Facing(GameRun game, int arena, string aliceColour, string bobColour, int bobLoadout = -1)
+    // turret, out of the drones' reach, facing him. Each first picks a standard loadout in recon when one is given.
+    internal static OtherPlayer Facing(GameRun game, int arena, string aliceColour, string bobColour, int aliceLoadout = -1, int bobLoadout = -1)
     {
-        game.LogIn("alice");
+        if (game.server.Online("alice") == null)
+            game.LogIn("alice");
         game.WaitUntil(() => game.server.Online("alice") != null);
-        game.Do("wait 1\n" + Enter(arena, aliceColour) + "\nkey Escape\nwait 1");
+        game.Do($"wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena{arena}");
+        game.WaitUntil(() => game.server.Online("alice").location == arena + 10);
+        game.Do($"click /UI/Lobbies/ArenaSelect/Colors/{aliceColour}");
+        game.WaitUntil(() => game.server.Online("alice").location == arena);
+        game.Do("wait 1" + (aliceLoadout < 0 ? "" : $"\nclick {Hud}/Loadouts/Standard/Loadout{aliceLoadout}") + "\nkey Escape\nwait 1");
         OtherPlayer bob = new OtherPlayer(game.port);
-        bob.Do(LogInCommands("bob") + "\nwait 1\n" + Enter(arena, bobColour)
+        bob.LogIn(game, "bob");
+        bob.Do($"wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena{arena}");
+        game.WaitUntil(() => game.server.Online("bob").location == arena + 10);
+        bob.Do($"click /UI/Lobbies/ArenaSelect/Colors/{bobColour}\nwait 2"
             + (bobLoadout < 0 ? "" : $"\nclick {Hud}/Loadouts/Standard/Loadout{bobLoadout}") + "\nkey Escape\nwait 1");
         game.WaitUntil(() => game.Show(Hud + "/Bottom/Chat/Content").Contains("bob has joined the arena"));
         // bob's tank, landed out of recon, faces the centre from his base.
@@ -91,12 +99,15 @@ public class CombatTests
     }
 
     [Fact]
-    public void TheDestroyedTankExplodesForBothTheKillerCollectsItsBountyAndItRespawnsAtItsBaseAndStaysAlive()
+    public void TheDestroyedTankExplodesForBothTheKillerCollectsItsBountyPastAStepAndItRespawnsAtItsBaseAndStaysAlive()
     {
         using var game = new GameRun();
         using var bob = Facing(game, 10, "Red", "Green");
         HealthController health = NetworkManager.Singleton.playerController.playerHealth;
         Transform tank = NetworkManager.Singleton.playerController.playerTank.transform;
+        server::ArenaPlayer aliceOnServer = game.server.arenas[10].players.Find(p => p.session.account.name == "alice");
+        server::ArenaPlayer bobOnServer = game.server.arenas[10].players.Find(p => p.session.account.name == "bob");
+        aliceOnServer.bounty = 20000;
         // Shields down and little armour left: the next hit goes through to health (shield versus health).
         health.shields.front = 0f;
         health.shields.back = 0f;
@@ -105,14 +116,15 @@ public class CombatTests
         bob.Do("hold Space 0.5");
         game.WaitUntil(() => !health.isAlive);
         game.WaitUntil(() => game.Show(Hud + "/Bottom/Chat/Content").Contains("\"alice was destroyed by bob\""));
-        game.WaitUntil(() => bob.Show(game, Hud + "/Bottom/Chat/Content").Contains("\"Bounty collected: 2700\""));
+        game.WaitUntil(() => bob.Show(game, Hud + "/Bottom/Chat/Content").Contains("\"Bounty collected: 20000\""));
         Assert.Contains("TankExplosion(Clone)\n", bob.Show(game, "/ExplosionPool/TankExplosion"));
         Assert.False(NetworkManager.Singleton.playerController.playerTank.activeSelf);
-        // bob's score is alice's bounty and half of it is added to his own (the arena's 2700); alice's is back to 2700.
-        server::ArenaPlayer bobOnServer = game.server.arenas[10].players.Find(p => p.session.account.name == "bob");
-        Assert.Equal(4050u, bobOnServer.bounty);
+        // bob scores alice's bounty and adds half of it to his own (the arena's starting 2700), past 10k: everyone is told.
+        Assert.Equal(12700u, bobOnServer.bounty);
+        Assert.Equal(2700u, aliceOnServer.bounty);
         bob.Do("key F5");
-        Assert.Contains("Text \"Kills\t\t1\\nDeaths\t0\\nScore\t2700\\nBounty\t4050\\n", bob.Show(game, Hud + "/Stats"));
+        Assert.Contains("Text \"Kills\t\t1\\nDeaths\t0\\nScore\t20000\\nBounty\t12700\\n", bob.Show(game, Hud + "/Stats"));
+        game.WaitUntil(() => game.Show(Hud + "/Bottom/Chat/Content").Contains("\"Bounty alert! bob just reached 10k bounty\""));
 
         // Back at the base after 5 s, whole, and still alive 6 s later.
         game.Do("wait 5.5");
@@ -124,5 +136,115 @@ public class CombatTests
         Assert.Equal(200f, health.currentArmor);
         game.Do("key F5");
         Assert.Contains("Text \"Kills\t\t0\\nDeaths\t1\\n", game.Show(Hud + "/Stats"));
+    }
+
+    [Fact]
+    public void AFallBelowTheArenaRespawnsTheTankWithoutADeath()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nkey Escape\nwait 1");
+        Controller controller = NetworkManager.Singleton.playerController;
+        controller.tankProps.rigidBody.position = new Vector3(-20f, -101f, -20f);
+        game.WaitUntil(() => !controller.playerHealth.isAlive);
+        game.WaitUntil(() => controller.playerHealth.isAlive);
+        game.Do("wait 1.5");
+        Assert.InRange(Vector3.Distance(controller.playerTank.transform.position, new Vector3(-60f, 0.49f, -60f)), 0f, 0.5f);
+        Assert.Equal(0, PlayerPool.Singleton.localPlayerManager.stats.deaths);
+        Assert.DoesNotContain("destroyed", game.Show(Hud + "/Bottom/Chat/Content"));
+    }
+
+    [Fact]
+    public void EachMissileKeyFiresItsMissileWhileAnyAreLeftAndDeactAndFlashHitsShowOnTheVictimsScreen()
+    {
+        using var game = new GameRun();
+        // Missile Mayhem's second loadout: one deact and one flash missile.
+        using var bob = Facing(game, 110, "Red", "Green", aliceLoadout: 1);
+        ModulesController modules = NetworkManager.Singleton.playerController.tankModules;
+        Assert.Contains("Weapons \"> PackI Laser\\nDeact Missile x1\\nFlash Missile x1\\n\"", game.Show(Hud + "/Inventory"));
+
+        game.Do("key J\nwait 0.1");
+        Assert.Equal(0, modules.deactMissiles);
+        Assert.Contains("Deact(Clone) [at", game.Show("/WeaponPool/Deact"));
+        game.WaitUntil(() => bob.Show(game, Hud + "/Deactivated").Contains("!!>> DEACTED <<!!"));
+        // None left: J again fires nothing; the flash missile (I) after the shared cool-down still flies.
+        Transform deacts = NetworkManager.Singleton.weaponPool.transform.GetChild(12);
+        int fired = deacts.childCount;
+        game.Do("wait 2.5\nkey J\nwait 0.1");
+        Assert.Contains("Weapons \"> PackI Laser\\nFlash Missile x1\\n\"", game.Show(Hud + "/Inventory"));
+        Assert.Equal(fired, deacts.childCount);
+        game.Do("key I");
+        game.WaitUntil(() => bob.Show(game, Hud + "/Flashed").Contains("!!>> FLASHED <<!!"));
+    }
+
+    [Fact]
+    public void AnImpulseMissileKnocksTheTankItHitsBack()
+    {
+        using var game = new GameRun();
+        // Impulse Wars' first loadout: impulse missiles.
+        using var bob = Facing(game, 30, "Red", "Green", bobLoadout: 0);
+        Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
+        Vector3 before = body.position;
+
+        bob.Do("key F");
+        game.WaitUntil(() => body.linearVelocity.magnitude > 3f);
+        game.Do("wait 1");
+        // Pushed away from bob, along his line of fire.
+        Assert.True(Vector3.Distance(body.position, before) > 2f);
+    }
+
+    [Fact]
+    public void TheCrosshairTheEnemyBoxTheRadarAndTheProximityRadarShowTheEnemy()
+    {
+        using var game = new GameRun();
+        using var bob = Facing(game, 10, "Red", "Green");
+        // On bob's tank the crosshair turns red; auto target (on at entry) picks him: his dot is highlighted, the box
+        // shows his name in his colour, range and bounty.
+        Assert.Contains("Crosshair5 [image RGBA(1.000, 0.000, 0.000, 1.000)]", game.Show(Hud + "/Crosshairs/Crosshair5"));
+        Assert.Contains("tankObjects(Clone) [image RGBA(1.000, 1.000, 1.000, 1.000)]\n", game.Show(Hud + "/Radar/Pools/tankObjects"));
+        string box = game.Show(Hud + "/EnemyBox/InfoBox");
+        Assert.Contains("Name \"bob\" [color RGBA(0.000, 1.000, 0.000, 1.000)]", box);
+        Assert.Contains("Info \"Range: 80m\\nBounty: 2700\"", box);
+        Assert.Contains("Label \"AUTO TARGET\"", game.Show(Hud + "/AutoTarget"));
+
+        // Z spots him by hand, L gives the choice back to auto target; V switches the proximity radar off.
+        game.Do("key Z\nwait 0.2");
+        Assert.Contains("Label \"MANUAL TARGET\"", game.Show(Hud + "/AutoTarget"));
+        Assert.Contains("Name \"bob\"", game.Show(Hud + "/EnemyBox/InfoBox"));
+        game.Do("key L\nwait 0.2");
+        Assert.Contains("Label \"AUTO TARGET\"", game.Show(Hud + "/AutoTarget"));
+        Assert.Contains("RadarOn \"RADAR\"\n", game.Show(Hud + "/Targets"));
+        game.Do("key V\nwait 0.2");
+        Assert.Contains("RadarOff \"RADAR OFF\"\n", game.Show(Hud + "/Targets"));
+    }
+
+    [Fact]
+    public void AfterADeathTheReopenedLeaderboardAndStatSheetShowTheNewNumbers()
+    {
+        const string Rows = "/UI/Lobbies/Leaderboard/List/Rows";
+        using var game = new GameRun();
+        game.server.accounts["alice"] = new server::Account("alice", "pw", 1) { stats = { new server::StatRecord {
+            date = System.DateTime.UtcNow.AddDays(-1), arena = 10, tank = 0, kills = 3, deaths = 2, score = 5000 } } };
+        // alice's sheet, seen once in the lobby, is cached.
+        game.LogIn("alice");
+        game.Do("wait 1\nclick /UI/Lobbies/Lobby/Leaderboard");
+        game.WaitUntil(() => game.Show(Rows).Contains("Deaths \"2\""));
+        game.Do("click " + Rows + "/ScoreRow(Clone)");
+        game.WaitUntil(() => game.Show("/UI/StatSheet/Sheet").Contains("regularDeaths \"2\""));
+        game.Do("click /UI/StatSheet/Sheet/Close\nclick /UI/Lobbies/Leaderboard/Back\nwait 0.5");
+
+        using var bob = Facing(game, 10, "Red", "Green");
+        HealthController health = NetworkManager.Singleton.playerController.playerHealth;
+        health.shields.front = 0f;
+        health.shields.back = 0f;
+        health.currentArmorHealthCombined = 2f;
+        bob.Do("hold Space 0.5");
+        game.WaitUntil(() => !health.isAlive);
+        game.Do("wait 6\nkey LeftAlt+Q\nwait 7\nclick /UI/Lobbies/ArenaSelect/Back\nwait 0.5\nclick /UI/Lobbies/Lobby/Leaderboard");
+
+        game.WaitUntil(() => game.Show(Rows).Contains("Deaths \"3\""));
+        Assert.Matches("Name \"bob\"\\s+Kills \"1\"\\s+Deaths \"0\"\\s+Score \"2700\"", game.Show(Rows));
+        game.Do("click " + Rows + "/ScoreRow(Clone)");
+        game.WaitUntil(() => game.Show("/UI/StatSheet/Sheet").Contains("regularDeaths \"3\""));
     }
 }

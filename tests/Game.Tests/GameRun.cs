@@ -86,7 +86,13 @@ public sealed class GameRun : IDisposable
     public static string LogInCommands(string name, string password = "pw") =>
         "click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect";
 
-    public void LogIn(string name) => Do(LogInCommands(name));
+    // The same, the form filled once the server is seen online (a loaded machine may take longer than the wait).
+    public void LogIn(string name)
+    {
+        Do("click /UI/Intro/Buttons/Play");
+        WaitUntil(() => Show("/UI/Intro/Connect/ServerStatus").Contains("\"ONLINE\""));
+        Do(LogInCommands(name).Substring(LogInCommands(name).IndexOf("\ntype") + 1));
+    }
 
     // A line typed into the lobby chat and sent with Return.
     public static string Say(string text) => "type /UI/Lobbies/Lobby/Chat/Input " + text + "\nkey Return";
@@ -132,6 +138,15 @@ public sealed class OtherPlayer : IDisposable
         game.WaitUntil(() => Output.IndexOf("no object at /end", start, StringComparison.Ordinal) >= 0);
         string shown = Output.Substring(start);
         return shown.Substring(0, shown.IndexOf("> show /end"));
+    }
+
+    // The login form filled once this player's program shows the server online, then logged in.
+    public void LogIn(GameRun game, string name)
+    {
+        Do("click /UI/Intro/Buttons/Play");
+        game.WaitUntil(() => Show(game, "/UI/Intro/Connect/ServerStatus").Contains("\"ONLINE\""));
+        Do(GameRun.LogInCommands(name).Substring(GameRun.LogInCommands(name).IndexOf("\ntype") + 1));
+        game.WaitUntil(() => game.server.Online(name)?.loggedIn == true);
     }
 
     // End of input: the host quits as the player's Quit does.
