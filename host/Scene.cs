@@ -326,7 +326,7 @@ public static partial class Scene
         // Arena side, as far as leaving a game on logout reaches it.
         Obj("ArenaPool").AddComponent<ArenaPool>();
         Obj("Distances").AddComponent<Distances>();
-        Obj("MinePool").AddComponent<MinePool>();
+        Mines(prefabs);
 
         Obj("EventSystem").AddComponent<EventSystem>();
 
