@@ -14,10 +14,10 @@ public static partial class Scene
     static readonly ushort[] mineExplosions = { 12, 13, 14, 14 };
     static readonly float[][] mineDamage =
     {
-        new[] { 2f, 8f, 60f, 40f, 0f, 0f },
-        new[] { 2f, 8f, 0f, 20f, 0f, 0f },
-        new[] { 2f, 10f, 0f, 0f, 6000f, 0f },
-        new[] { 3f, 12f, 120f, 80f, 3000f, 0.5f },
+        new[] { 3f, 10f, 60f, 40f, 0f, 0f },
+        new[] { 3f, 10f, 0f, 20f, 0f, 0f },
+        new[] { 3f, 12f, 0f, 0f, 6000f, 0f },
+        new[] { 4f, 12f, 120f, 80f, 3000f, 0.5f },
     };
 
     static void Mines(Transform prefabs)
