@@ -52,9 +52,9 @@ public class MinePool : MonoBehaviour
         // The server reads 2-bit type, 3-bit count and 11-bit ids, so at most 7 ids per request,
         // each below 2048.
         message.AddBits(mineType, 2);
-        ushort numTrig = (ushort)triggerList.Count;
+        ushort numTrig = (ushort)Mathf.Min(triggerList.Count, 7);
         message.AddBits(numTrig, 3);
-        for (int i = 0; i < triggerList.Count; i++)
+        for (int i = 0; i < numTrig; i++)
         {
             message.AddBits(triggerList[i], 11);
         }
