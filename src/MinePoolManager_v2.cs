@@ -194,7 +194,7 @@ public class MinePoolManager_v2 : MonoBehaviour
             MineBehavior mineObjScript = mineObj.GetComponent<MineBehavior>();
             if (mineObjScript.ownerClientId == fromClientId)
             {
-                mineIdMapping[mineObjScript.mineId] = -1; //resets id back to -1 before releasing
+                mineIdMapping[mineType == 3 ? fromClientId : mineObjScript.mineId] = -1; //resets id back to -1 before releasing
                 if (mineObj.activeInHierarchy)
                 {
                     pool.Release(mineObj);
