@@ -124,6 +124,8 @@ public class MinesController : MonoBehaviour {
 
         for (int i = 0; i < minesInPool; i++) {
             MineBehavior mine = minePool.transform.GetChild(i).GetComponent<MineBehavior>();
+            if (!mine.gameObject.activeSelf)
+                continue;
 
             // A detno removes mines of every colour in range, while a sweeper only takes mines
             // whose colour differs from the local player's.
