@@ -136,7 +136,7 @@ public partial class GameServer
         List<Mine> field = MinesOf(player.arena);
         List<Mine> hit = field.Where(mine => mine.type == type && type < 3 && ids.Contains(mine.GlobalId) && mine.owner.colorId != player.colorId).ToList();
         field.RemoveAll(hit.Contains);
-        Console.WriteLine($"{player.session.account.name} triggered mine type {type}, ids {string.Join(", ", hit.Select(mine => mine.GlobalId))}");
+        Console.WriteLine($"{player.session.account.name} triggers mine type {type}, ids [{string.Join(", ", ids)}]: went off [{string.Join(", ", hit.Select(mine => mine.GlobalId))}]");
         foreach (ArenaPlayer receiver in player.arena.players)
         {
             List<ushort> told = Told(receiver, hit);
@@ -167,7 +167,7 @@ public partial class GameServer
         if (isDetno)
             swept.Insert(0, detno);
         field.RemoveAll(swept.Contains);
-        Console.WriteLine($"{player.session.account.name} {(isDetno ? "set off the detno" : "swept")}, mines {string.Join(", ", swept.Where(mine => mine.type < 3).Select(mine => mine.type + ":" + mine.GlobalId))}");
+        Console.WriteLine($"{player.session.account.name} {(isDetno ? "sets off the detno" : "sweeps")}, ids [{string.Join("; ", ids.Select(list => string.Join(", ", list)))}]: went [{string.Join("; ", Enumerable.Range(0, 3).Select(type => string.Join(", ", swept.Where(mine => mine.type == type).Select(mine => mine.GlobalId))))}]");
         foreach (ArenaPlayer receiver in player.arena.players)
         {
             List<ushort>[] told = new List<ushort>[3];
