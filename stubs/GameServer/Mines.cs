@@ -230,7 +230,7 @@ public partial class GameServer
     /// <summary>
     /// Read by MinePool.MinesInitialize, one message per type (0 to 2) and colour with mines: 2-bit type, the colour
     /// zero-based in 2 bits, then for each of the colour's 300 local ids a bool and, for a mine, x, y, z in tenths (13,
-    /// 12, 13 bits, unsigned: a coordinate below 0 goes as 0). Then MinePool.DetnosInitialize (detnoHolder): a bool for
+    /// 12, 13 bits; x and z signed, y from 0). Then MinePool.DetnosInitialize (detnoHolder): a bool for
     /// each of 80 arena slots and, for a detno, x, y, z in hundredths (shorts).
     /// </summary>
     private void SendMinesInitialize(ArenaPlayer player)
@@ -255,7 +255,11 @@ public partial class GameServer
                     known.Add(mine.Key);
                     int[] bits = { 13, 12, 13 };
                     for (int i = 0; i < 3; i++)
-                        message.AddBits((ushort)Math.Clamp(Math.Round(mine.position[i] / 10.0), 0, (1 << bits[i]) - 1), bits[i]);
+                    {
+                        int low = i == 1 ? 0 : -(1 << 12);
+                        int tenths = (int)Math.Clamp(Math.Round(mine.position[i] / 10.0), low, low + (1 << bits[i]) - 1);
+                        message.AddBits((ushort)(tenths & ((1 << bits[i]) - 1)), bits[i]);
+                    }
                 }
                 server.Send(message, player.session.id);
             }
