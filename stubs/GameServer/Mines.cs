@@ -213,7 +213,7 @@ public partial class GameServer
             if (owned.Count == 0)
                 continue;
             MinesOf(gone.arena).RemoveAll(owned.Contains);
-            Console.WriteLine($"{gone.session.account?.name ?? "client " + gone.session.id}'s {owned.Count} mines went with him");
+            Console.WriteLine($"{gone.session.account?.name ?? "client " + gone.session.id}'s {owned.Count} mines went as the owner left");
             foreach (ArenaPlayer receiver in gone.arena.players)
             {
                 if (Told(receiver, owned) == null)

@@ -30,10 +30,11 @@ public class MinesTests
         modules.ClearInventory();
         foreach (string module in new[] { "Proximity Mine", "Deact Mine", "Impulse Mine", "Detno Mine", "Mine Sweeper" })
             modules.AddToInventory(module);
-        // Bob lays his mine at his base, takes another in recon, drives off towards the centre, lays it and drives on.
+        // Bob lays his mine at his base, takes another in recon, drives off towards the centre, lays it and drives on (a tap
+        // first: the throttle's dead zone keeps the next hold after a stop from moving).
         using var bob = new OtherPlayer(game.port);
         bob.Do(LogInCommands("bob") + "\nwait 1\n" + Enter(10, "Green") + "\nkey Escape\nwait 1.5\nkey P\nwait 0.6\nkey R\nwait 0.5\nkey Escape\nwait 1.5"
-            + "\nhold UpArrow 4\nwait 2\nkey P\nwait 0.6\nhold UpArrow 2");
+            + "\nhold UpArrow 4\nwait 2\nkey P\nwait 0.6\nkey UpArrow\nhold UpArrow 2");
 
         // Alice lays one of each kind at her base; bob sees them in her colour.
         game.Do("key Escape\nwait 1.5\nkey P\nwait 0.6\nkey U\nwait 0.6\nkey I\nwait 0.6\nkey O\nwait 0.5");
