@@ -276,6 +276,8 @@ public class CommandReader
                 text += (audio.isPlaying ? " [playing" : " [stopped") + ", volume " + audio.volume.ToString(CultureInfo.InvariantCulture) + "]";
             else if (c is Rigidbody body)
                 text += $" [at {body.position}, speed {body.linearVelocity.magnitude.ToString("0.0", CultureInfo.InvariantCulture)}]";
+            else if (c is EnemyController bot)
+                text += $" [bot hp {bot.currentHealth.ToString(CultureInfo.InvariantCulture)}{(bot.isEngaged ? ", engaged" : "")}]";
             else if (c is PlayerInterpolator remote)
                 text += $" [at {remote.transform.position}, heading {remote.transform.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}, turret {remote.turret.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}]";
             else if (c is AudioListener)

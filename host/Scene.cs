@@ -344,6 +344,7 @@ public static partial class Scene
 
         Engine.Wake();
         ArenaCopies(arenaLayout);
+        PracticeBots(ArenaPool.Singleton);
 
         // A button per arena, in ArenaPool's order, that moves the player to the arena's lobby.
         foreach (int arenaId in ArenaPool.Singleton.arenaLocationIds)

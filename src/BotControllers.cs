@@ -39,10 +39,10 @@ public class BotControllers : MonoBehaviour
 
     private void OnDisable()
     {
-        // Id 0 counts as "not engaged", so bot 0 is never disengaged here.
+        // The engaged bot is stored as its index + 1; 0 counts as "not engaged".
         if (localEngagedToBotId > 0)
         {
-            transform.GetChild(localEngagedToBotId).GetComponent<EnemyController>().DisEngage();
+            transform.GetChild(localEngagedToBotId - 1).GetComponent<EnemyController>().DisEngage();
         }
 
         // All bots are turned back on so the arena is whole the next time it is shown.

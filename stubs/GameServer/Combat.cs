@@ -106,6 +106,7 @@ public partial class GameServer
     {
         Arena arena = victim.arena;
         Session session = victim.session;
+        BotsLetGo(victim);
         uint bountyTens = Math.Min(victim.bounty / 10, ushort.MaxValue);
         uint bounty = bountyTens * 10;
 
