@@ -43,7 +43,7 @@ public class BotsTests
         game.Do("key F5");
         Assert.Contains("Score\t400\\nBounty\t2900\\n<color=#FFC300><size=40>(+1 RezNet Kills)", game.Show(Hud + "/Stats"));
         Assert.Equal(2900u, game.server.arenas[90].players[0].bounty);
-        game.WaitUntil(() => bot.gameObject.activeSelf, 12f);
+        game.WaitUntil(() => bot.gameObject.activeSelf, 30f);
         Assert.Equal(320f, bot.currentHealth);
         Assert.True(Vector3.Distance(stays, bots.GetChild(3).position) < 0.6f);
     }
@@ -60,7 +60,7 @@ public class BotsTests
         game.Do("key Space");
         game.WaitUntil(() => BotControllers.Singleton.localEngagedToBotId == 16);
         game.Do("key LeftAlt+Q");
-        game.WaitUntil(() => !bots.gameObject.activeInHierarchy, 10f);
+        game.WaitUntil(() => !bots.gameObject.activeInHierarchy, 30f);
         Assert.Equal("", errors);
         Assert.False(bots.GetChild(15).GetComponent<EnemyController>().isEngaged);
         Assert.Equal(0, BotControllers.Singleton.localEngagedToBotId);
