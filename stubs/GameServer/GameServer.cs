@@ -56,6 +56,7 @@ public partial class GameServer
                 SendSync(session.id);
             CheckAfk();
             MinesTick();
+            TickBots();
         }
     }
 
