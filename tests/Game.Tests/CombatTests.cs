@@ -11,8 +11,8 @@ public class CombatTests
         $"click /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena{arena}\nwait 0.3\nclick /UI/Lobbies/ArenaSelect/Colors/{colour}\nwait 2";
 
     // alice (this process) and bob (another host) in one arena, out of recon; alice stands 40 units in front of bob's
-    // turret, out of the drones' reach, facing him. Each first picks a standard loadout in recon when one is given.
-    internal static OtherPlayer Facing(GameRun game, int arena, string aliceColour, string bobColour, int aliceLoadout = -1, int bobLoadout = -1)
+    // turret, out of the drones' reach, facing him. In recon alice first picks a standard loadout, bob does what is given.
+    internal static OtherPlayer Facing(GameRun game, int arena, string aliceColour, string bobColour, int aliceLoadout = -1, string bobInRecon = "")
     {
         if (game.server.Online("alice") == null)
             game.LogIn("alice");
@@ -27,7 +27,7 @@ public class CombatTests
         bob.Do($"wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena{arena}");
         game.WaitUntil(() => game.server.Online("bob").location == arena + 10);
         bob.Do($"click /UI/Lobbies/ArenaSelect/Colors/{bobColour}\nwait 2"
-            + (bobLoadout < 0 ? "" : $"\nclick {Hud}/Loadouts/Standard/Loadout{bobLoadout}") + "\nkey Escape\nwait 1");
+            + (bobInRecon == "" ? "" : "\n" + bobInRecon) + "\nkey Escape\nwait 1");
         game.WaitUntil(() => game.Show(Hud + "/Bottom/Chat/Content").Contains("bob has joined the arena"));
         // bob's tank, landed out of recon, faces the centre from his base.
         Transform bobTank = PlayerPool.Singleton.players[game.server.Online("bob").id].tankObject.transform;
@@ -182,7 +182,7 @@ public class CombatTests
     {
         using var game = new GameRun();
         // Impulse Wars' first loadout: impulse missiles.
-        using var bob = Facing(game, 30, "Red", "Green", bobLoadout: 0);
+        using var bob = Facing(game, 30, "Red", "Green", bobInRecon: $"click {Hud}/Loadouts/Standard/Loadout0");
         Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
         Vector3 before = body.position;
 
@@ -191,6 +191,23 @@ public class CombatTests
         game.Do("wait 1");
         // Pushed away from bob, along his line of fire.
         Assert.True(Vector3.Distance(body.position, before) > 2f);
+    }
+
+    [Fact]
+    public void AHeatRoundKnocksTheTankItHitsBack()
+    {
+        using var game = new GameRun();
+        // The second regular loadout has the cannon; twelve HEAT rounds are added to it.
+        using var bob = Facing(game, 10, "Red", "Green",
+            bobInRecon: $"click {Hud}/Loadouts/Standard/Loadout1\nwait 0.5\ndclick {Hud}/Recon/Screen/Modules/HEAT Round\nwait 0.5");
+        Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
+        Vector3 before = body.position;
+
+        bob.Do("key Tab\nwait 1.2\nkey Tab\nwait 1.2\nkey Space");
+        // 2500 on a Jackal of 600: about 4 m/s away from bob, stopped by the ground within a metre.
+        game.WaitUntil(() => body.linearVelocity.magnitude > 3f);
+        game.Do("wait 1");
+        Assert.True(Vector3.Distance(body.position, before) > 0.3f);
     }
 
     [Fact]
