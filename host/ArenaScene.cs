@@ -58,7 +58,10 @@ public static partial class Scene
             GameObject home = Obj(colorNames[b], bases);
             home.transform.position = Position(ArenaLayout.bases[b]);
             home.AddComponent<BaseFeedController>().baseColor = b + 1;
-            Obj("Flag", home.transform).transform.localPosition = new Vector3(0f, ArenaLayout.flagLift, 0f);
+            GameObject flag = Obj("Flag", home.transform);
+            flag.transform.localPosition = new Vector3(0f, ArenaLayout.flagLift, 0f);
+            // A carried flag rides 2.5 above its carrier's tank.
+            flag.AddComponent<FlagManager>().carryOffset = new Vector3(0f, 2.5f, 0f);
             for (int d = 0; d < 9; d++)
                 Drone(home.transform, d);
         }

@@ -278,6 +278,10 @@ public class CommandReader
                 text += $" [at {body.position}, speed {body.linearVelocity.magnitude.ToString("0.0", CultureInfo.InvariantCulture)}]";
             else if (c is PlayerInterpolator remote)
                 text += $" [at {remote.transform.position}, heading {remote.transform.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}, turret {remote.turret.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture)}]";
+            else if (c is FlagManager flag)
+                text += $" [at {flag.transform.position}]";
+            else if (c is ShotBehavior shot)
+                text += $" [shot speed {shot.speed.ToString(CultureInfo.InvariantCulture)}, force {shot.force.ToString(CultureInfo.InvariantCulture)}]";
             else if (c is AudioListener)
                 text += " [listener volume " + AudioListener.volume.ToString(CultureInfo.InvariantCulture) + "]";
             else if (c is UnityEngine.Rendering.Volume volume)

@@ -281,8 +281,8 @@ public partial class GameServer
         message.AddByte(player.magnified);
     }
 
-    // No station, gun, drone or flag has a state of the server's yet: no stations or guns to set (the scene's own stay),
-    // no captured drones, each flag at its base (zero vector) and not carried, no golden flag, no moved feeds.
+    // No station, gun or drone has a state of the server's yet: no stations or guns to set (the scene's own stay),
+    // no captured drones, no moved feeds; the flags as the server keeps them (Flags.cs).
     private static void AddArenaState(Message message, Arena arena)
     {
         message.AddBits(0u, 6); // stations
@@ -290,12 +290,7 @@ public partial class GameServer
             return;
         message.AddBits(0u, 7); // guns
         message.AddBits(0u, 6); // captured drones
-        for (int flag = 0; flag < 4; flag++) // red, green, blue, grey
-        {
-            message.AddFloat(0).AddFloat(0).AddFloat(0);
-            message.AddBool(false); // carried
-        }
-        message.AddBool(false); // golden flag
+        current.AddFlags(message, arena);
         message.AddBits(0u, 7); // moved feeds
     }
 

@@ -55,6 +55,7 @@ public partial class GameServer
             foreach (Session session in LoggedIn())
                 SendSync(session.id);
             CheckAfk();
+            CheckFlags();
         }
     }
 

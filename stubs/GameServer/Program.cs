@@ -16,6 +16,7 @@ public static class Program
         string data = "server-data.json";
         uint tick = 0;
         int afk = GameServer.defaultAfkSeconds;
+        int golden = GameServer.defaultGoldenSeconds;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port")
@@ -29,13 +30,15 @@ public static class Program
                 tick = uint.Parse(args[i + 1]);
             if (args[i] == "--afk")
                 afk = int.Parse(args[i + 1]);
+            if (args[i] == "--golden")
+                golden = int.Parse(args[i + 1]);
         }
 
         using PosixSignalRegistration sigint = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
         using PosixSignalRegistration sigterm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
 
         RiptideLogger.Initialize(Console.WriteLine, Console.WriteLine, Console.WriteLine, Console.WriteLine, false);
-        GameServer gameServer = new GameServer(version) { tick = tick, afkSeconds = afk };
+        GameServer gameServer = new GameServer(version) { tick = tick, afkSeconds = afk, goldenSeconds = golden };
         gameServer.Load(data);
         gameServer.Start(port);
         Console.WriteLine($"Game server stand-in listening on 127.0.0.1:{port}, build version {version}, store {data}, tick {tick}, afk after {afk} s");
