@@ -171,7 +171,10 @@ public class EventsController : MonoBehaviour
         {
             Singleton.currentEventParams.Add(message.GetFloat());
         }
-        // The event is applied as soon as it arrives, on whatever location the player is in.
-        Singleton.SetEvent();
+        // The weapons take the event only in its arena; ArenaUI applies it on entering that arena.
+        if (Singleton.InEvent())
+            Singleton.SetEvent();
+        else
+            Singleton.ResetAll();
     }
 }
