@@ -326,7 +326,7 @@ public static partial class Scene
         // Arena side, as far as leaving a game on logout reaches it.
         Obj("ArenaPool").AddComponent<ArenaPool>();
         Obj("Distances").AddComponent<Distances>();
-        Obj("MinePool").AddComponent<MinePool>();
+        Mines(prefabs);
 
         Obj("EventSystem").AddComponent<EventSystem>();
 
@@ -344,6 +344,7 @@ public static partial class Scene
 
         Engine.Wake();
         ArenaCopies(arenaLayout);
+        PracticeBots(ArenaPool.Singleton);
 
         // A button per arena, in ArenaPool's order, that moves the player to the arena's lobby.
         foreach (int arenaId in ArenaPool.Singleton.arenaLocationIds)
