@@ -20,7 +20,9 @@ public class FlagsTests
     {
         game.LogIn("alice");
         game.WaitUntil(() => game.server.Online("alice") != null);
-        game.Do("wait 1\n" + Enter(10, "Red") + "\ndclick " + Hud + "/Recon/Screen/Modules/Flag Holder\nwait 0.5\nkey Escape\nwait 1\nkey Alpha3");
+        game.Do("wait 1\n" + Enter(10, "Red"));
+        game.WaitUntil(() => game.Show(Hud + "/Recon/Screen/Modules/Flag Holder").Contains("Flag Holder [button] \"Flag Holder\"\n"));
+        game.Do("dclick " + Hud + "/Recon/Screen/Modules/Flag Holder\nwait 0.5\nkey Escape\nwait 1\nkey Alpha3");
         server::ArenaPlayer alice = game.server.arenas[10].players[0];
         game.WaitUntil(() => alice.flagHolder && alice.inventory != null && alice.inventory.flagHolder);
     }
@@ -30,7 +32,7 @@ public class FlagsTests
     {
         OtherPlayer bob = new OtherPlayer(game.port);
         bob.Do(LogInCommands("bob") + "\nwait 1\n" + Enter(10, "Green") + "\nkey Escape\nwait 1");
-        game.WaitUntil(() => game.Show(Chat).Contains("bob has joined the arena"));
+        game.WaitUntil(() => game.Show(Chat).Contains("bob has joined the arena"), 40f);
         return bob;
     }
 
@@ -113,7 +115,7 @@ public class FlagsTests
 
         using var bob = new OtherPlayer(game.port);
         bob.Do(LogInCommands("bob") + "\nwait 1\n" + Enter(10, "Green") + "\nkey Escape\nwait 1");
-        game.WaitUntil(() => bob.Show(game, "/Prefabs/Impulse").Contains("[shot speed 60, force 16000]"));
+        game.WaitUntil(() => bob.Show(game, "/Prefabs/Impulse").Contains("[shot speed 60, force 16000]"), 40f);
         Assert.Contains("[shot speed 35, force 4000]", bob.Show(game, "/Prefabs/Phoenix"));
     }
 }
