@@ -57,6 +57,7 @@ public partial class GameServer
             CheckAfk();
             MinesTick();
             TickBots();
+            CheckFlags();
         }
     }
 
