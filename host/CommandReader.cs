@@ -292,6 +292,12 @@ public class CommandReader
                 text += volume.enabled ? " [volume on]" : " [volume off]";
             else if (c is Renderer renderer && !renderer.enabled)
                 text += " [hidden]";
+            else if (c is DroneGun drone)
+                text += $" [drone at {drone.transform.position}{(drone.isRespawning ? ", down" : "")}]";
+            else if (c is BaseConController station)
+                text += $" [station colour {station.colorId}{(station.isBeingCaptured ? ", being captured" : "")}]";
+            else if (c is ReconGun gun)
+                text += $" [gun colour {gun.colorId}, {(gun.isActive ? "on" : "off")}]";
             else if (c is UserPrefs)
                 text += $" [screen {Screen.width}x{Screen.height}{(Screen.fullScreen ? " full screen" : " windowed")}]";
         }

@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-public class Arena
+public partial class Arena
 {
     public ushort id;
     public string name;

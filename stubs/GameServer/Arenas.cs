@@ -281,15 +281,14 @@ public partial class GameServer
         message.AddByte(player.magnified);
     }
 
-    // No station, gun or drone has a state of the server's yet: no stations or guns to set (the scene's own stay),
-    // no captured drones, no moved feeds; the flags as the server keeps them (Flags.cs).
+    // The stations' colours, the guns and the drones capturing (Stations.cs); no moved feeds; the flags as the server
+    // keeps them (Flags.cs).
     private static void AddArenaState(Message message, Arena arena)
     {
-        message.AddBits(0u, 6); // stations
+        AddStations(message, arena);
         if (!arena.IsOpen)
             return;
-        message.AddBits(0u, 7); // guns
-        message.AddBits(0u, 6); // captured drones
+        AddGunsAndDrones(message, arena);
         current.AddFlags(message, arena);
         message.AddBits(0u, 7); // moved feeds
     }

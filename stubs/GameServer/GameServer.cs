@@ -58,6 +58,7 @@ public partial class GameServer
             MinesTick();
             TickBots();
             CheckFlags();
+            TickDronesAndStations();
         }
     }
 
@@ -219,6 +220,11 @@ public partial class GameServer
                             foreach (short part in velocity)
                                 relay.AddShort(part);
                         });
+                break;
+            case ClientEventId.ReconCaptureRequest:
+            case ClientEventId.ReconGunSpawn:
+                if (player != null)
+                    current.StationRequest(player, (ClientEventId)eventId, clientTick, message);
                 break;
             case ClientEventId.PrivateMessage:
                 ushort toClientId = message.GetUShort();
