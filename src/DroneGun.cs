@@ -517,12 +517,12 @@ public class DroneGun : MonoBehaviour
 
     public void Respawn()
     {
-        // The capture coroutine is stopped without clearing isCapturing, so the weapon stays off
-        // until another capture runs to the end.
+        // A stopped capture is over: the weapon comes back with the drone.
         if (captureCoroutine != null)
         {
             transform.GetChild(3).gameObject.SetActive(false);
             StopCoroutine(captureCoroutine);
+            isCapturing = false;
         }
         StartCoroutine(IRespawn());
     }
