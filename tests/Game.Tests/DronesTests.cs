@@ -12,12 +12,17 @@ public class DronesTests
     internal static string Enter(string colour) =>
         $"click /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena10\nwait 0.5\nclick /UI/Lobbies/ArenaSelect/Colors/{colour}\nwait 2";
 
-    // bob, in another program, logs in and enters Arch in Green; alice sees him join.
+    // bob, in another program, logs in and enters Arch in Green, each step once the server has seen the one before;
+    // alice sees him join.
     internal static OtherPlayer Bob(GameRun game)
     {
         OtherPlayer bob = new OtherPlayer(game.port);
-        bob.Do(LogInCommands("bob") + "\nwait 2\n" + Enter("Green"));
-        game.WaitUntil(() => game.Show(Chat).Contains("bob has joined the arena"), 40f);
+        bob.Do(LogInCommands("bob"));
+        game.WaitUntil(() => game.server.Online("bob")?.loggedIn == true, 40f);
+        bob.Do("wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena10");
+        game.WaitUntil(() => game.server.Online("bob").location == 20);
+        bob.Do("wait 0.5\nclick /UI/Lobbies/ArenaSelect/Colors/Green");
+        game.WaitUntil(() => game.Show(Chat).Contains("bob has joined the arena"));
         return bob;
     }
 
