@@ -17,8 +17,7 @@ public class DronesTests
     internal static OtherPlayer Bob(GameRun game)
     {
         OtherPlayer bob = new OtherPlayer(game.port);
-        bob.Do(LogInCommands("bob"));
-        game.WaitUntil(() => game.server.Online("bob")?.loggedIn == true, 40f);
+        bob.LogIn(game, "bob");
         bob.Do("wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena10");
         game.WaitUntil(() => game.server.Online("bob").location == 20);
         bob.Do("wait 0.5\nclick /UI/Lobbies/ArenaSelect/Colors/Green");
@@ -47,8 +46,7 @@ public class DronesTests
 
         // With the Drone Controller (picked in recon), Alpha9 calls the nearest Red drone down beside the tank.
         Controller controller = NetworkManager.Singleton.playerController;
-        controller.tankModules.AddToInventory("Drone Controller");
-        game.Do("key Escape\nwait 1.5\nhold UpArrow 3\nwait 2");
+        game.Do("dclick /UI/ArenaUI/Recon/Screen/Modules/Drone Controller\nkey Escape\nwait 1.5\nhold UpArrow 3\nwait 2");
         Assert.Contains("Drone Controller ready\\n", game.Show("/UI/ArenaUI/Inventory/Consumables"));
         game.Do("key Alpha9");
         Vector3 tank = controller.playerTank.transform.position;

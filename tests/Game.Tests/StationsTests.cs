@@ -16,13 +16,13 @@ public class StationsTests
         return game;
     }
 
-    // alice enters Arch in Red and, in recon, changes her tank and picks her modules (as the recon screen does).
+    // alice enters Arch in Red and, in recon, changes her tank (which empties its slots) and picks her modules.
     static void Alice(GameRun game, string tank, params string[] modules)
     {
         game.LogIn("alice");
         game.Do("wait 1\n" + Enter("Red") + "\nclick /UI/ArenaUI/Recon/Screen/Tanks/" + tank + "\nwait 0.5");
         foreach (string module in modules)
-            NetworkManager.Singleton.playerController.tankModules.AddToInventory(module);
+            game.Do("dclick /UI/ArenaUI/Recon/Screen/Modules/" + module + "\nwait 0.2");
         game.Do("key Escape\nwait 2");
     }
 
