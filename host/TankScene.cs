@@ -103,7 +103,7 @@ public static partial class Scene
         for (int id = 0; id < 4; id++)
         {
             GameObject tank = Obj(tankNames[id], parent, false);
-            Transform turret = Turret(tank, id);
+            Transform turret = Turret(tank, id, true);
             Box(tank, tankSizes[id]);
             PlayerInterpolator interpolator = tank.AddComponent<PlayerInterpolator>();
             interpolator.turret = turret;
@@ -121,16 +121,18 @@ public static partial class Scene
     }
 
     // Child 0 of a tank: the turret, or for the Mammoth a turret base holding it.
-    static Transform Turret(GameObject tank, int id)
+    static Transform Turret(GameObject tank, int id, bool solid = false)
     {
         tank.tag = "Player";
         Transform mount = id == 3 ? Obj("TurretBase", tank.transform).transform : tank.transform;
         GameObject turret = Obj("Turret", mount);
         turret.transform.localPosition = new Vector3(0f, tankSizes[id].y / 2f, 0f);
-        // The turret's box stands on the hull, up to above the barrel's height (0.6), so that a level shot hits it; a
-        // shot reads the tank's tag from the part it hits.
+        // Another player's turret is a box on the hull, up to above the barrel's height (0.6), so that a level shot hits
+        // it (the shooter reports the hit); a shot reads the tank's tag from the part it hits. The local tank's own
+        // stays out of its physics: on its roof the tank must reach the ground with its rays.
         turret.tag = "Player";
-        Box(turret, new Vector3(tankSizes[id].x / 2f, 0.8f, tankSizes[id].z / 2f)).center = new Vector3(0f, 0.4f, 0f);
+        if (solid)
+            Box(turret, new Vector3(tankSizes[id].x / 2f, 0.8f, tankSizes[id].z / 2f)).center = new Vector3(0f, 0.4f, 0f);
         return turret.transform;
     }
 
