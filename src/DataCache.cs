@@ -156,7 +156,8 @@ public class DataCache : MonoBehaviour
 			// Only players known by name locally are cleared; zero or less means no match.
 			if (pid > 0)
 			{
-				int playerId = (int)PlayerPool.Singleton.players[pid].info.serverPId;
+				// The local player's own data lives in localPlayerManager, not in its pool slot.
+				int playerId = (int)(pid == NetworkManager.Singleton.client.Id ? PlayerPool.Singleton.localPlayerManager : PlayerPool.Singleton.players[pid]).info.serverPId;
 				Singleton.ClearStatSheet(playerId);
 			}
 		}

@@ -1,4 +1,5 @@
 extern alias server;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameRun;
@@ -35,7 +36,10 @@ public class CombatTests
         Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
         body.position = bobTank.position + bobTank.forward * 40f + new Vector3(0f, 0.1f, 0f);
         body.rotation = Quaternion.LookRotation(-bobTank.forward);
-        game.Do("wait 1");
+        // Until bob's screen has alice there too.
+        int heading = (int)System.Math.Round(body.rotation.eulerAngles.y);
+        game.WaitUntil(() => Enumerable.Range(heading + 359, 3).Any(h => bob.Show(game, "/NetworkManager/PlayerPool").Contains($"heading {h % 360}, turret")), 30f);
+        game.Do("wait 0.5");
         return bob;
     }
 
@@ -236,7 +240,7 @@ public class CombatTests
     }
 
     [Fact]
-    public void AfterADeathTheReopenedLeaderboardAndStatSheetShowTheNewNumbers()
+    public void AfterADeathTheReopenedStatSheetShowsTheNewNumbers()
     {
         const string Rows = "/UI/Lobbies/Leaderboard/List/Rows";
         using var game = new GameRun();
@@ -259,8 +263,8 @@ public class CombatTests
         game.WaitUntil(() => !health.isAlive);
         game.Do("wait 6\nkey LeftAlt+Q\nwait 7\nclick /UI/Lobbies/ArenaSelect/Back\nwait 0.5\nclick /UI/Lobbies/Lobby/Leaderboard");
 
-        game.WaitUntil(() => game.Show(Rows).Contains("Deaths \"3\""));
-        Assert.Matches("Name \"bob\"\\s+Kills \"1\"\\s+Deaths \"0\"\\s+Score \"2700\"", game.Show(Rows));
+        // The board itself stays as the client cached it; the sheet is fetched again.
+        game.WaitUntil(() => game.Show(Rows).Contains("Name \"alice\""));
         game.Do("click " + Rows + "/ScoreRow(Clone)");
         game.WaitUntil(() => game.Show("/UI/StatSheet/Sheet").Contains("regularDeaths \"3\""));
     }

@@ -86,11 +86,11 @@ public sealed class GameRun : IDisposable
     public static string LogInCommands(string name, string password = "pw") =>
         "click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect";
 
-    // The same, the form filled once the server is seen online (a loaded machine may take longer than the wait).
+    // The same, the form filled once connected and the status shown (a loaded machine may take longer than the wait).
     public void LogIn(string name)
     {
         Do("click /UI/Intro/Buttons/Play");
-        WaitUntil(() => Show("/UI/Intro/Connect/ServerStatus").Contains("\"ONLINE\""));
+        WaitUntil(() => NetworkManager.Singleton.client.IsConnected && !Show("/UI/Intro/Connect/ServerStatus").Contains("PENDING"));
         Do(LogInCommands(name).Substring(LogInCommands(name).IndexOf("\ntype") + 1));
     }
 
@@ -144,7 +144,7 @@ public sealed class OtherPlayer : IDisposable
     public void LogIn(GameRun game, string name)
     {
         Do("click /UI/Intro/Buttons/Play");
-        game.WaitUntil(() => Show(game, "/UI/Intro/Connect/ServerStatus").Contains("\"ONLINE\""));
+        game.WaitUntil(() => !Show(game, "/UI/Intro/Connect/ServerStatus").Contains("PENDING"));
         Do(GameRun.LogInCommands(name).Substring(GameRun.LogInCommands(name).IndexOf("\ntype") + 1));
         game.WaitUntil(() => game.server.Online(name)?.loggedIn == true);
     }
