@@ -281,8 +281,8 @@ public partial class GameServer
         message.AddByte(player.magnified);
     }
 
-    // The stations' colours, the guns and the drones capturing (Stations.cs); no moved feeds; the flags as the server
-    // keeps them (Flags.cs).
+    // The stations' colours, the guns and the drones capturing (Stations.cs); the flags as the server keeps them
+    // (Flags.cs); the drones moved by a DroneCall (Drones.cs).
     private static void AddArenaState(Message message, Arena arena)
     {
         AddStations(message, arena);
@@ -290,7 +290,7 @@ public partial class GameServer
             return;
         AddGunsAndDrones(message, arena);
         current.AddFlags(message, arena);
-        message.AddBits(0u, 7); // moved feeds
+        Drone.AddMovedFeeds(message, arena);
     }
 
     // Read by PlayerPool.PlayerEnterArena (playerEnterArena): the arena slot before the colour slot.

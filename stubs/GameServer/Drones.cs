@@ -31,11 +31,29 @@ public class Drone
     // Back on the ring around its base, drone i at 40 * i degrees, as the host's scene places it.
     public void Home()
     {
-        float[] home = ArenaLayout.bases[colorId - 1];
-        double angle = 40 * index * Math.PI / 180;
-        x = home[0] + ArenaLayout.droneRing * (float)Math.Cos(angle);
-        z = home[2] + ArenaLayout.droneRing * (float)Math.Sin(angle);
+        x = HomeX;
+        z = HomeZ;
     }
+
+    private float HomeX => ArenaLayout.bases[colorId - 1][0] + ArenaLayout.droneRing * (float)Math.Cos(40 * index * Math.PI / 180);
+    private float HomeZ => ArenaLayout.bases[colorId - 1][2] + ArenaLayout.droneRing * (float)Math.Sin(40 * index * Math.PI / 180);
+
+    // Read by SendClientUpdates' entry snapshot, the moved feeds: 7 bits the count, then per live drone a DroneCall
+    // moved, 2 bits colour - 1, 4 bits its index, x and z in hundredths (DronePool.SetLocation).
+    public static void AddMovedFeeds(Message message, Arena arena)
+    {
+        Drone[] moved = arena.Drones.Where(d => d.alive && d.capturing < 0 && d.Moved).ToArray();
+        message.AddBits((ushort)moved.Length, 7);
+        foreach (Drone drone in moved)
+        {
+            message.AddBits((ushort)(drone.colorId - 1), 2);
+            message.AddBits(drone.index, 4);
+            message.AddShort((short)Math.Round(drone.x * 100));
+            message.AddShort((short)Math.Round(drone.z * 100));
+        }
+    }
+
+    private bool Moved => Math.Abs(x - HomeX) > 0.01f || Math.Abs(z - HomeZ) > 0.01f;
 }
 
 public partial class Arena

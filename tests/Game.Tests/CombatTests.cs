@@ -38,9 +38,22 @@ public class CombatTests
         body.rotation = Quaternion.LookRotation(-bobTank.forward);
         // Until bob's screen has alice there too.
         int heading = (int)System.Math.Round(body.rotation.eulerAngles.y);
-        game.WaitUntil(() => Enumerable.Range(heading + 359, 3).Any(h => bob.Show(game, "/NetworkManager/PlayerPool").Contains($"heading {h % 360}, turret")), 30f);
+        for (int i = 0; i < 20 && !Enumerable.Range(heading + 359, 3).Any(h => bob.Show(game, "/NetworkManager/PlayerPool").Contains($"heading {h % 360}, turret")); i++)
+            game.Do("wait 0.5");
         game.Do("wait 0.5");
         return bob;
+    }
+
+    // bob fires with these keys until it is done (a shot may leave before his screen has alice where she stands).
+    static void Fire(GameRun game, OtherPlayer bob, string keys, System.Func<bool> done)
+    {
+        for (int shot = 0; shot < 3 && !done(); shot++)
+        {
+            bob.Do(keys);
+            for (int i = 0; i < 50 && !done(); i++)
+                game.Do("wait 0.1");
+        }
+        Assert.True(done(), "not hit");
     }
 
     [Fact]
@@ -73,16 +86,14 @@ public class CombatTests
         Assert.Equal(50f, health.shields.front);
 
         // PackII x2: 15 off the front shield (it faces bob), the rear, armour and health untouched.
-        bob.Do("key Space");
-        game.WaitUntil(() => health.shields.front < 40f);
+        Fire(game, bob, "key Space", () => health.shields.front < 40f);
         Assert.InRange(health.shields.front, 34.5f, 35.5f);
         Assert.Equal(50f, health.shields.back);
         Assert.Equal(300f, health.currentArmorHealthCombined);
 
         // With the front shield down the next hit goes through to the armour, and the counter shows it.
         health.shields.front = 0f;
-        bob.Do("key Space");
-        game.WaitUntil(() => health.currentArmorHealthCombined < 300f);
+        Fire(game, bob, "key Space", () => health.currentArmorHealthCombined < 300f);
         Assert.InRange(health.currentArmorHealthCombined, 284.9f, 299f);
         game.Do("wait 0.1");
         Assert.Contains("Count \"1\"", game.Show(Hud + "/ShotCounter"));
@@ -117,8 +128,7 @@ public class CombatTests
         health.shields.back = 0f;
         health.currentArmorHealthCombined = 2f;
 
-        bob.Do("hold Space 0.5");
-        game.WaitUntil(() => !health.isAlive);
+        Fire(game, bob, "hold Space 0.5", () => !health.isAlive);
         game.WaitUntil(() => game.Show(Hud + "/Bottom/Chat/Content").Contains("\"alice was destroyed by bob\""));
         game.WaitUntil(() => bob.Show(game, Hud + "/Bottom/Chat/Content").Contains("\"Bounty collected: 20000\""));
         Assert.Contains("TankExplosion(Clone)\n", bob.Show(game, "/ExplosionPool/TankExplosion"));
@@ -190,8 +200,7 @@ public class CombatTests
         Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
         Vector3 before = body.position;
 
-        bob.Do("key F");
-        game.WaitUntil(() => body.linearVelocity.magnitude > 3f);
+        Fire(game, bob, "key F", () => body.linearVelocity.magnitude > 3f);
         game.Do("wait 1");
         // Pushed away from bob, along his line of fire.
         Assert.True(Vector3.Distance(body.position, before) > 2f);
@@ -207,9 +216,9 @@ public class CombatTests
         Rigidbody body = NetworkManager.Singleton.playerController.tankProps.rigidBody;
         Vector3 before = body.position;
 
-        bob.Do("key Tab\nwait 1.2\nkey Tab\nwait 1.2\nkey Space");
+        bob.Do("key Tab\nwait 1.2\nkey Tab\nwait 1.2");
         // 2500 on a Jackal of 600: about 4 m/s away from bob, stopped by the ground within a metre.
-        game.WaitUntil(() => body.linearVelocity.magnitude > 3f);
+        Fire(game, bob, "key Space", () => body.linearVelocity.magnitude > 3f);
         game.Do("wait 1");
         Assert.True(Vector3.Distance(body.position, before) > 0.3f);
     }
@@ -259,8 +268,7 @@ public class CombatTests
         health.shields.front = 0f;
         health.shields.back = 0f;
         health.currentArmorHealthCombined = 2f;
-        bob.Do("hold Space 0.5");
-        game.WaitUntil(() => !health.isAlive);
+        Fire(game, bob, "hold Space 0.5", () => !health.isAlive);
         game.Do("wait 6\nkey LeftAlt+Q\nwait 7\nclick /UI/Lobbies/ArenaSelect/Back\nwait 0.5\nclick /UI/Lobbies/Lobby/Leaderboard");
 
         // The board itself stays as the client cached it; the sheet is fetched again.

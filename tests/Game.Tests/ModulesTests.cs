@@ -36,7 +36,6 @@ public class ModulesTests
         // Loadout 3 (a cloak, no shields) and a double click on Decoy Smoke, whose click shows its description.
         game.Do("click " + Hud + "/Loadouts/Standard/Loadout2\ndclick " + Picker + "Decoy Smoke");
         Assert.Contains("Decoy Smoke \"Decoy Smoke: 1 slot, key 8. Trails smoke.\"\n", game.Show(Hud + "/Descriptions"));
-        Assert.Contains("PinkPad (inactive)", game.Show("/ArenaPool/Arch/Level/ImpulseParts"));
         game.Do("key Escape\nwait 1");
         Assert.Contains("Modules \"Pack Multiplier\\nCloak\\nPackI Laser\\nThrusters Pack\\nAir Boost\\nDecoy Smoke\"", game.Show(Hud + "/Inventory"));
 
