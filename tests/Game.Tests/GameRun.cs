@@ -84,14 +84,18 @@ public sealed class GameRun : IDisposable
 
     // The player's commands from the intro to a sent login.
     public static string LogInCommands(string name, string password = "pw") =>
-        "click /UI/Intro/Buttons/Play\nwait 1.5\ntype /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect";
+        "click /UI/Intro/Buttons/Play\nwait 1.5\n" + FormCommands(name, password);
+
+    // The login form filled in and sent.
+    public static string FormCommands(string name, string password = "pw") =>
+        "type /UI/Intro/Connect/UserName " + name + "\ntype /UI/Intro/Connect/Password " + password + "\nclick /UI/Intro/Connect/Connect";
 
     // The same, the form filled once connected and the status shown (a loaded machine may take longer than the wait).
     public void LogIn(string name)
     {
         Do("click /UI/Intro/Buttons/Play");
         WaitUntil(() => NetworkManager.Singleton.client.IsConnected && !Show("/UI/Intro/Connect/ServerStatus").Contains("PENDING"));
-        Do(LogInCommands(name).Substring(LogInCommands(name).IndexOf("\ntype") + 1));
+        Do(FormCommands(name));
     }
 
     // A line typed into the lobby chat and sent with Return.
@@ -145,7 +149,7 @@ public sealed class OtherPlayer : IDisposable
     {
         Do("click /UI/Intro/Buttons/Play");
         game.WaitUntil(() => !Show(game, "/UI/Intro/Connect/ServerStatus").Contains("PENDING"));
-        Do(GameRun.LogInCommands(name).Substring(GameRun.LogInCommands(name).IndexOf("\ntype") + 1));
+        Do(GameRun.FormCommands(name));
         game.WaitUntil(() => game.server.Online(name)?.loggedIn == true);
     }
 
