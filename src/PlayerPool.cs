@@ -947,13 +947,13 @@ public class PlayerPool : MonoBehaviour
                     if (otherClientId == clientPlayerManager.info.clientId)
                     {
                         string privateMsg = message.GetString();
-                        // Location 1 is the main lobby, locations below 10 use the arenas lobby
-                        // chat, and anything else is treated as an arena.
+                        // Location 1 is the main lobby, the arena lobbies (an arena's id + 10) use the
+                        // arenas lobby chat, and anything else is treated as an arena.
                         if (clientLocation == 1)
                         {
                             LobbyChatManager.Singleton.SendMessageToChat(privateMsg, Message.MessageType.privateMessage, clientId);
                         }
-                        else if (clientLocation < 10)
+                        else if (ArenaPool.Singleton.IsArenaLobby(clientLocation))
                         {
                             ArenasChatManager.Singleton.SendMessageToChat(privateMsg, Message.MessageType.privateMessage, clientId);
                         }

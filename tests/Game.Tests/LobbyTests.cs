@@ -91,6 +91,12 @@ public class LobbyTests
             game.Do(Say("#whereis bob"));
             return game.Show(Chat).Contains("bob is currently viewing a team roster");
         });
+
+        // At the arena select (an arena's lobby), never yet in an arena, a whisper lands in its chat.
+        game.Do("click /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena10");
+        game.WaitUntil(() => game.server.Online("alice").location == 20);
+        bob.Do("click /UI/Lobbies/Team/Back\n" + Say("/alice at the select"));
+        game.WaitUntil(() => game.Show("/UI/Lobbies/ArenaSelect/Chat/Content").Contains("bob: at the select"));
     }
 
     [Fact]
