@@ -125,8 +125,9 @@ public static partial class Scene
         teamData.teamName = Text("Name", team.transform);
         teamData.teamStats = Text("Stats", team.transform);
         teamData.teamRoster = Text("Roster", team.transform);
-        // The Team button opens the team screen and its Back shows the lobby again, wired as the editor does.
+        // The Team button opens the player's own team screen and its Back shows the lobby again, wired as the editor does.
         Button teamOpen = teamButtons.teamButton.GetComponent<Button>();
+        teamOpen.onClick.AddListener(() => TeamDataHandler.Singleton.SetDefaultTeamId(true));
         teamOpen.onClick.AddListener(() => lobby.SetActive(false));
         teamOpen.onClick.AddListener(() => team.SetActive(true));
         BackToLobby(team, lobby, pool);

@@ -57,6 +57,8 @@ public class BoardTests
     public void TheTeamBoardOpensTheTeamScreenAndBackReturnsToTheLobby()
     {
         using var game = WithScores();
+        game.server.teams.Add(new server::Team { id = 2, name = "Dust Vipers", tag = "DV" });
+        game.server.accounts["dan"] = new server::Account("dan", "pw", 4) { team = 2, stats = { Record(0.2, 10, 0, 1, 1, 200000) } };
         game.Do("click /UI/Lobbies/Lobby/TeamLeaderboard");
         game.WaitUntil(() => game.Show("/UI/Lobbies/TeamLeaderboard/List").Contains("Night Owls"));
         Assert.Matches("Name \"Night Owls\"\\s+Tag \"NO\"\\s+Member \"alice\"\\s+Members \"2\"\\s+Kills \"24\"\\s+Deaths \"18\"\\s+Score \"250000\"",
@@ -74,6 +76,14 @@ public class BoardTests
         game.Do("click /UI/Lobbies/Team/Back");
         Assert.DoesNotContain("(inactive)", game.Show("/UI/Lobbies/Lobby").Split('\n')[0]);
         game.WaitUntil(() => game.server.Online("alice").location == 1);
+
+        // After another team was viewed (the daily board's first row), the lobby's Team button shows the player's own.
+        game.Do("click /UI/Lobbies/Lobby/TeamLeaderboard\nclick /UI/Lobbies/TeamLeaderboard/Periods/Daily");
+        game.WaitUntil(() => game.Show("/UI/Lobbies/TeamLeaderboard/List/Rows/TeamRow(Clone)").Contains("Dust Vipers"));
+        game.Do("click /UI/Lobbies/TeamLeaderboard/List/Rows/TeamRow(Clone)");
+        game.WaitUntil(() => game.Show("/UI/Lobbies/Team").Contains("Name \"Dust Vipers [DV]\""));
+        game.Do("click /UI/Lobbies/Team/Back\nclick /UI/Lobbies/Lobby/TeamButtons/Team");
+        game.WaitUntil(() => game.Show("/UI/Lobbies/Team").Contains("Name \"Night Owls [NO]\""));
     }
 
     [Fact]
