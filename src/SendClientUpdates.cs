@@ -1235,6 +1235,7 @@ public class SendClientUpdates : MonoBehaviour
         int location = NetworkManager.Singleton.playerPool.localPlayerManager.info.location;
         NetworkManager.Singleton.playerPool.localPlayerManager.info.afk = true;
         NetworkManager.Singleton.ArenaUIToggle(false, location, true);
+        ArenaPool.Singleton.UpdatePlayersColorCounts();
     }
 
     [MessageHandler((ushort)ServerToClientId.resetFlag)]
@@ -1407,6 +1408,7 @@ public class SendClientUpdates : MonoBehaviour
             // Relies on AddPlayerToPool having just created players[id].
             PlayerPool.Singleton.players[id].SetNewTeam(clanId, clanName, clanHighestRank, isAllied, allyTag, isAllyOwner, isAllyApplicant);
         }
+        ArenaPool.Singleton.UpdatePlayersColorCounts();
 
         IntroUIController.Singleton.ResetFormInputs();
         UIController.Singleton.lobbyScreens.SetActive(true);
