@@ -11,11 +11,19 @@ public class BaseFeedController : MonoBehaviour
     public int baseColor;
 
     private DroneGun[] _droneGuns;
+    // Set when the base or its objects are switched on: drones switched on in this step have not run Start yet (it
+    // runs before the next step), so none is ticked until then.
+    private bool _switchedOn;
 
     private void Awake()
     {
         // Inactive drones are included, so the gold base's drones are found while its event is off.
         _droneGuns = GetComponentsInChildren<DroneGun>(true);
+    }
+
+    private void OnEnable()
+    {
+        _switchedOn = true;
     }
 
     /// <summary>
@@ -27,9 +35,10 @@ public class BaseFeedController : MonoBehaviour
         foreach (DroneGun droneGun in _droneGuns)
         {
             // Drones switched off with the base's objects neither shoot nor feed.
-            if (droneGun.gameObject.activeInHierarchy)
+            if (droneGun.gameObject.activeInHierarchy && !_switchedOn)
                 droneGun.ManagedFixedUpdate();
         }
+        _switchedOn = false;
 
         // Distances fills arenaBase for the four colour bases only, so the gold base has no base
         // feed.
@@ -63,6 +72,7 @@ public class BaseFeedController : MonoBehaviour
     /// </summary>
     public void ToggleObjects(bool on)
     {
+        _switchedOn |= on;
         foreach (Transform child in transform)
         {
             child.gameObject.SetActive(on);

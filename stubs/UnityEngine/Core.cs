@@ -406,7 +406,7 @@ namespace UnityEngine
     ///   Prefabs: keep the template active under an inactive root object, so it never wakes; Instantiate copies
     ///   activeSelf, so the clone is live wherever it is put.
     /// - Step: set Time.fixedDeltaTime (default 0.02), then call Engine.Frame(seconds) per frame: Start of new
-    ///   behaviours, FixedUpdate steps for the time passed (each followed by the physics step with its collision and
+    ///   behaviours (again before each fixed step and before Update), FixedUpdate steps for the time passed (each followed by the physics step with its collision and
     ///   trigger messages, then WaitForFixedUpdate), Update, coroutines, LateUpdate, OnGUI (once per key pressed, then
     ///   once), WaitForEndOfFrame coroutines, pending Destroys. The host passes real elapsed time; a test may pass a
     ///   fixed frame time.
@@ -447,18 +447,14 @@ namespace UnityEngine
             Time.unscaledDeltaTime = deltaTime;
             Time.realtimeSinceStartup = (float)realNow;
             double dt = deltaTime * Time.timeScale, end = now + dt;
-            foreach (MonoBehaviour b in behaviours.ToArray())
-            {
-                if (!b.on || b.started) continue;
-                b.started = true;
-                if (Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
-            }
+            StartPending();
             while (fixedNow + Time.fixedDeltaTime <= end + 1e-9)
             {
                 fixedNow += Time.fixedDeltaTime;
                 now = fixedNow;
                 Time.time = Time.fixedTime = (float)fixedNow;
                 Time.deltaTime = Time.fixedDeltaTime;
+                StartPending();
                 Broadcast("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
                 Resume(0);
@@ -466,6 +462,7 @@ namespace UnityEngine
             now = end;
             Time.time = (float)end;
             Time.deltaTime = (float)dt;
+            StartPending();
             Broadcast("Update");
             Resume(1);
             Broadcast("LateUpdate");
@@ -512,6 +509,17 @@ namespace UnityEngine
             if (quitSent) return;
             quitSent = true;
             foreach (MonoBehaviour b in behaviours.ToArray()) if (b.gameObject.activeInHierarchy) Call(b, "OnApplicationQuit");
+        }
+
+        // Start of the behaviours switched on since the last call, as Unity runs before each fixed step and Update.
+        static void StartPending()
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                if (!b.on || b.started) continue;
+                b.started = true;
+                if (Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
+            }
         }
 
         static void Broadcast(string method)
