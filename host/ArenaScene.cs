@@ -15,8 +15,9 @@ public static partial class Scene
     {
         GameObject arena = Obj("Arena", prefabs, false);
 
-        // 0: the spectator camera, off until the player toggles it.
+        // 0: the spectator camera, off until the player toggles it; tagged MainCamera, as Camera.main is read while it shows.
         GameObject spectator = Obj("SpectatorCamera", arena.transform);
+        spectator.tag = "MainCamera";
         spectator.transform.position = new Vector3(0f, 60f, -110f);
         spectator.transform.LookAt(Vector3.zero);
         spectator.AddComponent<Camera>().enabled = false;
@@ -27,7 +28,9 @@ public static partial class Scene
         // 0.02 high, so that a tank's box drives onto them).
         Transform level = Obj("Level", arena.transform).transform;
         Block("Ground", level, new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f), 0);
-        GameObject ramp = Block("Ramp", level, new Vector3(30f, 0.5f, 0f), new Vector3(8f, 1f, 14f), 0);
+        // The ramp's box reaches down into the ground under its top face, so there is no room beneath its high end.
+        GameObject ramp = Block("Ramp", level, new Vector3(30f, 0.5f, 0f), new Vector3(8f, 3f, 14f), 0);
+        ramp.GetComponent<BoxCollider>().center = new Vector3(0f, -1f, 0f);
         ramp.transform.rotation = Quaternion.Euler(-15f, 0f, 0f);
         ramp.AddComponent<RampManager>();
         Block("Wall", level, new Vector3(0f, 2f, 95f), new Vector3(190f, 4f, 1f), 10);
@@ -64,6 +67,9 @@ public static partial class Scene
             flag.AddComponent<FlagManager>().carryOffset = new Vector3(0f, 2.5f, 0f);
             for (int d = 0; d < 9; d++)
                 Drone(home.transform, d);
+            // The gold base's flag and drones are off until a golden flag event switches them on.
+            if (b == 4)
+                home.GetComponent<BaseFeedController>().ToggleObjects(false);
         }
 
         // 4: the recon stations: the pad is the station's own box on layer 9 "Recon", the gun stands in a corner.

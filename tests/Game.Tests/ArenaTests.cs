@@ -26,7 +26,10 @@ public class ArenaTests
         Assert.Contains("Blue [button] \"Blue\" (inactive)", shown);
 
         using var bob = new OtherPlayer(game.port);
-        bob.Do(LogInCommands("bob") + "\nwait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick " + Select + "/Arenas/Arena70\nwait 0.5\n"
+        // bob's arena select counts alice from his login on.
+        bob.Do(LogInCommands("bob") + "\nwait 1\nclick /UI/Lobbies/Lobby/Arenas");
+        game.WaitUntil(() => bob.Show(game, Select + "/Arenas/Arena70").Contains("\"DecemX 1 0 0\""));
+        bob.Do("click " + Select + "/Arenas/Arena70\nwait 0.5\n"
             + "type " + Select + "/Chat/Input hello arena lobby\nkey Return");
         game.WaitUntil(() => game.Show(Select + "/Arenas/Arena70").Contains("\"DecemX 2 0 0\""));
         game.WaitUntil(() => game.Show(Select + "/Chat/Content").Contains("bob: <color=white>hello arena lobby</color>"));
@@ -75,6 +78,13 @@ public class ArenaTests
         Assert.Contains("(inactive)", game.Show("/UI/ArenaUI").Split('\n')[0]);
         Assert.DoesNotContain("(inactive)", game.Show(Select).Split('\n')[0]);
         game.WaitUntil(() => game.server.Online("alice").location == 20);
+
+        // A second arena, with no golden flag event: its drones start before they are ticked, its gold base is off.
+        string errors = "";
+        Application.logMessageReceived += (text, trace, type) => errors += type == LogType.Exception ? text + "\n" : "";
+        game.Do("click " + Select + "/Arenas/Arena71\nwait 0.3\nclick " + Select + "/Colors/Red\nwait 2");
+        Assert.Equal("", errors);
+        Assert.Matches("Drone0 [^\n]*\\(inactive\\)", game.Show("/ArenaPool/Fields Of Glory/Bases/Gold"));
     }
 
     [Fact]
