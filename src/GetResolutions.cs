@@ -31,6 +31,8 @@ public class GetResolutions : MonoBehaviour
         }
 
         resDropdown.value = current;
+        // An unchanged value refreshes nothing, and the options were added to the list directly.
+        resDropdown.RefreshShownValue();
         
     }
 }
