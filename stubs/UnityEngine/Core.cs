@@ -512,8 +512,12 @@ namespace UnityEngine
         }
 
         // Start of the behaviours switched on since the last call, as Unity runs before each fixed step and Update.
+        // Refresh marks that some are waiting, so a step with none walks no list.
+        static bool startsPending;
         static void StartPending()
         {
+            if (!startsPending) return;
+            startsPending = false;
             foreach (MonoBehaviour b in behaviours.ToArray())
             {
                 if (!b.on || b.started) continue;
@@ -558,6 +562,7 @@ namespace UnityEngine
             bool on = live && b.enabled;
             if (on == b.on) return;
             b.on = on;
+            if (on && !b.started) startsPending = true;
             Call(b, on ? "OnEnable" : "OnDisable");
         }
 
