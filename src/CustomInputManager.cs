@@ -259,7 +259,7 @@ public class CustomInputManager : MonoBehaviour
 
     /// <summary>
     /// The name must match a KeyCode member exactly, case included. Any other text, for example a
-    /// key typed freely into a field, throws and stops loading partway.
+    /// name written into controls.json by hand, throws and stops loading partway.
     /// </summary>
     private KeyCode ParseStringToKeyCode(string input)
     {
@@ -329,15 +329,16 @@ public class CustomInputManager : MonoBehaviour
 
     /// <summary>
     /// An empty field means "keep the shown value": the placeholder holds the current or default
-    /// binding, so the user only types over keys they change.
+    /// binding, so the user only types over keys they change. A name that is no key keeps it too,
+    /// and one typed in another case is saved as the key's own name.
     /// </summary>
     private string GetKeyStringFromInputField(TMP_InputField inputField)
     {
-        if(inputField.text == "")
+        if(inputField.text == "" || !Enum.TryParse(inputField.text, true, out KeyCode keyCode) || !Enum.IsDefined(typeof(KeyCode), keyCode))
         {
             return inputField.placeholder.GetComponent<TMP_Text>().text;
         }
-        return inputField.text;
+        return keyCode.ToString();
     }
     
     /// <summary>
@@ -403,8 +404,8 @@ public class CustomInputManager : MonoBehaviour
 
     /// <summary>
     /// The order matters. Fields are gathered, then written to disk, then parsed into Keys, then
-    /// shown again. A bad key name only throws at Load, after the file is already written, so it
-    /// fails again on the next start.
+    /// shown again. A bad key name in a placeholder only throws at Load, after the file is already
+    /// written, so it fails again on the next start.
     /// </summary>
     public void Save()
     {
