@@ -101,8 +101,16 @@ public class UserPrefs : MonoBehaviour
         {
             string data = System.IO.File.ReadAllText(ControlsPath);
             // JsonUtility fills only the fields present in the text, so a file missing some fields
-            // still loads, with those fields at the defaults the constructor leaves.
-            userOptions = JsonUtility.FromJson<UserPrefsObject>(data);
+            // still loads, with those fields at the defaults the constructor leaves. Text that is
+            // no JSON throws and is treated as unreadable.
+            try
+            {
+                userOptions = JsonUtility.FromJson<UserPrefsObject>(data);
+            }
+            catch (ArgumentException)
+            {
+                userOptions = null;
+            }
 
             if (userOptions != null)
             {
@@ -336,7 +344,8 @@ public class UserPrefs : MonoBehaviour
         // Fullscreen always uses the monitor's current resolution; the saved size applies only in
         // a window.
         Screen.SetResolution(ScreenWidth, ScreenHeight, userOptions.FullScreen);
-        if (setRenderSize)
+        // Reset from Awake comes here too, when the tank camera may not be awake yet.
+        if (setRenderSize && TankCamera.Singleton != null)
         {
             TankCamera.Singleton.SetRenderSize();
         }

@@ -34,6 +34,9 @@ public class OptionsTests
         game.LogIn("alice");
         game.Do("wait 1\nclick /UI/Lobbies/Lobby/Options");
         Assert.Contains("Label \"1600x900\"", game.Show("/UI/Options/screenResolution"));
+        // The first entry, selected again when the panel opens, is shown too.
+        game.Do("set /UI/Options/screenResolution 1280x720\nclick /UI/Options/Save\nclick /UI/Options/Back\nclick /UI/Lobbies/Lobby/Options");
+        Assert.Contains("Label \"1280x720\"", game.Show("/UI/Options/screenResolution"));
     }
 
     [Fact]
@@ -51,6 +54,11 @@ public class OptionsTests
         game.Restart();
         Assert.Contains("masterVolume [slider 1]", game.Show("/UI/Options"));
         Assert.Contains("\"Version\":1", Saved("settings.json"));
+
+        // A file cut short is unreadable: the defaults are written again.
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "settings.json"), "{\"Version\":1,\"MasterVol");
+        game.Restart();
+        Assert.Contains("\"MasterVolume\":1", Saved("settings.json"));
     }
 
     [Fact]
@@ -79,6 +87,12 @@ public class OptionsTests
         game.Do("key K\nwait 0.1\nclick /UI/Controls/Save\nclick /UI/Controls/Reset");
         Assert.Contains("\"FireMain\":\"Space\"", Saved("controls.json"));
         Assert.Contains("Placeholder \"Space\"", game.Show("/UI/Controls/FireMain"));
+
+        // A name typed in another case is saved as the key's name; one that is no key keeps the binding shown.
+        game.Do("type /UI/Controls/Recenter k\ntype /UI/Controls/Turbo Banana\nclick /UI/Controls/Save");
+        Assert.Contains("\"Recenter\":\"K\"", Saved("controls.json"));
+        Assert.Contains("\"Turbo\":\"T\"", Saved("controls.json"));
+        Assert.Equal(KeyCode.K, CustomInputManager.Singleton.GetKeyForAction(KeybindingActions.Recenter));
 
         // An unknown name stops the loading there: the actions before it keep their keys, the rest are unbound.
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "controls.json"), Saved("controls.json").Replace("\"FireMain\":\"Space\"", "\"FireMain\":\"Banana\""));
