@@ -196,7 +196,7 @@ public class NetworkManager : MonoBehaviour
 		if (command == "rename")
 		{
 			// Allows word characters and dashes, with spaces only between words.
-			if (!Regex.IsMatch(info, "^[\\w-]+([\\ \\w-]+)*$"))
+			if (!Regex.IsMatch(info, "^[\\w-][\\ \\w-]*$"))
 			{
 				LobbyChatManager.Singleton.SendMessageToChat("Server Error: Invalid characters in new username, please try a different one", Message.MessageType.info);
 				return null;

@@ -178,6 +178,9 @@ public class LobbyTests
         Expect("#rename alicia", "Command[#rename alicia] >> this account has already renamed within the past 24 hours");
 
         // The client's own checks send nothing.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Expect("#rename " + new string('a', 30) + "@", "Server Error: Invalid characters in new username");
+        Assert.True(clock.Elapsed.TotalSeconds < 5, "a long name refused at its last character took " + clock.Elapsed);
         Expect("#rename b@d", "Server Error: Invalid characters in new username");
         Expect("#rename shitlord", "Server Error: This username is unavailable");
         Expect("#ignore b@b", "Server Error: Invalid characters in command statement");
