@@ -427,9 +427,8 @@ public  class ArenasChatManager : MonoBehaviour
 				color = playerMessageColor;
 				break;
 			case Message.MessageType.teamMessage:
-				// playerColor is never assigned in this class, so team lines take the default
-				// Color.
-				color = playerColor;
+				// Team lines use the local player's radar colour, as in the arena chat.
+				color = ColorConversion.getRGBRadarColor(NetworkManager.Singleton.playerPool.localPlayerManager.color.colorId);
 				break;
             case Message.MessageType.info:
 				color = infoColor;

@@ -314,7 +314,7 @@ public class LobbyChatManager : MonoBehaviour {
         color = playerMessageColor;
         break;
       case Message.MessageType.teamMessage:
-        color = playerColor;
+        color = ColorConversion.getRGBRadarColor(NetworkManager.Singleton.playerPool.localPlayerManager.color.colorId);
         break;
       case Message.MessageType.info:
         color = infoColor;
