@@ -10,8 +10,7 @@ using TMPro;
 public class LobbyPlayerList : MonoBehaviour
 {
     /// <summary>
-    /// Number of row buttons created once in Start; more players than this would index past the
-    /// pool.
+    /// Number of row buttons created once in Start; players past this are not shown.
     /// </summary>
     public int maxPlayerList;
     int[] playerColorCounter;
@@ -123,11 +122,10 @@ public class LobbyPlayerList : MonoBehaviour
             }
         }
 
-        for (int i = 0; i < orderedPlayers.Count; i++)
+        for (int i = 0; i < orderedPlayers.Count && i < maxPlayerList; i++)
         {
             PlayerManager player = orderedPlayers[i];
-            // Row i matches ordered player i, so the pool must hold at least as many rows as
-            // players.
+            // Row i matches ordered player i; players past the pool's rows are not shown.
             Button btn = playerButtons[i];
             btn.gameObject.SetActive(true);
 

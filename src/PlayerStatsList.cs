@@ -46,9 +46,9 @@ public class PlayerStatsList : MonoBehaviour
 
         foreach (PlayerManager p in playerList)
         {
-            if (p.color.colorId == colorId) // verify if current User id with selected color in the board selection
+            // Matching players past the ten rows are not shown.
+            if (p.color.colorId == colorId && i < transform.childCount) // verify if current User id with selected color in the board selection
             {
-                // More than ten matching players would go past the last row.
                 Transform playerStat = transform.GetChild(i);
                 playerStat.gameObject.SetActive(true);
 
