@@ -114,9 +114,17 @@ public class GetHighScores : MonoBehaviour
             tsToLoad = DataCache.Singleton.timestampMonthly;
 
 
-        // This Windows-style zone id is not known on every platform; where it is missing,
-        // FindSystemTimeZoneById throws and the header is not set.
-        TimeZoneInfo tst = TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time");
+        // This Windows-style zone id is not known on every platform; where it is missing, the
+        // IANA id of the same zone is used.
+        TimeZoneInfo tst;
+        try
+        {
+            tst = TimeZoneInfo.FindSystemTimeZoneById("Pacific Standard Time");
+        }
+        catch (TimeZoneNotFoundException)
+        {
+            tst = TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles");
+        }
         // ConvertTimeFromUtc needs the source value to be UTC or Unspecified.
         // FromUnixTimeSeconds(...).DateTime gives Unspecified, so that works. For example,
         // 1700000000 is 22:13 UTC on 14 Nov 2023, which shows as 11/14/2023 02:13 PM PST.
@@ -245,7 +253,8 @@ public class GetHighScores : MonoBehaviour
     {
         // Stops a slower earlier request so it cannot overwrite the table after the new selection.
         StopCoroutine(currentRoutine);
-        
+        // A stopped coroutine does not leave its using block by itself; disposing it does.
+        (currentRoutine as IDisposable)?.Dispose();
 
         currentRoutine = IGetHighScores();
         StartCoroutine(currentRoutine);

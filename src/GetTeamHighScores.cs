@@ -119,9 +119,17 @@ public class GetTeamHighScores : MonoBehaviour
         if ( gamePeriod == 30 )
             hsTime = DataCache.Singleton.timestampMonthly;   // monthly
 
-        // The lookup uses the Windows zone id, so it can throw on systems that only know IANA ids.
-        // The result is labelled "PST" even during daylight time.
-        TimeZoneInfo hsTimeZone = TimeZoneInfo.FindSystemTimeZoneById( "Pacific Standard Time" );
+        // The Windows zone id first, the IANA id on systems that only know those. The result is
+        // labelled "PST" even during daylight time.
+        TimeZoneInfo hsTimeZone;
+        try
+        {
+            hsTimeZone = TimeZoneInfo.FindSystemTimeZoneById( "Pacific Standard Time" );
+        }
+        catch ( TimeZoneNotFoundException )
+        {
+            hsTimeZone = TimeZoneInfo.FindSystemTimeZoneById( "America/Los_Angeles" );
+        }
         DateTime hsPstTime = TimeZoneInfo.ConvertTimeFromUtc( hsTime, hsTimeZone );
         // Example: 1700000000 seconds is 22:13 UTC, which shows as "11/14/2023 02:13 PM PST".
         _hsTimeHeader = hsPstTime.ToString( "M/d/yyyy hh:mm tt" ) + " PST";
@@ -234,6 +242,8 @@ public class GetTeamHighScores : MonoBehaviour
     {
         // resets the scroll position automatically
         StopCoroutine( currentRoutine );
+        // A stopped coroutine does not leave its using block by itself; disposing it does.
+        ( currentRoutine as IDisposable )?.Dispose( );
         currentRoutine = IGetTeamHighScores( );
         StartCoroutine( currentRoutine );
         // Y = 1 scrolls the list back to the top.
