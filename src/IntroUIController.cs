@@ -209,7 +209,7 @@ public class IntroUIController : MonoBehaviour
 
     /// <summary>
     /// Shows PENDING, waits 1 s, then shows ONLINE or OFFLINE. If the client is still connecting,
-    /// it waits just one more frame, so a slow server shows OFFLINE.
+    /// it waits until the attempt ends.
     /// </summary>
     private IEnumerator ServerStatus( )
     {
@@ -218,7 +218,7 @@ public class IntroUIController : MonoBehaviour
 
         yield return new WaitForSeconds(1f);
 
-        if ( NetworkManager.Singleton.client.IsConnecting )
+        while ( NetworkManager.Singleton.client.IsConnecting )
             yield return null;
 
         bool serverOnline = NetworkManager.Singleton.client.IsConnected;
