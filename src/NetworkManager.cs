@@ -293,11 +293,10 @@ public class NetworkManager : MonoBehaviour
 		int arrivalTick = (int)reportedTicked + arrivalTime;
 		
 		int delta = (int)ServerTick - arrivalTick;
-		// Past the tolerance the tick jumps straight to the reported value without adding travel
-		// time.
+		// Past the tolerance the tick jumps straight to the reported value plus the travel time.
 		if (Mathf.Abs(delta) > tickDivergenceTolerance)
 		{
-			ServerTick = reportedTicked;
+			ServerTick = (uint)arrivalTick;
 			return;
 		}
 
