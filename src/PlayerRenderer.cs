@@ -47,6 +47,7 @@ public class PlayerRenderer : MonoBehaviour
         }
         newSmokeStatus = hasSmokeModule;
         smokeStatus = hasSmokeModule;
+        smokePlaying = hasSmokeModule;
 
         airBoostUseCache = false;
         // Includes inactive children, so parts enabled later are still hidden while cloaked.
