@@ -624,9 +624,8 @@ public class SendClientUpdates : MonoBehaviour
                     cachedPosition = new Vector3(tempPosition.x, cachedPosition.y, tempPosition.z);
                 }
             }
-            // The height difference is compared with the squared movement threshold, not the plain
-            // threshold.
-            dataPacketFlag = Mathf.Abs(tempPosition.y - cachedPosition.y) > squareMovementThreshold;
+            // The squared height difference is compared with the squared movement threshold.
+            dataPacketFlag = Mathf.Pow(tempPosition.y - cachedPosition.y, 2) > squareMovementThreshold;
             message.AddBool(dataPacketFlag);
             if (dataPacketFlag)
             {
