@@ -145,9 +145,10 @@ public class CameraCulling : MonoBehaviour
         // Stored as tenths, so a zoom of 4× is stored as 40.
         zoomLevelInt = (ushort) (multiplier * 10);
         
-        // The culling distance grows with the square root of the zoom. At 16× it is 50 × 4 = 200.
+        // The culling distance grows with the square root of the zoom from the mode's default. At
+        // 16× it is 50 × 4 = 200 in Total and Laser Wars.
         var cullingMultiplier = Mathf.Sqrt(multiplier);
-        _SetCullingDistance(defaultCullingDistance1 * cullingMultiplier);
+        _SetCullingDistance(_defaultCullingDistance * cullingMultiplier);
         tankCamera.fieldOfView = currentFoV;
     }
 

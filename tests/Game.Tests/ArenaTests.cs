@@ -180,6 +180,21 @@ public class ArenaTests
     }
 
     [Fact]
+    public void TheMagnifierZoomsFromThePracticeArenasLongerCullingDistance()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(90, "Red") + "\nclick /UI/ArenaUI/Recon/Screen/Tanks/Phantom\nwait 0.3\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Magnifier\nwait 0.5\nkey Escape\nwait 1");
+        Assert.Equal(100f, CameraCulling.Singleton.tankCamera.layerCullDistances[(int)ArenaDetails.Layers.TankBaseArmored]);
+
+        // Zoomed in and reset to x1.0, the culling distance is the arena's 100 again.
+        game.Do("hold KeypadPlus 1\nkey KeypadMultiply\nwait 0.2");
+        Assert.Contains("Consumables \"Magnifier x1.0\\n\"", game.Show("/UI/ArenaUI/Inventory"));
+        Assert.Equal(100f, CameraCulling.Singleton.tankCamera.layerCullDistances[(int)ArenaDetails.Layers.TankBaseArmored], 1);
+    }
+
+    [Fact]
     public void TeleportersBarriersAndWallsActOnTheTankByColour()
     {
         using var game = new GameRun();
