@@ -244,7 +244,7 @@ public class MovementController : MonoBehaviour {
 					movementSpeed = 0f;
 				}
 			}
-			else if (CustomInputManager.Singleton.GetKeyDown(KeybindingActions.Turbo) && _ValidTurboMode()) {
+			else if (CustomInputManager.Singleton.GetKeyDown(KeybindingActions.Turbo) && !_inTurboMode && _ValidTurboMode()) {
 				
 				turboRoutine = TurboBoost();
 				StartCoroutine(turboRoutine);

@@ -195,6 +195,25 @@ public class ArenaTests
     }
 
     [Fact]
+    public void ThrustersEndATurboEvenAfterASecondTurboKey()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        // A Mammoth with two Turbo Boosts and a Thrusters Pack.
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nclick /UI/ArenaUI/Recon/Screen/Tanks/Mammoth\nwait 0.3\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Turbo Boost\nwait 0.5\ndclick /UI/ArenaUI/Recon/Screen/Modules/Turbo Boost\nwait 0.5\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Thrusters Pack\nwait 0.5\nkey Escape\nwait 1.5");
+        Assert.Contains("Turbo Boost x2", game.Show("/UI/ArenaUI/Inventory"));
+
+        // Turbo, T again while it runs, then the thrusters: once landed, the tank is no longer pushed.
+        game.Do("key T\nwait 0.5\nkey T\nwait 0.3\nhold Keypad1 0.3\nwait 1.5");
+        Transform tank = NetworkManager.Singleton.playerController.playerTank.transform;
+        Vector3 landed = tank.position;
+        game.Do("wait 1.5");
+        Assert.True(Vector3.Distance(landed, tank.position) < 0.5f, "moved " + (tank.position - landed));
+    }
+
+    [Fact]
     public void TeleportersBarriersAndWallsActOnTheTankByColour()
     {
         using var game = new GameRun();
