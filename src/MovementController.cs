@@ -537,15 +537,13 @@ public class MovementController : MonoBehaviour {
 		
 		
 		// The first ray casts along local up. Ground hit there while inverted means the tank is
-		// lying on its roof.
+		// lying on its roof; upright, a hit there is overhead and the casts below still run.
 		if (Physics.Raycast(tankPosition, -upVector, out hit, controller.tankProps.groundCastDistance * 1.5f,
-			    groundingMask)) {
-			if (upVector.y > 0.1f) { 
-				onGround = true;
-				controller.upsideDown = true;
-				controller.onRecon = _IsValidRecon(hit);
-				groundNormal = hit.normal;
-			}
+			    groundingMask) && upVector.y > 0.1f) {
+			onGround = true;
+			controller.upsideDown = true;
+			controller.onRecon = _IsValidRecon(hit);
+			groundNormal = hit.normal;
 		}
 		else {
 

@@ -103,6 +103,16 @@ public class ArenaTests
         Assert.InRange(tank.position.y, 0f, 1.5f);
         Assert.True(NetworkManager.Singleton.playerController.grounded);
         Assert.Matches("Value \"[1-9][0-9]*%\"", game.Show("/UI/ArenaUI/Speed"));
+
+        // Under a low roof (its underside 0.3 above the hull) the tank still counts as grounded and drives on.
+        game.Do("key Keypad0\nwait 2");
+        GameObject roof = new GameObject("Roof");
+        roof.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
+        roof.transform.position = tank.position + new Vector3(0f, 0.9f, 0f);
+        start = tank.position;
+        game.Do("wait 0.5\nhold UpArrow 1.5");
+        Assert.True(NetworkManager.Singleton.playerController.grounded);
+        Assert.True(Vector3.Distance(tank.position, start) > 1.5f, "moved " + (tank.position - start));
     }
 
     const string ArenaChat = "/UI/ArenaUI/Bottom/Chat";
