@@ -42,8 +42,8 @@ public class ImpulseParams : MonoBehaviour
     public float finalBounceScaler;
     public float rampTorqueScaling;
     public float rampTorqueDelayTime;
-    // Server ticks since the last hit; signed, since RampManager divides by ticksCutOff1 -
-    // ticksCutOff2.
+    // Server ticks since the last hit; signed, since RampManager divides by ticksCutOff2 -
+    // ticksCutOff1.
     public int ticksCutOff1 = 50; // 50 server ticks catches projectiles midflight (RampManager)
     public int ticksCutOff2;
     public float ticksFactor1;

@@ -93,10 +93,9 @@ public class RampManager : MonoBehaviour
                     }
                     else if (cachedTicks < ImpulseParams.Singleton.ticksCutOff2)
                     {
-                        // The denominator is cutOff1 - cutOff2, negative when cutOff2 is larger,
-                        // so factorCached turns negative and factorVelocity rises above
-                        // ticksFactor2 as ticks grow.
-                        float factorCached = (ImpulseParams.Singleton.ticksFactor1 - 0.01f) * ((float)(cachedTicks - ImpulseParams.Singleton.ticksCutOff1)) / (float)(ImpulseParams.Singleton.ticksCutOff1 - ImpulseParams.Singleton.ticksCutOff2);
+                        // factorCached grows from 0 at cutOff1 to ticksFactor1 - 0.01 at cutOff2, so
+                        // factorVelocity tapers down from ticksFactor2 as ticks grow.
+                        float factorCached = (ImpulseParams.Singleton.ticksFactor1 - 0.01f) * ((float)(cachedTicks - ImpulseParams.Singleton.ticksCutOff1)) / (float)(ImpulseParams.Singleton.ticksCutOff2 - ImpulseParams.Singleton.ticksCutOff1);
                         factorVelocity = ImpulseParams.Singleton.ticksFactor2 - factorCached;
                     }
                     else 
