@@ -697,9 +697,9 @@ public class Controller : MonoBehaviour
 
         this.teleportTimer -= Time.deltaTime;
 
-        // Only positive mouse movement resets the idle timer; the cursor hides after 2 idle
-        // seconds unless the player is in recon.
-        if (Input.GetAxisRaw("Mouse X") > 0f || Input.GetAxisRaw("Mouse Y") > 0f)
+        // Any mouse movement resets the idle timer; the cursor hides after 2 idle seconds unless
+        // the player is in recon.
+        if (Input.GetAxisRaw("Mouse X") != 0f || Input.GetAxisRaw("Mouse Y") != 0f)
         {
             this.cursorTimer = 0f;
         }

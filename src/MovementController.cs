@@ -1195,16 +1195,16 @@ public class MovementController : MonoBehaviour {
 	void _TurningClamped(float currentTurnIncrement, float currentTurningSpeed, float maxRate) {
 		currentTurnIncrement *= maxRate;
 
-		if (Mathf.Abs(turningRate) > maxRate) {
-			if (turningRate > maxRate && _lastTurnDirection == 1) {
+		if (Mathf.Abs(turningRate) > maxRate * currentTurningSpeed) {
+			if (turningRate > maxRate * currentTurningSpeed && _lastTurnDirection == 1) {
 				var dampenedRate = turningRate - currentTurnIncrement;
-				if (dampenedRate > maxRate) {
+				if (dampenedRate > maxRate * currentTurningSpeed) {
 					turningRate = dampenedRate;
 				} else return;
 					
-			} else if (turningRate < -maxRate && _lastTurnDirection == -1) {
+			} else if (turningRate < -maxRate * currentTurningSpeed && _lastTurnDirection == -1) {
 				var dampenedRate = turningRate + currentTurnIncrement;
-				if (dampenedRate < -maxRate) {
+				if (dampenedRate < -maxRate * currentTurningSpeed) {
 					turningRate = dampenedRate;
 				} else return;
 			}

@@ -155,6 +155,6 @@ public class RampManager : MonoBehaviour
             yield return null;
         }
         
-        NetworkManager.Singleton.playerController.tankProps.rigidBody.AddRelativeTorque(finalTorqueDirectional, ForceMode.Impulse);
+        NetworkManager.Singleton.playerController.tankProps.rigidBody.AddTorque(finalTorqueDirectional, ForceMode.Impulse);
     }
 }

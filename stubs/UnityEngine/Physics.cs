@@ -61,6 +61,7 @@ namespace UnityEngine
             angularVelocity = m_AngularVelocity + rotation * torque;
         }
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeTorque(new Vector3(x, y, z), mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddRelativeTorque(Quaternion.Inverse(rotation) * torque, mode);
 
         Vector3 Limit(Vector3 w) => w.magnitude > maxAngularVelocity ? w.normalized * maxAngularVelocity : w;
 
