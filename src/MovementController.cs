@@ -244,7 +244,7 @@ public class MovementController : MonoBehaviour {
 					movementSpeed = 0f;
 				}
 			}
-			else if (CustomInputManager.Singleton.GetKeyDown(KeybindingActions.Turbo) && _ValidTurboMode()) {
+			else if (CustomInputManager.Singleton.GetKeyDown(KeybindingActions.Turbo) && !_inTurboMode && _ValidTurboMode()) {
 				
 				turboRoutine = TurboBoost();
 				StartCoroutine(turboRoutine);
@@ -537,15 +537,13 @@ public class MovementController : MonoBehaviour {
 		
 		
 		// The first ray casts along local up. Ground hit there while inverted means the tank is
-		// lying on its roof.
+		// lying on its roof; upright, a hit there is overhead and the casts below still run.
 		if (Physics.Raycast(tankPosition, -upVector, out hit, controller.tankProps.groundCastDistance * 1.5f,
-			    groundingMask)) {
-			if (upVector.y > 0.1f) { 
-				onGround = true;
-				controller.upsideDown = true;
-				controller.onRecon = _IsValidRecon(hit);
-				groundNormal = hit.normal;
-			}
+			    groundingMask) && upVector.y > 0.1f) {
+			onGround = true;
+			controller.upsideDown = true;
+			controller.onRecon = _IsValidRecon(hit);
+			groundNormal = hit.normal;
 		}
 		else {
 
@@ -1197,16 +1195,16 @@ public class MovementController : MonoBehaviour {
 	void _TurningClamped(float currentTurnIncrement, float currentTurningSpeed, float maxRate) {
 		currentTurnIncrement *= maxRate;
 
-		if (Mathf.Abs(turningRate) > maxRate) {
-			if (turningRate > maxRate && _lastTurnDirection == 1) {
+		if (Mathf.Abs(turningRate) > maxRate * currentTurningSpeed) {
+			if (turningRate > maxRate * currentTurningSpeed && _lastTurnDirection == 1) {
 				var dampenedRate = turningRate - currentTurnIncrement;
-				if (dampenedRate > maxRate) {
+				if (dampenedRate > maxRate * currentTurningSpeed) {
 					turningRate = dampenedRate;
 				} else return;
 					
-			} else if (turningRate < -maxRate && _lastTurnDirection == -1) {
+			} else if (turningRate < -maxRate * currentTurningSpeed && _lastTurnDirection == -1) {
 				var dampenedRate = turningRate + currentTurnIncrement;
-				if (dampenedRate < -maxRate) {
+				if (dampenedRate < -maxRate * currentTurningSpeed) {
 					turningRate = dampenedRate;
 				} else return;
 			}

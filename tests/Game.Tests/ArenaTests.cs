@@ -103,6 +103,16 @@ public class ArenaTests
         Assert.InRange(tank.position.y, 0f, 1.5f);
         Assert.True(NetworkManager.Singleton.playerController.grounded);
         Assert.Matches("Value \"[1-9][0-9]*%\"", game.Show("/UI/ArenaUI/Speed"));
+
+        // Under a low roof (its underside 0.3 above the hull) the tank still counts as grounded and drives on.
+        game.Do("key Keypad0\nwait 2");
+        GameObject roof = new GameObject("Roof");
+        roof.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
+        roof.transform.position = tank.position + new Vector3(0f, 0.9f, 0f);
+        start = tank.position;
+        game.Do("wait 0.5\nhold UpArrow 1.5");
+        Assert.True(NetworkManager.Singleton.playerController.grounded);
+        Assert.True(Vector3.Distance(tank.position, start) > 1.5f, "moved " + (tank.position - start));
     }
 
     const string ArenaChat = "/UI/ArenaUI/Bottom/Chat";
@@ -177,6 +187,40 @@ public class ArenaTests
         Assert.True(controller.inSpecMode);
         Assert.True(Vector3.Distance(start, spectator.position) > 1f);
         Assert.InRange(Vector3.Distance(camera.position, controller.playerTank.transform.position), 2f, 10f);
+    }
+
+    [Fact]
+    public void TheMagnifierZoomsFromThePracticeArenasLongerCullingDistance()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(90, "Red") + "\nclick /UI/ArenaUI/Recon/Screen/Tanks/Phantom\nwait 0.3\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Magnifier\nwait 0.5\nkey Escape\nwait 1");
+        Assert.Equal(100f, CameraCulling.Singleton.tankCamera.layerCullDistances[(int)ArenaDetails.Layers.TankBaseArmored]);
+
+        // Zoomed in and reset to x1.0, the culling distance is the arena's 100 again.
+        game.Do("hold KeypadPlus 1\nkey KeypadMultiply\nwait 0.2");
+        Assert.Contains("Consumables \"Magnifier x1.0\\n\"", game.Show("/UI/ArenaUI/Inventory"));
+        Assert.Equal(100f, CameraCulling.Singleton.tankCamera.layerCullDistances[(int)ArenaDetails.Layers.TankBaseArmored], 1);
+    }
+
+    [Fact]
+    public void ThrustersEndATurboEvenAfterASecondTurboKey()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        // A Mammoth with two Turbo Boosts and a Thrusters Pack.
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nclick /UI/ArenaUI/Recon/Screen/Tanks/Mammoth\nwait 0.3\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Turbo Boost\nwait 0.5\ndclick /UI/ArenaUI/Recon/Screen/Modules/Turbo Boost\nwait 0.5\n"
+            + "dclick /UI/ArenaUI/Recon/Screen/Modules/Thrusters Pack\nwait 0.5\nkey Escape\nwait 1.5");
+        Assert.Contains("Turbo Boost x2", game.Show("/UI/ArenaUI/Inventory"));
+
+        // Turbo, T again while it runs, then the thrusters: once landed, the tank is no longer pushed.
+        game.Do("key T\nwait 0.5\nkey T\nwait 0.3\nhold Keypad1 0.3\nwait 1.5");
+        Transform tank = NetworkManager.Singleton.playerController.playerTank.transform;
+        Vector3 landed = tank.position;
+        game.Do("wait 1.5");
+        Assert.True(Vector3.Distance(landed, tank.position) < 0.5f, "moved " + (tank.position - landed));
     }
 
     [Fact]
