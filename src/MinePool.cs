@@ -286,9 +286,9 @@ public class MinePool : MonoBehaviour
                     message.GetBits(13, out ushort spawnPositionZ);
 
                     // Tenths of a unit after ×10 and ÷100, x and z signed; e.g. 7958 gives -23.4.
-                    short _sPX = (short)((spawnPositionX << 19 >> 19) * 10);
-                    short _sPY = (short)(spawnPositionY * 10);
-                    short _sPZ = (short)((spawnPositionZ << 19 >> 19) * 10);
+                    int _sPX = (spawnPositionX << 19 >> 19) * 10;
+                    int _sPY = spawnPositionY * 10;
+                    int _sPZ = (spawnPositionZ << 19 >> 19) * 10;
 
                     Vector3 _spawnPosition = new Vector3((float)_sPX / 100, (float)_sPY / 100 + 0.2f, (float)_sPZ / 100);
                     // Snaps the mine 0.2 above the ground below it and aligns it to the surface

@@ -77,6 +77,26 @@ public class MinesTests
     }
 
     [Fact]
+    public void AMineFarOutIsPlacedWhereItLiesForAPlayerWhoEntersAfterItsDrop()
+    {
+        using var game = new GameRun();
+        using var bob = new OtherPlayer(game.port);
+        bob.LogIn(game, "bob");
+        bob.Do("wait 1\n" + Enter(10, "Green"));
+        game.WaitUntil(() => game.server.Online("bob").location == 10);
+        // Bob's mine at x 327.67, z -327.67: 3277 tenths each way in the 13 bits of the sync on entry.
+        server::ArenaPlayer bobs = game.server.ArenaPlayerOf(game.server.Online("bob").id);
+        game.server.MinesOf(bobs.arena).Add(new server::Mine { owner = bobs, type = 0, localId = (ushort)(bobs.colorSlot * 30), position = new short[] { 32767, 0, -32767 } });
+
+        game.LogIn("alice");
+        game.Do("wait 1\n" + Enter(10, "Red"));
+        game.WaitUntil(() => Mines(2).Length == 1);
+        Vector3 at = Mines(2)[0].transform.position;
+        Assert.InRange(at.x, 327.6f, 327.8f);
+        Assert.InRange(at.z, -327.8f, -327.6f);
+    }
+
+    [Fact]
     public void PastThirtyMinesOfATypeTheDropIsRefused()
     {
         using var game = new GameRun();
