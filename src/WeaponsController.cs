@@ -292,9 +292,11 @@ public class WeaponsController : MonoBehaviour
             && playerController.playerPower.currentBattery > 0 // and enough power
             && _IsValidFireMode(currentLoadedWeaponPoolIndex) // and ready to fire
         ){
-            // Resolves the pool index again so a changed pack multiplier is used for this shot.
+            // Resolves the pool index again so a changed pack multiplier is used for this shot,
+            // which fires only when that weapon is ready too.
             InitCurrentLoadedWeaponParams(currentLoadedWeaponIndex);
-            Shoot((ushort)currentLoadedWeaponPoolIndex);
+            if (_IsValidFireMode(currentLoadedWeaponPoolIndex))
+                Shoot((ushort)currentLoadedWeaponPoolIndex);
             
         //track impulse missiles
         }else if (CustomInputManager.Singleton.GetKeyDown(KeybindingActions.MissileImpulse) && _IsValidFireMode(10) && NetworkManager.Singleton.playerController.tankModules.impulseMissiles > 0)

@@ -77,6 +77,27 @@ public class CombatTests
     }
 
     [Fact]
+    public void AfterAPackMultiplierToggleTheMainWeaponFiresOnlyWhenTheWeaponItResolvesToIsCharged()
+    {
+        using var game = new GameRun();
+        game.LogIn("alice");
+        // A Lite (two missile slots) with the PackII laser, the pack multiplier (on at the start) and an impulse missile.
+        game.Do("wait 1\n" + Enter(10, "Red") + "\nclick " + Hud + "/Recon/Screen/Tanks/Lite\nwait 0.3");
+        foreach (string module in new[] { "PackII Laser", "Pack Multiplier", "Impulse Missile" })
+            game.Do("dclick " + Hud + "/Recon/Screen/Modules/" + module + "\nwait 0.5");
+        game.Do("key Escape\nwait 2");
+        WeaponsController weapons = NetworkManager.Singleton.playerController.playerWeapons;
+        game.Do("key Space");
+        float ready = weapons.m_shootRateTimeStamp[5];
+
+        // The multiplier off, the missile (after it the laser is PackII), the multiplier on: Space within PackII x2's
+        // 0.35 s fires nothing.
+        game.Do("key Alpha5\nkey F\nkey Alpha5\nkey Space");
+        Assert.Equal(0, NetworkManager.Singleton.playerController.tankModules.impulseMissiles);
+        Assert.Equal(ready, weapons.m_shootRateTimeStamp[5]);
+    }
+
+    [Fact]
     public void AHitTakesTheWeaponsDamageFromTheShieldItStrikesThenFromArmourAndTheShotCounterCountsIt()
     {
         using var game = new GameRun();
