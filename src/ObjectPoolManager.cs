@@ -55,9 +55,12 @@ public class ObjectPoolManager : MonoBehaviour
 
     public void ReturnAllObjects()
     {
-        // This builds a new, empty pool. Objects taken from the previous pool are not deactivated
-        // here, and any later Release goes to the new pool.
+        // This builds a new, empty pool and releases every pooled object into it, active or idle.
         Init();
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            pool.Release(transform.GetChild(i).gameObject);
+        }
     }
 
     private void DestroyObject(GameObject obj)
@@ -67,12 +70,13 @@ public class ObjectPoolManager : MonoBehaviour
 
     public void ClearPool()
     {
-        // Expects at least poolSize children under this transform, because GetChild throws past
-        // the last child.
-        for (int i = 0; i < poolSize; i++)
+        // Destroys every pooled object, however many were made, and builds a new, empty pool so
+        // that Get makes new ones.
+        for (int i = 0; i < transform.childCount; i++)
         {
             Destroy(transform.GetChild(i).gameObject);
         }
+        Init();
 
     }
 
