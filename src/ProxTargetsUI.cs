@@ -96,6 +96,12 @@ public class ProxTargetsUI : MonoBehaviour
             return;
         }
 
+        // Back on battery, the no-battery label gives way to the radar label.
+        if (proxTargetLabels.GetChild(2).gameObject.activeSelf)
+        {
+            ToggleLabels();
+        }
+
         bool isAlive = NetworkManager.Singleton.playerController.playerHealth.isAlive;
 
         if (!isOnline || !isAlive || (!radarActive))
