@@ -151,9 +151,9 @@ public class PlayerInterpolator : MonoBehaviour {
                 uint tickDifference = newPacketDifference > 1 ? avgTicksPerPacket : (targets.Tick - to.Tick);
                 //old targets.tick - to.tick might not equal what we expected, since we can get/lose packets in between
                 //if so, we must lerp given on experience (meaning older packets), which means we need to reduce previous timeToReachTarget
-                float newTimeToReachTarget = (tickDifference * Time.fixedDeltaTime) - overlappingTime;
+                timeToReachTarget = (tickDifference * Time.fixedDeltaTime) - overlappingTime;
                 //Avoid really small numbers. Since you aren't lerping between two updates, you're jumping between packets
-                if(newTimeToReachTarget < Time.fixedDeltaTime) {
+                if(timeToReachTarget < Time.fixedDeltaTime) {
                     discardedPackets++;
                     //after more than 4 discarded packets, snap to the latest one
                     int maximumDiscards = 4;
@@ -167,7 +167,6 @@ public class PlayerInterpolator : MonoBehaviour {
                     }
                     return;
                 }
-                timeToReachTarget = newTimeToReachTarget;
                 //Avoid huge pauses (but this means if the delta is really high, the client will skip frames since he won't use direct interpolation anymore)
                 if(timeToReachTarget > maxTimeToReachTarget) {
                     timeToReachTarget = maxTimeToReachTarget;
