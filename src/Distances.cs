@@ -311,7 +311,9 @@ public class Distances : MonoBehaviour
                 _CalcArenaBaseDistances();
                 _CalcDetnoDistance();
                 _CalcDeactMissileDistances();
-                _CalcDroneDistancsForColor(5);
+                // The gold drones exist only when the arena has a fifth base child.
+                if (droneGameObjects[5].Count > 0)
+                    _CalcDroneDistancsForColor(5);
                 break;
             case 7:
                 _CalcBatteryMissileDistances();
@@ -525,7 +527,7 @@ public class Distances : MonoBehaviour
 
         // Index 4 is only present when the arena has a fifth base child.
         int detnoId = 4;
-        if (flagObjects[detnoId] != null)
+        if (detnoId < flagObjects.Count && flagObjects[detnoId] != null)
         {
             Vector3 distanceVec = flagObjects[detnoId].position - playerController.playerTank.transform.position;
             flag[detnoId].distanceVec = distanceVec;
