@@ -111,10 +111,12 @@ public class EnemyController : MonoBehaviour
     }
     public void Engage(ushort weaponId, ushort engageToClientId)
     {
+        // A new target ends the engagement with the old one first.
+        if (isEngaged && engageToClientId != toClientId)
+            DisEngage();
         if (isEngaged)
         {
-            // When already engaged, a hit only refreshes the timer and the weapon; the target is
-            // kept, and UpdateState handles a change of target.
+            // When already engaged with this target, a hit only refreshes the timer and the weapon.
             SetEngagementTimer(weaponId);
             _SetWeapon(weaponId);
             return;
@@ -149,6 +151,7 @@ public class EnemyController : MonoBehaviour
         {
             BotControllers.Singleton.localEngagedToBotId = 0; // Used to display engaged bot
         }
+        isLocal = false;
         toClientId = 0;
         playerManager = null;
         playerInterpolator = null;
@@ -165,8 +168,8 @@ public class EnemyController : MonoBehaviour
                 engageToClientId = 0;
             }
 
-            // A new target comes through Engage only while not engaged; when already engaged it
-            // refreshes the timer and weapon but keeps the old toClientId.
+            // A new target comes through Engage, which drops the old one; the same target only
+            // refreshes the timer and weapon.
             if (!isEngaged || (isEngaged && engageToClientId != toClientId))
             {
                 Engage(weaponId, engageToClientId);

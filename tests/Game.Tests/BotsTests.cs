@@ -49,6 +49,23 @@ public class BotsTests
     }
 
     [Fact]
+    public void ABotEngagedWithAnotherPlayerTurnsOnAliceWhenTheServerNamesHer()
+    {
+        using var game = new GameRun();
+        EnemyController bot = Enter(game, "Red").GetChild(15).GetComponent<EnemyController>();
+        // bob, leaving recon at the Grey base, engages Mammoth4 straight ahead of him.
+        using var bob = new OtherPlayer(game.port);
+        bob.LogIn(game, "bob");
+        bob.Do("wait 1\nclick /UI/Lobbies/Lobby/Arenas\nclick /UI/Lobbies/ArenaSelect/Arenas/Arena90\nwait 0.3\nclick /UI/Lobbies/ArenaSelect/Colors/Grey\nwait 2\nkey Escape\nwait 2\nkey Space");
+        game.WaitUntil(() => bot.isEngaged && bot.toClientId == game.server.Online("bob").id, 30f);
+
+        // The server hands it to alice: its next update names her, and it fights her.
+        game.server.bots[90][15].engagedTo = game.server.Online("alice").id;
+        game.WaitUntil(() => BotControllers.Singleton.localEngagedToBotId == 16);
+        Assert.Equal(0, bot.toClientId);
+    }
+
+    [Fact]
     public void LeavingWhileEngagedWithTheLastBotReleasesIt()
     {
         using var game = new GameRun();
