@@ -715,7 +715,7 @@ public class HealthController : MonoBehaviour
         // rate sum to its fraction, so together they reach default drag and a friction of 1 by the
         // end.
         float fractionTime = ImpulseParams.Singleton.modTimer * 0.5f;
-        float timeScaler = 0.5f / ImpulseParams.Singleton.modTimer;
+        float timeScaler = 2f / ImpulseParams.Singleton.modTimer;
 
 
         float dragFraction1 = timeScaler * controller.tankProps.defaultDrag * ImpulseParams.Singleton.dragFrac1;
@@ -791,8 +791,7 @@ public class HealthController : MonoBehaviour
         NetworkManager.Singleton.playerController.bounces = 0;
         float newDragValue = 0;
         float newFrictionValue = 0.5f;
-        // Per frame the drag rises by defaultDrag over modTimerPhx; this is not scaled by
-        // deltaTime.
+        // The drag rises by defaultDrag over modTimerPhx seconds.
         float timerScaler = 1 / ImpulseParams.Singleton.modTimerPhx;
 
         NetworkManager.Singleton.playerController.tankProps.rigidBody.AddForce(forceDirectionLocal, ForceMode.Impulse);
@@ -801,7 +800,7 @@ public class HealthController : MonoBehaviour
         {
             if (controller.groundedTurning)
             {
-                newDragValue += timerScaler * controller.tankProps.defaultDrag;
+                newDragValue += timerScaler * controller.tankProps.defaultDrag * Time.deltaTime;
                 newFrictionValue = 0.5f + 0.5f * timerScaler;
 
                 newDragValue = Mathf.Clamp(newDragValue, 0, controller.tankProps.defaultDrag);
@@ -822,9 +821,12 @@ public class HealthController : MonoBehaviour
         StartCoroutine(_FallingDamageImmunity(timer));
     }
 
+    private int fallingDamageImmunityWindow;
     IEnumerator _FallingDamageImmunity(float timer)
     {
         controller.fallingDamageImmunity = true;
+        // Only the latest window ends the immunity.
+        int window = ++fallingDamageImmunityWindow;
 
         float counter = 0;
 
@@ -833,7 +835,8 @@ public class HealthController : MonoBehaviour
             counter += Time.deltaTime;
             yield return null;
         }
-        controller.fallingDamageImmunity = false;
+        if (window == fallingDamageImmunityWindow)
+            controller.fallingDamageImmunity = false;
     }
 
     [Header("Health Related Objects")]

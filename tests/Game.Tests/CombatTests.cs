@@ -201,6 +201,10 @@ public class CombatTests
         Vector3 before = body.position;
 
         Fire(game, bob, "key F", () => body.linearVelocity.magnitude > 3f);
+        // On the ground the drag comes back to the tank's default (2) by the end of the knock-back's second.
+        HealthController health = NetworkManager.Singleton.playerController.playerHealth;
+        game.WaitUntil(() => !health.dragModRunning);
+        Assert.True(body.linearDamping > 1.5f, $"damping {body.linearDamping}");
         game.Do("wait 1");
         // Pushed away from bob, along his line of fire.
         Assert.True(Vector3.Distance(body.position, before) > 2f);
