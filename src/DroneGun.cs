@@ -54,6 +54,8 @@ public class DroneGun : MonoBehaviour
     {
         // locally store reference        
         reconStationsParent = transform.parent.parent.parent.GetChild(4);
+        // Start has not run yet on the first activation, so the colour is read here too.
+        colorId = GetComponentInParent<BaseFeedController>().baseColor;
         _collider = GetComponent<BoxCollider>();
         // A drone that is disabled mid-respawn stays non-collidable when it comes back, so shots
         // cannot hit a wreck.
@@ -257,8 +259,11 @@ public class DroneGun : MonoBehaviour
         if (isCapturing)
         {
             // Stopping the running capture skips its cleanup, so the beam child and the old
-            // station's isBeingCaptured flag are left as they were.
+            // station's isBeingCaptured flag are cleared here.
             StopCoroutine(captureCoroutine);
+            transform.GetChild(3).gameObject.SetActive(false);
+            if (currentCaptureReconId > -1)
+                reconStationsParent.GetChild(currentCaptureReconId).GetComponent<BaseConController>().isBeingCaptured = false;
             isCapturing = false;
         }
 
@@ -379,7 +384,7 @@ public class DroneGun : MonoBehaviour
 
         Transform reconTransform = reconStationsParent.GetChild(reconId);
         BaseConController reconController = reconTransform.GetComponent<BaseConController>();
-        // The station flag is cleared after the capture, in IRespawn, or never if Capture restarts
+        // The station flag is cleared after the capture, in IRespawn, or in Capture when it restarts
         // this coroutine.
         reconController.isBeingCaptured = true;
 
@@ -523,6 +528,12 @@ public class DroneGun : MonoBehaviour
             transform.GetChild(3).gameObject.SetActive(false);
             StopCoroutine(captureCoroutine);
             isCapturing = false;
+        }
+        // A flight in progress would keep moving the falling wreck.
+        if (isMoving)
+        {
+            StopCoroutine(movingCoroutine);
+            isMoving = false;
         }
         StartCoroutine(IRespawn());
     }
