@@ -29,8 +29,11 @@ public class EnergyShieldManager : MonoBehaviour
 		for (int r = 0; r < renderers.Count; r++)
 		{
 			renderer = renderers[r];
-			for (int i = 0; i < renderer.materials.Length; i++)
-				renderer.materials[i] = material;
+			// materials returns a copy, so the array is written back.
+			Material[] materials = renderer.materials;
+			for (int i = 0; i < materials.Length; i++)
+				materials[i] = material;
+			renderer.materials = materials;
 		}
 	}
 	void Start()
@@ -75,7 +78,8 @@ public class EnergyShieldManager : MonoBehaviour
 		for (int i = 0; i < impacts.Length; i++)//Find an impact on animation
 		{
 			// Only free slots take a hit; if all are busy the hit is dropped.
-			if (impacts[i].anim == 0)//ignore impacts in animation
+			// A slot filled in this step still has anim 0, so its point marks it taken.
+			if (impacts[i].anim == 0 && impacts[i].point == Vector3.zero)//ignore impacts in animation
 			{
 				// Points are stored in local space, so ripples follow the shield as it moves.
 				impacts[i].point = transform.InverseTransformPoint(collisionPoint);//Write impact point
