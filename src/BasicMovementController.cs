@@ -147,8 +147,9 @@ public class BasicMovementController : MonoBehaviour
             uint currentSeed = NetworkManager.Singleton.ServerTick / (2 * 60 * 4);
             if (currentSeed != lastSeed)
             {
-                _SetNewPosition();
+                // The new seed is stored first, so the target comes from the shared tick seed.
                 lastSeed = currentSeed;
+                _SetNewPosition();
             }
         }
     }
