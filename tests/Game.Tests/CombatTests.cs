@@ -211,6 +211,25 @@ public class CombatTests
     }
 
     [Fact]
+    public void ASecondImpulseHitKeepsTheTankImmuneToFallingDamageForItsOwnWindow()
+    {
+        using var game = new GameRun();
+        using var bob = Facing(game, 30, "Red", "Green", bobInRecon: $"click {Hud}/Loadouts/Standard/Loadout0");
+        Controller controller = NetworkManager.Singleton.playerController;
+        HealthController health = controller.playerHealth;
+
+        // Each impulse hit makes the tank immune to falling damage for 3 s; bob's second missile comes 2 s after his
+        // first, so the immunity lasts past the first window.
+        Fire(game, bob, "key F", () => health.lastHitByWhen > 0);
+        float first = Time.time;
+        uint firstHit = health.lastHitByWhen;
+        Fire(game, bob, "wait 1.2\nkey F", () => health.lastHitByWhen > firstHit + 120);
+        Assert.True(Time.time < first + 3f);
+        game.WaitUntil(() => Time.time > first + 3.2f);
+        Assert.True(controller.fallingDamageImmunity);
+    }
+
+    [Fact]
     public void AHeatRoundKnocksTheTankItHitsBack()
     {
         using var game = new GameRun();
