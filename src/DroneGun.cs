@@ -73,7 +73,17 @@ public class DroneGun : MonoBehaviour
         // reappears at home rather than where it stopped.
         transform.position = spawnLocation;
         movingTo = spawnLocation;
-        
+        // The disable stops a flight or capture in progress: both are over, and the station is
+        // no longer being captured.
+        isMoving = false;
+        if (isCapturing)
+        {
+            transform.GetChild(3).gameObject.SetActive(false);
+            if (currentCaptureReconId > -1)
+                reconStationsParent.GetChild(currentCaptureReconId).GetComponent<BaseConController>().isBeingCaptured = false;
+            currentCaptureReconId = -1;
+            isCapturing = false;
+        }
     }
 
     private bool _WeaponEnabled()

@@ -68,6 +68,27 @@ public class StationsTests
     }
 
     [Fact]
+    public void AStationCapturedWhileAliceWasAwayTakesHerReconWhenSheComesBack()
+    {
+        using GameRun game = Game();
+        game.server.captureSeconds = 2;
+        Alice(game, "Jackal", "Station Capture");
+        Place(game, 0f, -40f);
+        game.Do("key Alpha7");
+        game.WaitUntil(() => game.Show(Chat).Contains("\"Station capture started\""));
+
+        // She leaves while the Red drone is on its way; the capture ends without her.
+        game.Do("key LeftAlt+Q");
+        game.WaitUntil(() => game.server.Online("alice").location == 20, 20f);
+        Assert.Null(game.server.arenas[10].Stations[4].captureDrone);
+
+        // Back in Arch, on station 4, now Red: recon.
+        game.Do("click /UI/Lobbies/ArenaSelect/Colors/Red\nwait 2\nkey Escape\nwait 2");
+        Place(game, 0f, -40f);
+        game.WaitUntil(() => game.Show("/UI/ArenaUI/OnRecon").Contains("Text \"RECON\""));
+    }
+
+    [Fact]
     public void AStationCapturedWithinTheImmunityIsRefusedWithTheTimeLeft()
     {
         using GameRun game = Game();
