@@ -222,9 +222,32 @@ public class CombatTests
         Vector3 before = body.position;
 
         Fire(game, bob, "key F", () => body.linearVelocity.magnitude > 3f);
+        // On the ground the drag comes back to the tank's default (2) by the end of the knock-back's second.
+        HealthController health = NetworkManager.Singleton.playerController.playerHealth;
+        game.WaitUntil(() => !health.dragModRunning);
+        Assert.True(body.linearDamping > 1.5f, $"damping {body.linearDamping}");
         game.Do("wait 1");
         // Pushed away from bob, along his line of fire.
         Assert.True(Vector3.Distance(body.position, before) > 2f);
+    }
+
+    [Fact]
+    public void ASecondImpulseHitKeepsTheTankImmuneToFallingDamageForItsOwnWindow()
+    {
+        using var game = new GameRun();
+        using var bob = Facing(game, 30, "Red", "Green", bobInRecon: $"click {Hud}/Loadouts/Standard/Loadout0");
+        Controller controller = NetworkManager.Singleton.playerController;
+        HealthController health = controller.playerHealth;
+
+        // Each impulse hit makes the tank immune to falling damage for 3 s; bob's second missile comes 2 s after his
+        // first, so the immunity lasts past the first window.
+        Fire(game, bob, "key F", () => health.lastHitByWhen > 0);
+        float first = Time.time;
+        uint firstHit = health.lastHitByWhen;
+        Fire(game, bob, "wait 1.2\nkey F", () => health.lastHitByWhen > firstHit + 120);
+        Assert.True(Time.time < first + 3f);
+        game.WaitUntil(() => Time.time > first + 3.2f);
+        Assert.True(controller.fallingDamageImmunity);
     }
 
     [Fact]
