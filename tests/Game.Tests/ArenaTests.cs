@@ -80,10 +80,8 @@ public class ArenaTests
         game.WaitUntil(() => game.server.Online("alice").location == 20);
 
         // A second arena, with no golden flag event: its drones start before they are ticked, its gold base is off.
-        string errors = "";
-        Application.logMessageReceived += (text, trace, type) => errors += type == LogType.Exception ? text + "\n" : "";
         game.Do("click " + Select + "/Arenas/Arena71\nwait 0.3\nclick " + Select + "/Colors/Red\nwait 2");
-        Assert.Equal("", errors);
+        Assert.Equal("", game.exceptions.ToString());
         Assert.Matches("Drone0 [^\n]*\\(inactive\\)", game.Show("/ArenaPool/Fields Of Glory/Bases/Gold"));
     }
 

@@ -69,8 +69,6 @@ public class BotsTests
     public void LeavingWhileEngagedWithTheLastBotReleasesIt()
     {
         using var game = new GameRun();
-        string errors = "";
-        Application.logMessageReceived += (text, trace, type) => errors += type == LogType.Exception ? text + "\n" : "";
         Transform bots = Enter(game, "Grey");
 
         // Mammoth4, the last child, stands straight ahead of the Grey base; BotControllers keeps it as 16.
@@ -78,7 +76,7 @@ public class BotsTests
         game.WaitUntil(() => BotControllers.Singleton.localEngagedToBotId == 16);
         game.Do("key LeftAlt+Q");
         game.WaitUntil(() => !bots.gameObject.activeInHierarchy, 30f);
-        Assert.Equal("", errors);
+        Assert.Equal("", game.exceptions.ToString());
         Assert.False(bots.GetChild(15).GetComponent<EnemyController>().isEngaged);
         Assert.Equal(0, BotControllers.Singleton.localEngagedToBotId);
     }

@@ -106,15 +106,13 @@ public class FlagsTests
     public void TheDistancesPassSkipsTheFifthFlagAndDronesOfAnArenaWithFourBases()
     {
         using var game = new GameRun();
-        string errors = "";
-        Application.logMessageReceived += (text, trace, type) => errors += type == LogType.Exception ? text + "\n" : "";
         // Impulse Wars' Angles laid out with four bases: no gold base, flag or drones.
         Object.Destroy(ArenaPool.Singleton.transform.Find("Angles/Bases/Gold").gameObject);
         game.LogIn("alice");
         game.WaitUntil(() => game.server.Online("alice") != null);
         game.Do("wait 1\n" + Enter(30, "Red") + "\nkey Escape\nwait 1");
         Assert.Equal(4, Distances.Singleton.flagObjects.Count);
-        Assert.Equal("", errors);
+        Assert.Equal("", game.exceptions.ToString());
     }
 
     [Fact]

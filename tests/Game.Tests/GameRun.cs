@@ -21,10 +21,13 @@ public sealed class GameRun : IDisposable
     public readonly StringWriter screen = new StringWriter();
     public readonly CommandReader input;
     public readonly ushort port;
+    // The exceptions the game logged during the run, one a line.
+    public readonly StringBuilder exceptions = new StringBuilder();
 
     public GameRun(bool serverUp = true)
     {
         Engine.Reset();
+        Application.logMessageReceived += CollectException;
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString());
         server = new server::GameServer(server::GameServer.defaultVersion);
         server.Start(0);
@@ -101,8 +104,15 @@ public sealed class GameRun : IDisposable
     // A line typed into the lobby chat and sent with Return.
     public static string Say(string text) => "type /UI/Lobbies/Lobby/Chat/Input " + text + "\nkey Return";
 
+    void CollectException(string text, string trace, LogType type)
+    {
+        if (type == LogType.Exception)
+            exceptions.AppendLine(text);
+    }
+
     public void Dispose()
     {
+        Application.logMessageReceived -= CollectException;
         Engine.Reset();
         server.Stop();
     }
