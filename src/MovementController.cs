@@ -567,8 +567,8 @@ public class MovementController : MonoBehaviour {
 				// the index must match the player's colour id minus one.
 				if (hit.transform.gameObject.layer == 31) {
 					var hitSiblingIndex = hit.transform.GetSiblingIndex();
-					var currentWeapon = controller.config.color.colorId - 1;
-					onFastLane = hitSiblingIndex == currentWeapon || hitSiblingIndex == 4;
+					var colorIndex = controller.config.color.colorId - 1;
+					onFastLane = hitSiblingIndex == colorIndex || hitSiblingIndex == 4;
 				}
 			}
 
