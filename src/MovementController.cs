@@ -522,9 +522,9 @@ public class MovementController : MonoBehaviour {
 
 		var tankRigidBodyTransform = tankRigidBody.transform;
 		
-		// Points along the tank's local down, despite the name. A y above 0.1 means the tank is
+		// Points along the tank's local down. A y above 0.1 means the tank is
 		// inverted.
-		Vector3 upVector = -tankRigidBodyTransform.up;
+		Vector3 downVector = -tankRigidBodyTransform.up;
 		Vector3 fwVector = tankRigidBodyTransform.forward;
 		Vector3 rightVector = tankRigidBodyTransform.right;
 
@@ -538,8 +538,8 @@ public class MovementController : MonoBehaviour {
 		
 		// The first ray casts along local up. Ground hit there while inverted means the tank is
 		// lying on its roof; upright, a hit there is overhead and the casts below still run.
-		if (Physics.Raycast(tankPosition, -upVector, out hit, controller.tankProps.groundCastDistance * 1.5f,
-			    groundingMask) && upVector.y > 0.1f) {
+		if (Physics.Raycast(tankPosition, -downVector, out hit, controller.tankProps.groundCastDistance * 1.5f,
+			    groundingMask) && downVector.y > 0.1f) {
 			onGround = true;
 			controller.upsideDown = true;
 			controller.onRecon = _IsValidRecon(hit);
@@ -548,10 +548,10 @@ public class MovementController : MonoBehaviour {
 		else {
 
 			if (controller.upsideDown) {
-				controller.upsideDown = upVector.y > 0;
+				controller.upsideDown = downVector.y > 0;
 			}
 			
-			var centralTorqueCheck = Physics.Raycast(tankPosition, upVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask);
+			var centralTorqueCheck = Physics.Raycast(tankPosition, downVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask);
 			var wasTorqueChecked = false;
 			// Leveling torque applies only when the centre ray misses, meaning the tank is perched
 			// on some of its corners.
@@ -577,9 +577,9 @@ public class MovementController : MonoBehaviour {
 			float torqueXVal = 0f;
 			// Each missed corner adds a torque vote toward the missing side. A front-centre hit
 			// counts for both front corners, with contact count 2.
-			if (!Physics.Raycast(fwTorqueCheckPos, upVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask)) {
+			if (!Physics.Raycast(fwTorqueCheckPos, downVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask)) {
 				
-				if (!Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, upVector, out hit,
+				if (!Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, downVector, out hit,
 					    controller.tankProps.groundCastDistanceTorque, groundingMask)) {
 					torqueXVal++;
 					torqueZVal++;
@@ -591,7 +591,7 @@ public class MovementController : MonoBehaviour {
 					numContactPoints += 1;
 				}
 				
-				if (!Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, upVector, out hit,
+				if (!Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, downVector, out hit,
 					    controller.tankProps.groundCastDistanceTorque, groundingMask)) {
 					torqueXVal--;
 					torqueZVal++;
@@ -610,7 +610,7 @@ public class MovementController : MonoBehaviour {
 				numContactPoints += 2;
 			}
 
-			if (!Physics.Raycast(tankPosition + lrTorqueCheckPosOffset, upVector, out hit,
+			if (!Physics.Raycast(tankPosition + lrTorqueCheckPosOffset, downVector, out hit,
 				    controller.tankProps.groundCastDistanceTorque,
 				    groundingMask)) {
 				torqueXVal--;
@@ -622,7 +622,7 @@ public class MovementController : MonoBehaviour {
 				numContactPoints += 1;
 			}
 			
-			if (!Physics.Raycast(tankPosition - lrTorqueCheckPosOffset, upVector, out hit,
+			if (!Physics.Raycast(tankPosition - lrTorqueCheckPosOffset, downVector, out hit,
 				    controller.tankProps.groundCastDistanceTorque,
 				    groundingMask)) {
 				torqueXVal++;
@@ -634,8 +634,8 @@ public class MovementController : MonoBehaviour {
 				numContactPoints += 1;
 			}
 			
-			if (!Physics.Raycast(bkTorqueCheckPos, upVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask)) {
-				if (!Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, upVector, out hit,
+			if (!Physics.Raycast(bkTorqueCheckPos, downVector, out hit, controller.tankProps.groundCastDistanceTorque, groundingMask)) {
+				if (!Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, downVector, out hit,
 					    controller.tankProps.groundCastDistanceTorque, groundingMask)) {
 					torqueZVal --;
 					torqueXVal ++;
@@ -646,7 +646,7 @@ public class MovementController : MonoBehaviour {
 					numgNorms += 0.4f;
 					numContactPoints += 1;
 				}
-				if (!Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, upVector, out hit,
+				if (!Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, downVector, out hit,
 					    controller.tankProps.groundCastDistanceTorque, groundingMask)) {
 					torqueXVal --;
 					torqueZVal --;
@@ -733,38 +733,38 @@ public class MovementController : MonoBehaviour {
 				// A tank near flat (down axis y < -0.99) snaps its normal to world up. Otherwise
 				// the summed normals are divided by their total weight. numgNorms is above zero
 				// whenever onGround is true.
-				groundNormal = upVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
+				groundNormal = downVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
 				return;
 			}
 			//weird edge case
 			else {
 				
-				if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, upVector + fwVector - rightVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+				if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, downVector + fwVector - rightVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 					onGround = true;
 					groundNormal += 0.3f * hit.normal;
 					numgNorms += 0.3f;
 				}
 
-				if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, upVector + fwVector + rightVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+				if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, downVector + fwVector + rightVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 					onGround = true;
 					groundNormal += 0.3f * hit.normal;
 					numgNorms += 0.3f;
 				}
 
-				if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, upVector - fwVector - rightVector , out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+				if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, downVector - fwVector - rightVector , out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 					onGround = true;
 					groundNormal += 0.7f * hit.normal;
 					numgNorms += 0.7f;
 				}
 				
-				if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, upVector - fwVector + rightVector , out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+				if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, downVector - fwVector + rightVector , out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 					onGround = true;
 					groundNormal += 0.7f * hit.normal;
 					numgNorms += 0.7f;
 				}
 
 				if (onGround) {
-					groundNormal = upVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
+					groundNormal = downVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
 					return;
 				}
 				else {
@@ -773,29 +773,29 @@ public class MovementController : MonoBehaviour {
 					lrTorqueCheckPosOffset = 0.1f *  rightVector;
 				
 					
-					if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, upVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+					if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, downVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 						onGround = true;
 						groundNormal += hit.normal;
 						numgNorms++;
 					}
-					if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, upVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+					if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, downVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 						onGround = true;
 						groundNormal += hit.normal;
 						numgNorms++;
 					}
-					if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, upVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+					if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, downVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 						onGround = true;
 						groundNormal += hit.normal;
 						numgNorms++;
 					}
-					if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, upVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
+					if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, downVector, out hit, controller.tankProps.groundCastDistance, groundingMask)) {
 						onGround = true;
 						groundNormal += hit.normal;
 						numgNorms++;
 					}
 					
 					if (onGround) {
-						groundNormal = upVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
+						groundNormal = downVector.y < -0.99f ? new Vector3(0f, 1f, 0f) : groundNormal / numgNorms;
 						return;
 					}
 				}
@@ -849,7 +849,7 @@ public class MovementController : MonoBehaviour {
 		var tankPosition = tankRigidBody.position;
 
 		var tankRigidBodyTransform = tankRigidBody.transform;
-		Vector3 upVector = -tankRigidBodyTransform.up;
+		Vector3 downVector = -tankRigidBodyTransform.up;
 		Vector3 fwVector = tankRigidBodyTransform.forward;
 		Vector3 rightVector = tankRigidBodyTransform.right;
 		var fwTorqueCheckPos = tankPosition + 1.2f * fwVector;
@@ -857,19 +857,19 @@ public class MovementController : MonoBehaviour {
 		var lrTorqueCheckPosOffset =  0.5f * rightVector;
 		
 		
-		if (Physics.Raycast(tankPosition, upVector, castDist, groundMask)) {
+		if (Physics.Raycast(tankPosition, downVector, castDist, groundMask)) {
 			onGroundTurning = true;
 		}
-		else if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, upVector + fwVector - rightVector, castDist, groundMask)) {
+		else if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, downVector + fwVector - rightVector, castDist, groundMask)) {
 			onGroundTurning = true;
 		}
-		else if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, upVector + fwVector + rightVector, castDist, groundMask)) {
+		else if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, downVector + fwVector + rightVector, castDist, groundMask)) {
 			onGroundTurning = true;
 		}
-		else if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, upVector - fwVector - rightVector , castDist, groundMask)) {
+		else if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, downVector - fwVector - rightVector , castDist, groundMask)) {
 			onGroundTurning = true;
 		}
-		else if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, upVector - fwVector + rightVector , castDist, groundMask)) {
+		else if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, downVector - fwVector + rightVector , castDist, groundMask)) {
 			onGroundTurning = true;
 		}
 		else {
@@ -877,17 +877,17 @@ public class MovementController : MonoBehaviour {
 			bkTorqueCheckPos = tankPosition - 0.1f * fwVector;
 			lrTorqueCheckPosOffset = 0.1f *  rightVector;
 				
-			if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, upVector, castDist, groundMask)) {
+			if (Physics.Raycast(fwTorqueCheckPos - lrTorqueCheckPosOffset, downVector, castDist, groundMask)) {
 				onGroundTurning = true;
 			}
-			else if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, upVector, castDist, groundMask)) {
+			else if (Physics.Raycast(fwTorqueCheckPos + lrTorqueCheckPosOffset, downVector, castDist, groundMask)) {
 				onGroundTurning = true;
 			}
-			else if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, upVector, castDist, groundMask)) {
+			else if (Physics.Raycast(bkTorqueCheckPos - lrTorqueCheckPosOffset, downVector, castDist, groundMask)) {
 				onGroundTurning = true;
 			}
 			
-			else if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, upVector, castDist, groundMask)) {
+			else if (Physics.Raycast(bkTorqueCheckPos + lrTorqueCheckPosOffset, downVector, castDist, groundMask)) {
 				onGroundTurning = true;
 			}
 		}
