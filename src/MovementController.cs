@@ -227,8 +227,8 @@ public class MovementController : MonoBehaviour {
 					// The boost uses one charge and 0.5 fuel. This matches the fuel > 0.5
 					// precondition in ValidThurstersBoostMode.
 					controller.tankModules.airBoosts--;
-					controller.tankModules.thrustersFuel -= 0.5f;
-					airBoostCoolDown = 3;
+					controller.tankModules.thrustersFuel -= GameParams.airBoostFuelUse;
+					airBoostCoolDown = GameParams.airBoostCoolDownTimer;
 					airBoostSound.Play();
 					_airBoostWarmedUp = false;
 					justUsedAirBoost = true;
@@ -948,7 +948,7 @@ public class MovementController : MonoBehaviour {
 				// capture. Before that, onReconCapturable holds -(ticksDelta + 10), so it is
 				// always at most -10 and stays apart from -1 and -3.
 				var ticksDelta = NetworkManager.Singleton.ServerTick - baseCon.lastCapturedTick;
-				var resetCapturableBase = ticksDelta > 14400;
+				var resetCapturableBase = ticksDelta > GameParams.stationRecaptureTimerTicks;
 
 				if (resetCapturableBase) {
 					// -3 marks a base that would be capturable but is being captured right now.
@@ -1055,7 +1055,7 @@ public class MovementController : MonoBehaviour {
 
 		controller.usingThrusters = false;
 		
-		flippingThrustersTimer = 3f;
+		flippingThrustersTimer = GameParams.flippingThrustersTimer;
 	}
 	/// <summary>
 	/// Thruster hover: cancels turbo, drops ground and recon state, zeroes drag and spin, levels
