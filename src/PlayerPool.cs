@@ -360,11 +360,11 @@ public class PlayerPool : MonoBehaviour
     public List<PlayerManager> InGamePlayers()
     {
         List<PlayerManager> players = new List<PlayerManager>();
-        PlayerManager[] idlePlayers = ConnectedPlayers();
-        for (int i = 0; i < idlePlayers.Length; i++)
+        PlayerManager[] connectedPlayers = ConnectedPlayers();
+        for (int i = 0; i < connectedPlayers.Length; i++)
         {
-            if (idlePlayers[i].info.isInGame)
-                players.Add(idlePlayers[i]);
+            if (connectedPlayers[i].info.isInGame)
+                players.Add(connectedPlayers[i]);
         }
         return players;
     }
