@@ -1326,7 +1326,7 @@ public class PlayerPool : MonoBehaviour
 
                 playerManager.info.airShotCapable = message.GetBool();
 
-                ushort throttle = message.GetUShort();
+                ushort lastWeaponFiredTick = message.GetUShort();
 
                 bool hasProjOrigSpeed = message.GetBool();
                 if (hasProjOrigSpeed)
@@ -1379,9 +1379,9 @@ public class PlayerPool : MonoBehaviour
 
                 // Slot 17 holds the last seen fire counter, seeded from lastWeaponFiredTick on
                 // arena entry, so a weapon spawns only when the counter changes.
-                if (throttle != transformDataBuffer[17])
+                if (lastWeaponFiredTick != transformDataBuffer[17])
                 {
-                    if (throttle > 0 && weaponFired > 1)
+                    if (lastWeaponFiredTick > 0 && weaponFired > 1)
                     {
                         Transform tzt = Singleton.players[clientId].tankTurretObject;
 
@@ -1407,7 +1407,7 @@ public class PlayerPool : MonoBehaviour
                                 playerManager.DisableCloak(0.5f);
                         }
                     }
-                    transformDataBuffer[17] = throttle;
+                    transformDataBuffer[17] = lastWeaponFiredTick;
                 }
 
                 // stats before, here for printable chat message ordering
