@@ -1023,10 +1023,10 @@ public class PlayerPool : MonoBehaviour
                         // plus one, and the remainder. With 4 per base, 9 gives 3 and 1.
                         if (canCapture > -1)
                         {
-                            int numBasesPerQuad = ArenaPool.Singleton.arenaData[clientLocation].numDronesPerBase;
-                            int basesPerQuad = (canCapture / numBasesPerQuad) + 1;
-                            int basesPerTeam = (canCapture % numBasesPerQuad);
-                            NetworkManager.Singleton.dronePool.Capture(basesPerQuad, basesPerTeam, baseId);
+                            int numDronesPerBase = ArenaPool.Singleton.arenaData[clientLocation].numDronesPerBase;
+                            int colorId = (canCapture / numDronesPerBase) + 1;
+                            int droneId = (canCapture % numDronesPerBase);
+                            NetworkManager.Singleton.dronePool.Capture(colorId, droneId, baseId);
                             
                             if (clientId == clientPlayerManager.info.clientId)
                             {
