@@ -1383,21 +1383,21 @@ public class PlayerPool : MonoBehaviour
                 {
                     if (lastWeaponFiredTick > 0 && weaponFired > 1)
                     {
-                        Transform tzt = Singleton.players[clientId].tankTurretObject;
+                        Transform turret = Singleton.players[clientId].tankTurretObject;
 
                         // Muzzle offsets are signed 16-bit values scaled by 400 and added to 0.75
                         // of the turret position.
                         Vector3 position = hasProjOrigSpeed ?
-                            new Vector3(((short)playerManager.uIntDataBufferWeapon[0]) / 400f + 0.75f * tzt.position.x, ((short)playerManager.uIntDataBufferWeapon[1]) / 400f + 0.75f * tzt.position.y, ((short)playerManager.uIntDataBufferWeapon[2]) / 400f + 0.75f * tzt.position.z) :
-                            tzt.position;
+                            new Vector3(((short)playerManager.uIntDataBufferWeapon[0]) / 400f + 0.75f * turret.position.x, ((short)playerManager.uIntDataBufferWeapon[1]) / 400f + 0.75f * turret.position.y, ((short)playerManager.uIntDataBufferWeapon[2]) / 400f + 0.75f * turret.position.z) :
+                            turret.position;
 
                         Quaternion rotation = hasProjOrigSpeed ?
                             new Quaternion(playerManager.uIntDataBufferWeapon[3] / 1000f - 1f, playerManager.uIntDataBufferWeapon[4] / 1000f - 1f, playerManager.uIntDataBufferWeapon[5] / 1000f - 1f, playerManager.uIntDataBufferWeapon[6] / 1000f - 1f) :
-                            tzt.rotation;
+                            turret.rotation;
 
                         Vector3 euler = hasProjOrigSpeed ?
                             new Vector3(playerManager.uIntDataBufferWeapon[7] / 1000f - 1f, playerManager.uIntDataBufferWeapon[8] / 1000f - 1f, playerManager.uIntDataBufferWeapon[9] / 1000f - 1f) :
-                            tzt.forward;
+                            turret.forward;
                         NetworkManager.Singleton.weaponPool.SpawnWeapon(weaponFired, position, rotation, euler, clientId, true);
                         // Weapons 10 to 15 fire without dropping cloak; every other weapon
                         // disables it for 0.5 s.
