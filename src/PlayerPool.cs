@@ -621,7 +621,7 @@ public class PlayerPool : MonoBehaviour
                                 // byte boundary; skipping to that boundary keeps the later bounty
                                 // and assist fields aligned. At ReadBits 61 this skips 3 bits, but
                                 // at an exact boundary it skips a full 8.
-                                int arenaWaitingSkipBits = 8 - ((int)(message.ReadBits % 8));
+                                int arenaWaitingSkipBits = 8 - (message.ReadBits % 8);
                                 message.SkipBits(arenaWaitingSkipBits);
                             }
 
@@ -680,8 +680,7 @@ public class PlayerPool : MonoBehaviour
                                         uint flagScore = (uint)((float)bounty * (0.05f * assistBonus));
                                         clientPlayerManager.stats.score += flagScore;
                                         clientPlayerManager.stats.bounty += (uint)(flagScore / 2);
-                                        string zone = " zone";
-                                        bountyMsg += " (+" + ((int)flagScore) + (zone + assistBonus) + " bonus collected)";
+                                        bountyMsg += " (+" + ((int)flagScore) + (" zone" + assistBonus) + " bonus collected)";
                                     }
                                     if (!ArenaPool.Singleton.isPracticeWarsArena)
                                     {
@@ -720,7 +719,7 @@ public class PlayerPool : MonoBehaviour
                                 if (isLocalPlayerKiller && hasAssistMsgToCheck && ArenaPool.Singleton.IsPhoenixWarsArena(clientLocation))
                                 {
                                     //solo pwn alert bonus collected
-                                    ushort soloPwnBonus = (ushort)500;
+                                    ushort soloPwnBonus = 500;
                                     clientPlayerManager.stats.score += soloPwnBonus;
                                     clientPlayerManager.stats.bounty += (uint)(soloPwnBonus / 2);
                                     StatsUI.Singleton.UpdateStatsText();
@@ -734,7 +733,7 @@ public class PlayerPool : MonoBehaviour
                                     // The assist share is 15% of the bounty using integer math,
                                     // multiplied before dividing, so a bounty of 1230 gives 184.
                                     uint bountyAssistReceived = 15 * bounty / 100;
-                                    clientPlayerManager.stats.score += (uint)bountyAssistReceived;
+                                    clientPlayerManager.stats.score += bountyAssistReceived;
                                     clientPlayerManager.stats.bounty += (uint)(bountyAssistReceived / 2);
                                     if (ArenaPool.Singleton.IsPhoenixWarsArena(clientLocation))
                                     {
@@ -979,7 +978,7 @@ public class PlayerPool : MonoBehaviour
 
                         if (message.GetBool())
                         {
-                            int arenaWaitingSkipBits = 8 - ((int)(message.ReadBits % 8));
+                            int arenaWaitingSkipBits = 8 - (message.ReadBits % 8);
                             message.SkipBits(arenaWaitingSkipBits);
                         }
 
@@ -991,7 +990,7 @@ public class PlayerPool : MonoBehaviour
                         if (canCapture < -20)
                         {
                             // In seconds, this is the immunity period after leavingh a respawn
-                            int immunityPeriodSeconds = 300 + ((int)(canCapture + 20) / (int)NetworkManager.Singleton.clientTickRate);
+                            int immunityPeriodSeconds = 300 + ((canCapture + 20) / (int)NetworkManager.Singleton.clientTickRate);
 
                             int minutesLeft = 0;
                             int secondsLeft = 0;
@@ -1048,7 +1047,7 @@ public class PlayerPool : MonoBehaviour
 
                         if (message.GetBool())
                         {
-                            int arenaWaitingSkipBits = 8 - ((int)(message.ReadBits % 8));
+                            int arenaWaitingSkipBits = 8 - (message.ReadBits % 8);
                             message.SkipBits(arenaWaitingSkipBits);
                         }
 
