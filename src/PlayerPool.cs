@@ -1074,7 +1074,7 @@ public class PlayerPool : MonoBehaviour
                             {
                                 // The 9-bit wait, up to 511, is measured against a 300-second
                                 // regen window, so 45 seconds waited shows 04:15.
-                                int secondsToRegen = 300 - timeWaited;
+                                int secondsToRegen = GameParams.stationGunReplacementTimerSecs - timeWaited;
 
                                 int minutesLeft = secondsToRegen / 60;
                                 int secondsLeft = secondsToRegen % 60;
