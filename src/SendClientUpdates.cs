@@ -1444,9 +1444,9 @@ public class SendClientUpdates : MonoBehaviour
             localPlayer.stats.deaths++;
         }
         localPlayer.ResetBounty();
-        Riptide.Message gameEventMupltclass = NetworkManager.Singleton.NewClientEventMessage(ClientEventId.Exploded, true);
-        gameEventMupltclass.AddUShort(10001);
-        NetworkManager.Singleton.client.Send(gameEventMupltclass);
+        Riptide.Message explodedMessage = NetworkManager.Singleton.NewClientEventMessage(ClientEventId.Exploded, true);
+        explodedMessage.AddUShort(10001);
+        NetworkManager.Singleton.client.Send(explodedMessage);
         NetworkManager.Singleton.playerController.playerHealth.ForceRespawn();
     }
 }
