@@ -1248,23 +1248,23 @@ public class SendClientUpdates : MonoBehaviour
             int colorId = message.GetUShort();
             // Children 0 to 3 are the flags for colors 1 to 4, and child 4 is the golden flag.
             // Base 0 is used whatever the location.
-            var reconStations = ArenaPool.Singleton.ArenaBases(0);
+            var bases = ArenaPool.Singleton.ArenaBases(0);
             switch (colorId)
             {
                 case 1:
-                    reconStations.GetChild(0).GetComponentInChildren<FlagManager>().Reset();
+                    bases.GetChild(0).GetComponentInChildren<FlagManager>().Reset();
                     break;
                 case 2:
-                    reconStations.GetChild(1).GetComponentInChildren<FlagManager>().Reset();
+                    bases.GetChild(1).GetComponentInChildren<FlagManager>().Reset();
                     break;
                 case 3:
-                    reconStations.GetChild(2).GetComponentInChildren<FlagManager>().Reset();
+                    bases.GetChild(2).GetComponentInChildren<FlagManager>().Reset();
                     break;
                 case 4:
-                    reconStations.GetChild(3).GetComponentInChildren<FlagManager>().Reset();
+                    bases.GetChild(3).GetComponentInChildren<FlagManager>().Reset();
                     break;
                 case 5:  // Golden Flag
-                    FlagManager goldenFlag = reconStations.GetChild(4).GetComponentInChildren<FlagManager>();
+                    FlagManager goldenFlag = bases.GetChild(4).GetComponentInChildren<FlagManager>();
                     // The golden flag may have no FlagManager, so the reset is guarded.
                     if (goldenFlag != null)
                     {
@@ -1282,7 +1282,7 @@ public class SendClientUpdates : MonoBehaviour
                 if (colorId == 5) // Golden Flag
                 {
                     ArenaPool.Singleton.goldenFlagIsOn[location] = false;
-                    reconStations.GetChild(4).GetComponent<BaseFeedController>().ToggleObjects(false);
+                    bases.GetChild(4).GetComponent<BaseFeedController>().ToggleObjects(false);
                 }
             }
         }
