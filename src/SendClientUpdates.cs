@@ -887,9 +887,9 @@ public class SendClientUpdates : MonoBehaviour
             return;
         }
         message.GetBits(8, out ushort location);
-        message.GetBits(2, out ushort propId);
-        // Team and prop values travel zero-based and are shifted up to start at 1.
-        propId++;
+        message.GetBits(2, out ushort colorId);
+        // Colour ids travel zero-based and are shifted up to start at 1.
+        colorId++;
         // Skips ahead to the next byte boundary. For example, with 11 bits read it skips 5. If the
         // reader is already on a boundary, it skips a full 8 bits.
         if (message.GetBool())
@@ -920,9 +920,9 @@ public class SendClientUpdates : MonoBehaviour
             NetworkManager.Singleton.playerController.playerSounds.enterArena.Play();
             int numberOfDronesPerBase = ArenaPool.Singleton.arenaData[location].numDronesPerBase;
             var playerPool = NetworkManager.Singleton.playerPool;
-            message.GetBits(5, out ushort remainingActions);
-            message.GetBits(7, out ushort remainingFeeds);
-            playerPool.localPlayerManager.EnterArena(location, propId, remainingActions, remainingFeeds, true);
+            message.GetBits(5, out ushort arenaColorPlayerId);
+            message.GetBits(7, out ushort arenaPlayerId);
+            playerPool.localPlayerManager.EnterArena(location, colorId, arenaColorPlayerId, arenaPlayerId, true);
             ArenaPool.Singleton.SetArena(location);
             UIController.Singleton.ArenaUIToggler(true, location, false);
             bool IsOpenArena = ArenaPool.Singleton.IsOpenArena(location);
