@@ -897,25 +897,25 @@ public class SendClientUpdates : MonoBehaviour
             int tempInt = 8 - message.ReadBits % 8;
             message.SkipBits(tempInt);
         }
-        // Despite its name, this is a result code. 0 means the team is full, 2 means the rank is
+        // A result code: 0 means the team is full, 2 means the rank is
         // too high, 3 means the rank is too low, and 1 means success.
-        message.GetBits(2, out ushort startTeam);
-        if (startTeam == 0)
+        message.GetBits(2, out ushort joinResult);
+        if (joinResult == 0)
         {
             ArenasChatManager.Singleton.SendMessageToChat($"Join error: This team color is full. Please wait or try a different team color.", Message.MessageType.info);
             return;
         }
-        if (startTeam == 2)
+        if (joinResult == 2)
         {
             ArenasChatManager.Singleton.SendMessageToChat($"Join error: Your rank for this game mode is too high. Only PrivateFC and lower may enter this arena.", Message.MessageType.info);
             return;
         }
-        if (startTeam == 3)
+        if (joinResult == 3)
         {
             ArenasChatManager.Singleton.SendMessageToChat($"Join error: Your rank for this game mode is too low. Only Master Sergeant and higher may enter this arena.", Message.MessageType.info);
             return;
         }
-        if (startTeam == 1)
+        if (joinResult == 1)
         {
             NetworkManager.Singleton.playerController.playerSounds.enterArena.Play();
             int numberOfDronesPerBase = ArenaPool.Singleton.arenaData[location].numDronesPerBase;
