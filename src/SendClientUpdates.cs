@@ -932,9 +932,9 @@ public class SendClientUpdates : MonoBehaviour
             for (int i = 0; i < playersInArena; i++)
             {
                 message.GetBits(12, out ushort id);
-                message.GetBits(7, out ushort rdFlags);
-                message.GetBits(2, out ushort inTeam);
-                inTeam++;
+                message.GetBits(7, out ushort otherArenaPlayerId);
+                message.GetBits(2, out ushort otherColorId);
+                otherColorId++;
                 ushort tank = 0;
                 if (IsOpenArena)
                 {
@@ -979,7 +979,7 @@ public class SendClientUpdates : MonoBehaviour
                 ushort bounty = message.GetUShort();
                 // GetBools(6) and GetByte are evaluated as arguments in order, after bounty, so
                 // they must stay last in this list.
-                playerPool.AddExistingPlayerToArena(location, id, rdFlags, inTeam, tank, position, turretRotation, chassisRotation, enemyBooleans, shooting, cacheScore, bounty, message.GetBools(6), message.GetByte());
+                playerPool.AddExistingPlayerToArena(location, id, otherArenaPlayerId, otherColorId, tank, position, turretRotation, chassisRotation, enemyBooleans, shooting, cacheScore, bounty, message.GetBools(6), message.GetByte());
             }
             ArenaPool.Singleton.enteredTick = NetworkManager.Singleton.ServerTick;
             bool isRegularArena = IsOpenArena || ArenaPool.Singleton.IsLaserWarsArena(location);
