@@ -949,17 +949,8 @@ public class SendClientUpdates : MonoBehaviour
                 // C# evaluates arguments left to right, so the three shorts are read as x, then y,
                 // then z, matching the writer.
                 Vector3 position = new(message.GetShort() / 100f, message.GetShort() / 100f, message.GetShort() / 100f);
-                Quaternion turretRotation = Quaternion.identity;
-                message.GetBits(11, out uint tempRot);
-                turretRotation.x = tempRot / 1000f - 1;
-                message.GetBits(11, out tempRot);
-                turretRotation.y = tempRot / 1000f - 1;
-                message.GetBits(11, out tempRot);
-                turretRotation.z = tempRot / 1000f - 1;
-                message.GetBits(11, out tempRot);
-                turretRotation.w = tempRot / 1000f - 1;
                 Quaternion chassisRotation = Quaternion.identity;
-                message.GetBits(11, out tempRot);
+                message.GetBits(11, out uint tempRot);
                 chassisRotation.x = tempRot / 1000f - 1;
                 message.GetBits(11, out tempRot);
                 chassisRotation.y = tempRot / 1000f - 1;
@@ -967,6 +958,15 @@ public class SendClientUpdates : MonoBehaviour
                 chassisRotation.z = tempRot / 1000f - 1;
                 message.GetBits(11, out tempRot);
                 chassisRotation.w = tempRot / 1000f - 1;
+                Quaternion turretRotation = Quaternion.identity;
+                message.GetBits(11, out tempRot);
+                turretRotation.x = tempRot / 1000f - 1;
+                message.GetBits(11, out tempRot);
+                turretRotation.y = tempRot / 1000f - 1;
+                message.GetBits(11, out tempRot);
+                turretRotation.z = tempRot / 1000f - 1;
+                message.GetBits(11, out tempRot);
+                turretRotation.w = tempRot / 1000f - 1;
                 byte[] enemyBooleans = new byte[2];
                 enemyBooleans[0] = message.GetByte();
                 enemyBooleans[1] = message.GetByte();
@@ -979,7 +979,7 @@ public class SendClientUpdates : MonoBehaviour
                 ushort bounty = message.GetUShort();
                 // GetBools(6) and GetByte are evaluated as arguments in order, after bounty, so
                 // they must stay last in this list.
-                playerPool.AddExistingPlayerToArena(location, id, otherArenaPlayerId, otherColorId, tank, position, turretRotation, chassisRotation, enemyBooleans, shooting, cacheScore, bounty, message.GetBools(6), message.GetByte());
+                playerPool.AddExistingPlayerToArena(location, id, otherArenaPlayerId, otherColorId, tank, position, chassisRotation, turretRotation, enemyBooleans, shooting, cacheScore, bounty, message.GetBools(6), message.GetByte());
             }
             ArenaPool.Singleton.enteredTick = NetworkManager.Singleton.ServerTick;
             bool isRegularArena = IsOpenArena || ArenaPool.Singleton.IsLaserWarsArena(location);
