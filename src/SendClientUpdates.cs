@@ -967,19 +967,19 @@ public class SendClientUpdates : MonoBehaviour
                 turretRotation.z = tempRot / 1000f - 1;
                 message.GetBits(11, out tempRot);
                 turretRotation.w = tempRot / 1000f - 1;
-                byte[] enemyBooleans = new byte[2];
-                enemyBooleans[0] = message.GetByte();
-                enemyBooleans[1] = message.GetByte();
-                bool[] shooting = new bool[2];
-                shooting[0] = message.GetBool();
-                shooting[1] = message.GetBool();
-                message.GetBits(16, out uint cacheScore);
-                // Scores are sent in tens. For example, 1234 on the wire means 12340.
-                cacheScore *= 10;
-                ushort bounty = message.GetUShort();
-                // GetBools(6) and GetByte are evaluated as arguments in order, after bounty, so
+                byte[] shields = new byte[2];
+                shields[0] = message.GetByte();
+                shields[1] = message.GetByte();
+                bool[] health = new bool[2];
+                health[0] = message.GetBool();
+                health[1] = message.GetBool();
+                message.GetBits(16, out uint bounty);
+                // Bounties are sent in tens. For example, 1234 on the wire means 12340.
+                bounty *= 10;
+                ushort lastWeaponFiredTick = message.GetUShort();
+                // GetBools(6) and GetByte are evaluated as arguments in order, after lastWeaponFiredTick, so
                 // they must stay last in this list.
-                playerPool.AddExistingPlayerToArena(location, id, otherArenaPlayerId, otherColorId, tank, position, chassisRotation, turretRotation, enemyBooleans, shooting, cacheScore, bounty, message.GetBools(6), message.GetByte());
+                playerPool.AddExistingPlayerToArena(location, id, otherArenaPlayerId, otherColorId, tank, position, chassisRotation, turretRotation, shields, health, bounty, lastWeaponFiredTick, message.GetBools(6), message.GetByte());
             }
             ArenaPool.Singleton.enteredTick = NetworkManager.Singleton.ServerTick;
             bool isRegularArena = IsOpenArena || ArenaPool.Singleton.IsLaserWarsArena(location);
