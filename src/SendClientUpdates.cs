@@ -894,8 +894,7 @@ public class SendClientUpdates : MonoBehaviour
         // reader is already on a boundary, it skips a full 8 bits.
         if (message.GetBool())
         {
-            int tempInt = 8 - message.ReadBits % 8;
-            message.SkipBits(tempInt);
+            message.SkipBits(8 - message.ReadBits % 8);
         }
         // A result code: 0 means the team is full, 2 means the rank is
         // too high, 3 means the rank is too low, and 1 means success.
@@ -1330,8 +1329,7 @@ public class SendClientUpdates : MonoBehaviour
         string Test = message.GetString();
         if (message.GetBool())
         {
-            int tempInt = 8 - message.ReadBits % 8;
-            message.SkipBits(tempInt);
+            message.SkipBits(8 - message.ReadBits % 8);
         }
         // Four bits hold event ids 0 to 15, and 0 means no event. Up to 7 float parameters follow.
         message.GetBits(4, out uint evId);
