@@ -1356,18 +1356,18 @@ public class SendClientUpdates : MonoBehaviour
         for (ushort i = 0; i < totalClients; i++)
         {
             message.GetBits(12, out ushort id);
-            message.GetBits(14, out ushort dayTicked);
+            message.GetBits(14, out ushort serverPId);
             string userName = message.GetString();
-            bool isStreamer = message.GetBool();
-            ushort streamingUrl = 0;
-            if (isStreamer)
+            bool isInGame = message.GetBool();
+            ushort arenaPlayerId = 0;
+            if (isInGame)
             {
-                message.GetBits(7, out streamingUrl);
+                message.GetBits(7, out arenaPlayerId);
             }
-            bool shoutCaster = message.GetBool();
-            message.GetBits(8, out ushort level);
-            message.GetBits(4, out ushort rank);
-            message.GetBits(3, out ushort color);
+            bool isAFK = message.GetBool();
+            message.GetBits(8, out ushort location);
+            message.GetBits(4, out ushort colorId);
+            message.GetBits(3, out ushort tankId);
             short score = message.GetShort();
             // Seven 5-bit rank counts, each 0 to 31, passed in this order to AssignPlayerRankings.
             message.GetBits(5, out byte HG);
@@ -1400,7 +1400,7 @@ public class SendClientUpdates : MonoBehaviour
                     isAllyApplicant = message.GetBool();
                 }
             }
-            PlayerPool.Singleton.AddPlayerToPool(id, dayTicked, userName, level, isStreamer, shoutCaster, rank, color, streamingUrl);
+            PlayerPool.Singleton.AddPlayerToPool(id, serverPId, userName, location, isInGame, isAFK, colorId, tankId, arenaPlayerId);
             PlayerPool.Singleton.AssignPlayerRankings(id, score, HG, CF, PFC, SPC, SGT, SSG, MSG);
             // Relies on AddPlayerToPool having just created players[id].
             PlayerPool.Singleton.players[id].SetNewTeam(clanId, clanName, clanHighestRank, isAllied, allyTag, isAllyOwner, isAllyApplicant);
