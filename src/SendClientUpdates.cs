@@ -1368,15 +1368,15 @@ public class SendClientUpdates : MonoBehaviour
             message.GetBits(8, out ushort location);
             message.GetBits(4, out ushort colorId);
             message.GetBits(3, out ushort tankId);
-            short score = message.GetShort();
-            // Seven 5-bit rank counts, each 0 to 31, passed in this order to AssignPlayerRankings.
-            message.GetBits(5, out byte HG);
-            message.GetBits(5, out byte CF);
-            message.GetBits(5, out byte PFC);
-            message.GetBits(5, out byte SPC);
-            message.GetBits(5, out byte SGT);
-            message.GetBits(5, out byte SSG);
-            message.GetBits(5, out byte MSG);
+            short rankingIdLobby = message.GetShort();
+            // Three 5-bit ranks and four emblems, each 0 to 31, passed in this order to AssignPlayerRankings.
+            message.GetBits(5, out byte rankingIdRegular);
+            message.GetBits(5, out byte rankingIdForce);
+            message.GetBits(5, out byte rankingIdPhoenix);
+            message.GetBits(5, out byte emblemIdLobby);
+            message.GetBits(5, out byte emblemIdRegular);
+            message.GetBits(5, out byte emblemIdForce);
+            message.GetBits(5, out byte emblemIdPhoenix);
             bool hasClanTag = message.GetBool();
             ushort clanId = 0;
             string clanName = null;
@@ -1401,7 +1401,7 @@ public class SendClientUpdates : MonoBehaviour
                 }
             }
             PlayerPool.Singleton.AddPlayerToPool(id, serverPId, userName, location, isInGame, isAFK, colorId, tankId, arenaPlayerId);
-            PlayerPool.Singleton.AssignPlayerRankings(id, score, HG, CF, PFC, SPC, SGT, SSG, MSG);
+            PlayerPool.Singleton.AssignPlayerRankings(id, rankingIdLobby, rankingIdRegular, rankingIdForce, rankingIdPhoenix, emblemIdLobby, emblemIdRegular, emblemIdForce, emblemIdPhoenix);
             // Relies on AddPlayerToPool having just created players[id].
             PlayerPool.Singleton.players[id].SetNewTeam(clanId, clanName, clanHighestRank, isAllied, allyTag, isAllyOwner, isAllyApplicant);
         }
