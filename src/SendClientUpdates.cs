@@ -1377,33 +1377,33 @@ public class SendClientUpdates : MonoBehaviour
             message.GetBits(5, out byte emblemIdRegular);
             message.GetBits(5, out byte emblemIdForce);
             message.GetBits(5, out byte emblemIdPhoenix);
-            bool hasClanTag = message.GetBool();
-            ushort clanId = 0;
-            string clanName = null;
-            ushort clanHighestRank = 0;
-            bool isAllied = false;
-            string allyTag = null;
-            bool isAllyOwner = false;
-            bool isAllyApplicant = false;
-            // The clan fields are present only when hasClanTag is true, and the ally fields only
-            // when isAllied is true. Otherwise the defaults above are passed on.
-            if (hasClanTag)
+            bool hasTeam = message.GetBool();
+            ushort teamId = 0;
+            string teamName = null;
+            ushort teamRanking = 0;
+            bool tagPresent = false;
+            string tag = null;
+            bool tagMandatory = false;
+            bool tagOn = false;
+            // The team fields are present only when hasTeam is true, and the tag fields only
+            // when tagPresent is true. Otherwise the defaults above are passed on.
+            if (hasTeam)
             {
-                clanName = message.GetString();
-                clanId = message.GetUShort();
-                message.GetBits(2, out clanHighestRank);
-                isAllied = message.GetBool();
-                if (isAllied)
+                teamName = message.GetString();
+                teamId = message.GetUShort();
+                message.GetBits(2, out teamRanking);
+                tagPresent = message.GetBool();
+                if (tagPresent)
                 {
-                    allyTag = message.GetString();
-                    isAllyOwner = message.GetBool();
-                    isAllyApplicant = message.GetBool();
+                    tag = message.GetString();
+                    tagMandatory = message.GetBool();
+                    tagOn = message.GetBool();
                 }
             }
             PlayerPool.Singleton.AddPlayerToPool(id, serverPId, userName, location, isInGame, isAFK, colorId, tankId, arenaPlayerId);
             PlayerPool.Singleton.AssignPlayerRankings(id, rankingIdLobby, rankingIdRegular, rankingIdForce, rankingIdPhoenix, emblemIdLobby, emblemIdRegular, emblemIdForce, emblemIdPhoenix);
             // Relies on AddPlayerToPool having just created players[id].
-            PlayerPool.Singleton.players[id].SetNewTeam(clanId, clanName, clanHighestRank, isAllied, allyTag, isAllyOwner, isAllyApplicant);
+            PlayerPool.Singleton.players[id].SetNewTeam(teamId, teamName, teamRanking, tagPresent, tag, tagMandatory, tagOn);
         }
         ArenaPool.Singleton.UpdatePlayersColorCounts();
 
