@@ -1151,7 +1151,7 @@ public class SendClientUpdates : MonoBehaviour
         int enemyRef = (enemyDroneInfo / numberDronesPerBase) + 1;
         if (id == localId && localColor != enemyRef)
         {
-            NetworkManager.Singleton.playerPool.AddScoreToClient(50, "Enemy drone destroyed.", false);
+            NetworkManager.Singleton.playerPool.AddScoreToClient(GameParams.scoreDroneKill, "Enemy drone destroyed.", false);
         }
         int dronePos = enemyDroneInfo % numberDronesPerBase;
         NetworkManager.Singleton.dronePool.Respawn(enemyRef, dronePos); // Ref is the base and then the pos within the base
@@ -1174,7 +1174,7 @@ public class SendClientUpdates : MonoBehaviour
         int reconColor = reconStation.colorId;
         if (id == localId && localColor != reconColor)
         {
-            NetworkManager.Singleton.playerPool.AddScoreToClient(250, "Enemy reload station gun destroyed.", false);
+            NetworkManager.Singleton.playerPool.AddScoreToClient(GameParams.scoreReconGunKill, "Enemy reload station gun destroyed.", false);
         }
     }
 
@@ -1201,8 +1201,8 @@ public class SendClientUpdates : MonoBehaviour
         reconStationControl.lastCapturedTick = NetworkManager.Singleton.ServerTick;
         reconStation.GetComponentInChildren<ReconGun>().SetColor(newColor);
         reconStationControl.ToggleGunActive(true);
-        uint scoreGain = 500;
-        uint scoreTeam = 125;
+        uint scoreGain = GameParams.scoreReconCapture;
+        uint scoreTeam = GameParams.scoreReconCaptureTeam;
         // A station that already had a color (above 0) gives double score. For example, 500
         // becomes 1000, and the team share of 125 becomes 250.
         if (originalColor > 0)
