@@ -348,7 +348,7 @@ public class NetworkManager : MonoBehaviour
 		message.GetBits(2, out ushort error);
 
 		PlayerManager player = Singleton.playerPool.localPlayerManager;
-		int returnController = player.info.location;
+		int location = player.info.location;
 
 		string[] commands = typeof(ClientCommand).GetEnumNames();
 		// commandId is 1-based, so one is subtracted to index the enum names.
@@ -416,11 +416,11 @@ public class NetworkManager : MonoBehaviour
 		
 		// The reply goes to the chat of the place the player was in when it arrived; other
 		// locations show nothing.
-		if (returnController == (int)ServerToClientId.lobbyController)
+		if (location == (int)ServerToClientId.lobbyController)
 			LobbyChatManager.Singleton.SendMessageToChat(msg, Message.MessageType.info);
-		else if (ArenaPool.Singleton.IsArenaLobby(returnController))
+		else if (ArenaPool.Singleton.IsArenaLobby(location))
 			ArenasChatManager.Singleton.SendMessageToChat(msg, Message.MessageType.info);
-		else if (ArenaPool.Singleton.IsArena(returnController))
+		else if (ArenaPool.Singleton.IsArena(location))
 			ChatManager.Singleton.SendMessageToChat(msg, Message.MessageType.info);
 	}
 	
