@@ -37,7 +37,7 @@ public class PlayerInterpolator : MonoBehaviour {
     public Transform turretBase;
     private Queue<TransformUpdate> targetsQueue;
     private List<TransformUpdate> targetsList;
-    private TransformUpdate targets;
+    private TransformUpdate target;
     public AudioSource tankSound;
     private bool wasDisabled;
 
@@ -114,30 +114,30 @@ public class PlayerInterpolator : MonoBehaviour {
             // once its tick falls inside that window.
             if(NetworkManager.Singleton.ServerTick + currentPing > targetsList[0].Tick) {
 
-                targets = targetsList[0];
-                playerManager.cache.packetId = targets.PacketId;
-                playerManager.cache.aimingVector = targets.TurretRotation;
-                playerManager.cache.position = targets.Position;
-                playerManager.cache.rotation = targets.Rotation;
-                playerManager.cache.tick = targets.Tick;
+                target = targetsList[0];
+                playerManager.cache.packetId = target.PacketId;
+                playerManager.cache.aimingVector = target.TurretRotation;
+                playerManager.cache.position = target.Position;
+                playerManager.cache.rotation = target.Rotation;
+                playerManager.cache.tick = target.Tick;
                 // The entry is taken off the list here, so every early return below still consumes
                 // it.
                 targetsList.RemoveAt(0);
 
                 if (playerManager.info.isRespawning || !playerManager.health.isAlive) {
-                    to = targets;
-                    targets = null;
+                    to = target;
+                    target = null;
                     Snap();
                     Reset(true);
                     return;
                 }
                 // PacketId is unsigned, so an older or reordered packet wraps to a huge difference
                 // and takes the snap branch below.
-                uint newPacketDifference = targets.PacketId - to.PacketId;
+                uint newPacketDifference = target.PacketId - to.PacketId;
                 if(newPacketDifference > 8) {
                     //if its really out of sync (half the buffer of packets) we should just snap to proper location
-                    to = targets;
-                    targets = null;
+                    to = target;
+                    target = null;
                     Snap();
                     Reset(true);
                     return;
@@ -148,8 +148,8 @@ public class PlayerInterpolator : MonoBehaviour {
                 // next segment; a gap of two packets shortens it instead.
                 float overlappingTime = (lerpAmount - newPacketDifference) * timeToReachTarget;
                 //if we skipped packets in between, we use the avg value, otherwise we use the difference in ticks between the received packets
-                uint tickDifference = newPacketDifference > 1 ? avgTicksPerPacket : (targets.Tick - to.Tick);
-                //old targets.tick - to.tick might not equal what we expected, since we can get/lose packets in between
+                uint tickDifference = newPacketDifference > 1 ? avgTicksPerPacket : (target.Tick - to.Tick);
+                //old target.tick - to.tick might not equal what we expected, since we can get/lose packets in between
                 //if so, we must lerp given on experience (meaning older packets), which means we need to reduce previous timeToReachTarget
                 timeToReachTarget = (tickDifference * Time.fixedDeltaTime) - overlappingTime;
                 //Avoid really small numbers. Since you aren't lerping between two updates, you're jumping between packets
@@ -160,8 +160,8 @@ public class PlayerInterpolator : MonoBehaviour {
                     // The discarded packet has already left the list; only after five in a row do
                     // we jump straight to it, otherwise the current interpolation keeps running.
                     if(discardedPackets > maximumDiscards) {
-                        to = targets;
-                        targets = null;
+                        to = target;
+                        target = null;
                         Snap();
                         Reset(true);
                     }
@@ -172,9 +172,9 @@ public class PlayerInterpolator : MonoBehaviour {
                     timeToReachTarget = maxTimeToReachTarget;
                 }
                 previous = to;
-                to = targets;
+                to = target;
                 UpdateFrom();
-                targets = null;
+                target = null;
 
                 //Sqr Mag should only occur if we receive new position
                 newMovementDistance = playerManager.cache.changedPosition ? (to.Position - from.Position).sqrMagnitude : 0f;
