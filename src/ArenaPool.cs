@@ -248,7 +248,7 @@ public class ArenaPool : MonoBehaviour
     {
         var basesParent = currentArena.GetChild((int)ArenaDetails.ArenaHierarchy.Bases);
         // returns parent transform for all bases if colorId == 0
-        return colorId <= 0 ? basesParent : basesParent.GetChild((int)colorId - 1);
+        return colorId <= 0 ? basesParent : basesParent.GetChild(colorId - 1);
     }
     
     public Transform ArenaBots()
@@ -264,7 +264,7 @@ public class ArenaPool : MonoBehaviour
     /// <returns></returns>
     public Transform ArenaDrone(int colorId, int droneId)
     {
-        return ArenaBases(colorId).GetChild((int)droneId + 1);
+        return ArenaBases(colorId).GetChild(droneId + 1);
     }
     
     /// <summary>
