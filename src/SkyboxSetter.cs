@@ -160,7 +160,7 @@ public class SkyboxSetter : MonoBehaviour
         uint gameDayScalar = 864000;
         uint nightStartKick = 756000;
         uint dayStartKick = 54000;
-        uint quarterDay = 63000;
+        uint dayHourKick = 63000;
         uint hourKick = 9000;
 
         int hourOffset = ArenaPool.Singleton.arenaData[optionLocation].hoursOffset;
@@ -199,8 +199,8 @@ public class SkyboxSetter : MonoBehaviour
         else // 6am - 6pm
         {
             uint adjustedSeconds = newSeconds - dayStartKick;
-            uint newHours = (uint)(adjustedSeconds / quarterDay);
-            tMinutes = (float)(adjustedSeconds - quarterDay * newHours) / quarterDay;
+            uint newHours = (uint)(adjustedSeconds / dayHourKick);
+            tMinutes = (float)(adjustedSeconds - dayHourKick * newHours) / dayHourKick;
             tHours = (uint)newHours + 6;
 
         }
