@@ -191,23 +191,23 @@ public class SkyboxSetter : MonoBehaviour
             // Subtracting 54000 + 756000 gives the offset into the last night span. For example,
             // tick 828000 becomes 18000, which is hour 20.
             uint adjustedSeconds = newSeconds - (dayStartKick + nightStartKick);
-            uint newHours = (uint)(adjustedSeconds / hourKick);
+            uint newHours = adjustedSeconds / hourKick;
             tMinutes = (float)(adjustedSeconds - hourKick * newHours) / hourKick;
-            tHours = (uint)newHours + 18;
+            tHours = newHours + 18;
 
         }
         else // 6am - 6pm
         {
             uint adjustedSeconds = newSeconds - dayStartKick;
-            uint newHours = (uint)(adjustedSeconds / dayHourKick);
+            uint newHours = adjustedSeconds / dayHourKick;
             tMinutes = (float)(adjustedSeconds - dayHourKick * newHours) / dayHourKick;
-            tHours = (uint)newHours + 6;
+            tHours = newHours + 6;
 
         }
 
         uint tMins = (uint)(tMinutes * 60);
 
-        EnviroManager.instance.Time.seconds = Convert.ToInt32(30);
+        EnviroManager.instance.Time.seconds = 30;
         EnviroManager.instance.Time.minutes = Convert.ToInt32(tMins);
         EnviroManager.instance.Time.hours = Convert.ToInt32(tHours);
         EnviroManager.instance.Time.days = Convert.ToInt32(currentDay);
