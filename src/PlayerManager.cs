@@ -401,7 +401,7 @@ public class PlayerManager : MonoBehaviour
     /// </summary>
     public void ResetBounty()
     {
-        stats.bounty = (uint)(1200 * ArenaPool.Singleton.ScoreBoost(info.location));
+        stats.bounty = (uint)(GameParams.startingBounty * ArenaPool.Singleton.ScoreBoost(info.location));
         stats.updated = true;
     }
 }
