@@ -215,7 +215,7 @@ public class TankProps : MonoBehaviour
 
 
 
-        if ((controller.arialTimer > 40) && !controller.fallingDamageImmunity)
+        if ((controller.arialTimer > GameParams.fallingDamageArialImmunityTimer) && !controller.fallingDamageImmunity)
         {
             bool yVelocityCheck = (col.relativeVelocity.y > ImpulseParams.Singleton.fallingDamageVelocity);
             bool verticalNormal = impactNormal.y > 0.1f; // rough 'floor collision' check
@@ -231,7 +231,7 @@ public class TankProps : MonoBehaviour
                     float impactAngleX = Mathf.Abs(Mathf.Atan2(impactNormal.x, impactNormal.y) * Mathf.Rad2Deg);
                     float impactAngleZ = Mathf.Abs(Mathf.Atan2(impactNormal.z, impactNormal.y) * Mathf.Rad2Deg);
 
-                    if (impactAngleX < 60 && impactAngleZ < 60)
+                    if (impactAngleX < GameParams.fallingDamageSurfaceAngleThreshold && impactAngleZ < GameParams.fallingDamageSurfaceAngleThreshold)
                     {
                         // Planar speed is scaled separately so sliding counts less or more than
                         // the drop.
