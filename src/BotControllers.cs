@@ -164,11 +164,11 @@ public class BotControllers : MonoBehaviour
             var enemyController = ArenaPool.Singleton.ArenaBots().GetChild(botIndex).GetComponent<EnemyController>();
             if (enemyController != null)
             {
-                message.GetBits(5, out ushort targetId);
+                message.GetBits(5, out ushort weaponId);
                 // Id 0 stands for the local player, so the local client's own id is never passed
                 // on.
                 ushort fromClientId = (ushort)(fromSelf ? 0 : clientId);
-                enemyController.Engage(targetId, fromClientId);
+                enemyController.Engage(weaponId, fromClientId);
             }
         }
     }
@@ -191,18 +191,18 @@ public class BotControllers : MonoBehaviour
                     var enemyController = botArena.GetChild(i).GetComponent<EnemyController>();
                     if (enemyController != null)
                     {
-                        message.GetBits(12, out ushort botRotation);
-                        message.GetBits(5, out ushort engagedTargetId);
-                        message.GetBits(4, out ushort nextTurretRecenter);
+                        message.GetBits(12, out ushort engagedClientId);
+                        message.GetBits(5, out ushort weaponId);
+                        message.GetBits(4, out ushort engagedSeconds);
                         // A 4-bit value of 0..15 gives 10..-5; negative results are set to 0.5 s.
-                        var turretRecenterTimer = 10f - nextTurretRecenter;
-                        if (turretRecenterTimer < 0)
+                        var timeRemaining = 10f - engagedSeconds;
+                        if (timeRemaining < 0)
                         {
-                            turretRecenterTimer = .5f;
+                            timeRemaining = .5f;
                         }
-                        message.GetBits(10, out ushort shotTimer);
+                        message.GetBits(10, out ushort hp);
 
-                        enemyController.UpdateState(engagedTargetId, botRotation, turretRecenterTimer, shotTimer);
+                        enemyController.UpdateState(weaponId, engagedClientId, timeRemaining, hp);
                     }
                     else
                     {
