@@ -1016,21 +1016,21 @@ public class HealthController : MonoBehaviour
         // Ion damage is 25 on the struck side. Any excess past the shield is cut to a fifth and
         // left as a negative shield, so FixedUpdate moves it into armour; a shield of 10 ends at
         // -3.001.
-        float _health = hitFront ? shields.front : shields.back;
+        float shieldLeft = hitFront ? shields.front : shields.back;
 
-        _health -= 25;
+        shieldLeft -= 25;
 
-        if (_health < 0)
+        if (shieldLeft < 0)
         {
-            _health /= 5;
+            shieldLeft /= 5;
         }
 
         if (hitFront)
         {
-            if (_health < 0)
+            if (shieldLeft < 0)
             {
                 shields.front -= shields.front + 0.001f;
-                shields.front += _health;
+                shields.front += shieldLeft;
             }
             else
             {
@@ -1039,10 +1039,10 @@ public class HealthController : MonoBehaviour
         }
         else
         {
-            if (_health < 0)
+            if (shieldLeft < 0)
             {
                 shields.back -= shields.back + 0.001f;
-                shields.back += _health;
+                shields.back += shieldLeft;
             }
             else
             {
@@ -1068,13 +1068,13 @@ public class HealthController : MonoBehaviour
     {
         // Deact and flash strength is what the shield falls short of 50, over 10. A shield of 20
         // adds 3 s, and flash is capped at 5.
-        float health = hitFront ? 50 - shields.front : 50 - shields.back;
+        float strength = hitFront ? 50 - shields.front : 50 - shields.back;
 
-        if (health > 0)
+        if (strength > 0)
         {
             controller.playerSounds.deactMissileImpact.Play();
-            health /= 10;
-            controller.deactTimer += health;
+            strength /= 10;
+            controller.deactTimer += strength;
 
 
             DeactivatorUI.Singleton.CheckDeactScreen();
@@ -1083,13 +1083,13 @@ public class HealthController : MonoBehaviour
 
     public void HitByFlashMissile(bool hitFront)
     {
-        var health = hitFront ? 50 - shields.front : 50 - shields.back;
+        var strength = hitFront ? 50 - shields.front : 50 - shields.back;
 
-        if (health > 0)
+        if (strength > 0)
         {
             controller.playerSounds.deactMissileImpact.Play();
-            health /= 10;
-            controller.flashTimer += health;
+            strength /= 10;
+            controller.flashTimer += strength;
 
             controller.flashTimer = Mathf.Clamp(controller.flashTimer, 0, 5);
 
@@ -1101,12 +1101,12 @@ public class HealthController : MonoBehaviour
     {
         // Battery drain is 50 plus half the shield shortfall below 100. A shield of 40 drains 80,
         // and the battery floors at 0.
-        float health = hitFront ? 100 - controller.playerHealth.shields.front : 100 - controller.playerHealth.shields.back;
+        float drain = hitFront ? 100 - controller.playerHealth.shields.front : 100 - controller.playerHealth.shields.back;
 
-        health /= 2;
-        health += 50;
+        drain /= 2;
+        drain += 50;
 
-        controller.playerPower.currentBattery -= health;
+        controller.playerPower.currentBattery -= drain;
 
         if (controller.playerPower.currentBattery < 0)
         {
