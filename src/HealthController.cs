@@ -443,12 +443,12 @@ public class HealthController : MonoBehaviour
                             lastHitByPlayerId = 35000;
                         }
 
-                        string active = " was destroyed by ";
+                        string killPhrase = " was destroyed by ";
                         if (ArenaPool.Singleton.IsPhoenixWarsArena(_loc))
                         {
                             if (lastHitByPlayerId != lastHitByPlayerId2)
                             {
-                                active = " was finished off by ";
+                                killPhrase = " was finished off by ";
                             }
 
                             // "Pwned" needs the same attacker on both of the last two hits, an id
@@ -456,7 +456,7 @@ public class HealthController : MonoBehaviour
                             // health, and both hits within 600 ticks.
                             if (lastHitByPlayerId == lastHitByPlayerId2 && lastHitByPlayerId2 < 10000 && NetworkManager.Singleton.playerPool.players[lastHitByPlayerId2].health.above50hp && lastHitByWhen - lastHitByWhen2 < 600)
                             {
-                                active = " was pwned by ";
+                                killPhrase = " was pwned by ";
                             }
                         }
 
@@ -464,11 +464,11 @@ public class HealthController : MonoBehaviour
                         {
                             if (wasAirShot)
                             {
-                                active = " was moonshot by ";
+                                killPhrase = " was moonshot by ";
                             }
                             else if (lastHitByPlayerId != lastHitByPlayerId2 && lastHitByWhen - lastHitByWhen2 < 180)
                             {
-                                active = " was doubled last by ";
+                                killPhrase = " was doubled last by ";
                             }
                         }
 
@@ -477,7 +477,7 @@ public class HealthController : MonoBehaviour
                         // name lookup is done.
                         string enemyName = lastHitByPlayerId == NetworkManager.Singleton.client.Id ? "their own misjudgement" : NetworkManager.Singleton.playerPool.getName(lastHitByPlayerId);
 
-                        ChatManager.Singleton.SendMessageToChat(NetworkManager.Singleton.playerPool.localPlayerManager.info.displayName + active + enemyName, Message.MessageType.killMessage);
+                        ChatManager.Singleton.SendMessageToChat(NetworkManager.Singleton.playerPool.localPlayerManager.info.displayName + killPhrase + enemyName, Message.MessageType.killMessage);
                     }
                     else
                     {
@@ -884,12 +884,12 @@ public class HealthController : MonoBehaviour
 
             var forceNormalVector = controller.groundNormalCached;
 
-            var groundedfactor = forceNormalVector.y < 0.999f;
+            var onSlope = forceNormalVector.y < 0.999f;
 
             // On sloped ground, shortly after leaving it, the force is projected onto the ground
             // plane so the tank slides along the slope. A downward slide keeps the raw direction,
             // and a zero result falls back to it.
-            if (groundedfactor && controller.arialTimer < ImpulseParams.Singleton.maxDTicksForDirMod)
+            if (onSlope && controller.arialTimer < ImpulseParams.Singleton.maxDTicksForDirMod)
             {
                 // Compute the projection factor
                 float normalMagSq = forceNormalVector.sqrMagnitude;
@@ -921,7 +921,7 @@ public class HealthController : MonoBehaviour
                 forceUP = forceDirectionLocal.y;
             }
 
-            if (!groundedfactor)
+            if (!onSlope)
             {
                 forceDirectionLocal = new Vector3(forceDirectionLocal.x, 0, forceDirectionLocal.z).normalized;
             }
@@ -936,7 +936,7 @@ public class HealthController : MonoBehaviour
                     forceUP = ImpulseParams.Singleton.missileUpModMax;
                 }
             }
-            if (forceUP < 0 && !groundedfactor)
+            if (forceUP < 0 && !onSlope)
             {
                 forceUP = ImpulseParams.Singleton.missileDownMod * forceUP;
                 if (forceUP < ImpulseParams.Singleton.missileDownModMax)
