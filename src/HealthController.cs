@@ -492,7 +492,7 @@ public class HealthController : MonoBehaviour
                     {
                         // 10000 is the attacker id reserved for falling deaths in the stats
                         // report.
-                        message.AddUShort((ushort)(10000)); // stats for falling
+                        message.AddUShort(10000); // stats for falling
                     }
                     else
                     {
@@ -843,19 +843,19 @@ public class HealthController : MonoBehaviour
     public GameObject tankExplosion;
     public void HitByImpulseMissile(Vector3 contactPoint, ushort weaponId, Vector3 forceDirection)
     {
-        if (weaponId == 10 || weaponId == 15)
+        if (weaponId == (ushort)WeaponId.ImpulseMissile || weaponId == (ushort)WeaponId.ImpulseCannon)
         {
             Vector3 forceDirectionLocal = forceDirection;
 
-            float force = weaponId == 10 ? ImpulseParams.Singleton.missilePower : ImpulseParams.Singleton.missilePowerScorpion;
+            float force = weaponId == (ushort)WeaponId.ImpulseMissile ? ImpulseParams.Singleton.missilePower : ImpulseParams.Singleton.missilePowerScorpion;
             float forceUP = 0;
 
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 controller.playerSounds.forceMissileImpact.Play();
             }
 
-            if (weaponId == 15)
+            if (weaponId == (ushort)WeaponId.ImpulseCannon)
             {
                 controller.playerSounds.scorpionMissileImpact.Play();
             }
@@ -867,14 +867,14 @@ public class HealthController : MonoBehaviour
             if (aTimer > 0)
             {
                 wasAirShot = true;
-                if (weaponId == 15) //force missile = 10, scorpion = 15
+                if (weaponId == (ushort)WeaponId.ImpulseCannon) //force missile = 10, scorpion = 15
                 {
                     forceUP = ImpulseParams.Singleton.scorpionAirShootBooster;
                 }
             }
 
 
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 // Fewer ground contact points strengthen the force missile. With 4 contacts, inc
                 // is 3, capped by maxContactPointsInc.
@@ -911,12 +911,12 @@ public class HealthController : MonoBehaviour
                 }
             }
 
-            if (weaponId == 15)
+            if (weaponId == (ushort)WeaponId.ImpulseCannon)
             {
                 // The scorpion missile pulls rather than pushes, so its direction is inverted.
                 forceDirectionLocal *= -1;
             }
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 forceUP = forceDirectionLocal.y;
             }
@@ -981,7 +981,7 @@ public class HealthController : MonoBehaviour
 
             Vector3 appliedTorque = ImpulseParams.Singleton.torqueScaling * force * torqueDirectionLocal;
 
-            HitByForce(appliedForce, appliedTorque, weaponId == 10);
+            HitByForce(appliedForce, appliedTorque, weaponId == (ushort)WeaponId.ImpulseMissile);
         }
 
     }
@@ -1195,7 +1195,7 @@ public class HealthController : MonoBehaviour
             // Contact point components are 10-bit values scaled by 20 and offset by 100, as the
             // shooter sends them, so 0..1023 maps to -5.00..46.15; for example 120 decodes to 1.0.
             var localContactPoint = new Vector3((p_x - 100) / 20f, (p_y - 100) / 20f, (p_z - 100) / 20f);
-            bool isMissile = weaponId == 10 || weaponId == 15;
+            bool isMissile = weaponId == (ushort)WeaponId.ImpulseMissile || weaponId == (ushort)WeaponId.ImpulseCannon;
 
             if (!isMissile)
             {
@@ -1228,31 +1228,31 @@ public class HealthController : MonoBehaviour
             // taken from the pool's shot behaviour.
             switch (weaponId)
             {
-                case 9:
+                case (ushort)WeaponId.IonCannon:
                     playerHealth.HitByIonCannon(hitFront);
                     break;
-                case 10:
+                case (ushort)WeaponId.ImpulseMissile:
                     playerHealth.HitByImpulseMissile(localContactPoint, weaponId, forceDir);
                     break;
-                case 15:
+                case (ushort)WeaponId.ImpulseCannon:
                     playerHealth.HitByImpulseMissile(localContactPoint, weaponId, forceDir);
                     break;
-                case 11:
+                case (ushort)WeaponId.PhoenixMissile:
                     playerHealth.HitByPhoenixMissile(hitFront, forceDir);
                     break;
-                case 12:
+                case (ushort)WeaponId.DeactMissile:
                     playerHealth.HitByDeactMissile(hitFront);
                     break;
-                case 13:
+                case (ushort)WeaponId.FlashMissile:
                     playerHealth.HitByFlashMissile(hitFront);
                     break;
-                case 14:
+                case (ushort)WeaponId.BatteryMissile:
                     playerHealth.HitByBatteryMissile(hitFront);
                     break;
-                case 16:
+                case (ushort)WeaponId.APHeavyAugment:
                     playerHealth.HitByApShell(forceDir);
                     break;
-                case 17:
+                case (ushort)WeaponId.PlasmaCannon:
                     playerHealth.HitByHeatShell(forceDir, shellSpeedF);
                     break;
                 default:
