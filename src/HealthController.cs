@@ -168,17 +168,17 @@ public class HealthController : MonoBehaviour
             {
                 controller.playerSounds.shieldLossSound.Play();
                 shields.coolDownBack = true;
-                shields.coolDownBackTimer = 0.5f;
+                shields.coolDownBackTimer = GameParams.shieldsCoolDownTimer;
                 shields.coolDownFront = true;
-                shields.coolDownFrontTimer = 0.5f;
+                shields.coolDownFrontTimer = GameParams.shieldsCoolDownTimer;
             }
             if (shields.front < shields.lastFront && shields.front > 0)
             {
                 controller.playerSounds.shieldLossSound.Play();
                 shields.coolDownFront = true;
-                shields.coolDownFrontTimer = 0.5f;
+                shields.coolDownFrontTimer = GameParams.shieldsCoolDownTimer;
                 shields.coolDownBack = true;
-                shields.coolDownBackTimer = 0.5f;
+                shields.coolDownBackTimer = GameParams.shieldsCoolDownTimer;
             }
 
             // A negative shield is overflow damage. It is added to the combined pool and then
@@ -209,7 +209,7 @@ public class HealthController : MonoBehaviour
                 if (!shields.coolDownBack)
                 {
                     shields.coolDownBack = true;
-                    shields.coolDownBackTimer = 2;
+                    shields.coolDownBackTimer = GameParams.shieldsZeroCoolDownTimer;
                 }
             }
             if (shields.front < 0)
@@ -233,7 +233,7 @@ public class HealthController : MonoBehaviour
                 if (!shields.coolDownFront)
                 {
                     shields.coolDownFront = true;
-                    shields.coolDownFrontTimer = 2;
+                    shields.coolDownFrontTimer = GameParams.shieldsZeroCoolDownTimer;
                 }
             }
 
@@ -244,8 +244,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.front < shields.frontAllocation && !shields.coolDownFront && shields.frontEnabled)
                 {
-                    shields.front += 0.0625f * 1;
-                    controller.playerPower.currentBattery -= 0.0006125f * 1;
+                    shields.front += GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery -= GameParams.shieldsPowerDrainRate * 1;
                     if (shields.front > shields.frontAllocation)
                     {
                         shields.front = shields.frontAllocation;
@@ -253,8 +253,8 @@ public class HealthController : MonoBehaviour
                 }
                 if (shields.back < shields.backAllocation && !shields.coolDownBack && shields.backEnabled)
                 {
-                    shields.back += 0.0625f * 1;
-                    controller.playerPower.currentBattery -= 0.0006125f * 1;
+                    shields.back += GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery -= GameParams.shieldsPowerDrainRate * 1;
                     if (shields.back > shields.backAllocation)
                     {
                         shields.back = shields.backAllocation;
@@ -269,8 +269,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.front > 0)
                 {
-                    shields.front -= 0.0625f * 1;
-                    controller.playerPower.currentBattery += 0.0006125f * 1;
+                    shields.front -= GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery += GameParams.shieldsPowerDrainRate * 1;
                     shieldsChargingBattery = true;
                 }
             }
@@ -278,8 +278,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.back > 0)
                 {
-                    shields.back -= 0.0625f * 1;
-                    controller.playerPower.currentBattery += 0.0006125f * 1;
+                    shields.back -= GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery += GameParams.shieldsPowerDrainRate * 1;
                     shieldsChargingBattery = true;
                 }
             }
@@ -416,7 +416,7 @@ public class HealthController : MonoBehaviour
                     int _loc = controller.config.info.location;
                     // The bounty is reset on death to 1200 scaled by the arena's score booster; a
                     // booster of 1.5 gives 1800.
-                    NetworkManager.Singleton.playerPool.localPlayerManager.stats.bounty = (uint)(1200 * ArenaPool.Singleton.arenaData[_loc].scoreBooster);
+                    NetworkManager.Singleton.playerPool.localPlayerManager.stats.bounty = (uint)(GameParams.startingBounty * ArenaPool.Singleton.arenaData[_loc].scoreBooster);
 
                     var tickDif = NetworkManager.Singleton.ServerTick - lastHitByWhen;
 
@@ -627,7 +627,7 @@ public class HealthController : MonoBehaviour
 
 
         float counter = 0;
-        while (counter < 5)
+        while (counter < GameParams.respawnTimer)
         {
             counter += Time.deltaTime;
             yield return null;
@@ -693,7 +693,7 @@ public class HealthController : MonoBehaviour
 
         FallingDamageImmunity(0.25f);
 
-        controller.playerMovement.airBoostCoolDown = 3f;
+        controller.playerMovement.airBoostCoolDown = GameParams.airBoostCoolDownTimer;
 
         if (!controller.grounded)
         {
