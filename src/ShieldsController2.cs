@@ -336,7 +336,7 @@ public class ShieldsController2 : MonoBehaviour
             if (back > backAllocation)
             {
                 float counter = 0f;
-                while (counter < 0.2f)
+                while (counter < GameParams.shieldsShiftDelay)
                 {
                     counter += Time.deltaTime;
                     yield return null;
@@ -357,7 +357,7 @@ public class ShieldsController2 : MonoBehaviour
             if (front > frontAllocation)
             {
                 float counter = 0f;
-                while (counter < 0.2f)
+                while (counter < GameParams.shieldsShiftDelay)
                 {
                     counter += Time.deltaTime;
                     yield return null;
@@ -381,7 +381,7 @@ public class ShieldsController2 : MonoBehaviour
             if (front > frontAllocation)
             {
                 float counter = 0f;
-                while (counter < 0.2f)
+                while (counter < GameParams.shieldsShiftDelay)
                 {
                     counter += Time.deltaTime;
                     yield return null;
@@ -402,7 +402,7 @@ public class ShieldsController2 : MonoBehaviour
             if (back > backAllocation)
             {
                 float counter = 0f;
-                while (counter < 0.2f)
+                while (counter < GameParams.shieldsShiftDelay)
                 {
                     counter += Time.deltaTime;
                     yield return null;
@@ -429,7 +429,7 @@ public class ShieldsController2 : MonoBehaviour
             _ShiftToBack(shiftAmount);
 
             float counter = 0f;
-            while (counter < 0.2f)
+            while (counter < GameParams.shieldsShiftDelay)
             {
                 counter += Time.deltaTime;
                 yield return null;
@@ -446,7 +446,7 @@ public class ShieldsController2 : MonoBehaviour
             _ShiftToFront(shiftAmount);
 
             float counter = 0f;
-            while (counter < 0.2f)
+            while (counter < GameParams.shieldsShiftDelay)
             {
                 counter += Time.deltaTime;
                 yield return null;
