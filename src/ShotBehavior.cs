@@ -232,7 +232,7 @@ public class ShotBehavior : MonoBehaviour
                     if (NetworkManager.Singleton.playerPool.players[victimClientId].info.airShotCapable)
                     {
                         PlayerPool.Singleton.localPlayerManager.stats.impulseAirShots++;
-                        NetworkManager.Singleton.playerPool.AddScoreToClient(2000, "Impulse missile moonshot successful!");
+                        NetworkManager.Singleton.playerPool.AddScoreToClient(GameParams.scoreAirShot, "Impulse missile moonshot successful!");
                     }
                 }
 
@@ -241,7 +241,7 @@ public class ShotBehavior : MonoBehaviour
                 if (m_weaponId == (ushort)WeaponId.DeactMissile)
                 {
                     // test for adjustment
-                    float adj = 75f;
+                    float adj = GameParams._BASE_SCORE_DEACT_MISSILE;
                     float shieldHit = 0f;
 
                     if (fromFront)
@@ -257,13 +257,12 @@ public class ShotBehavior : MonoBehaviour
                         adj = adj + (50 - shieldHit) * 8f;
                     }
                     // test for still spawning
-                    uint lastHitTick = localPM.events.deactMissileHitTick;
-                    uint tickDiff = NetworkManager.Singleton.ServerTick - lastHitTick;
+                    uint tickDiff = NetworkManager.Singleton.ServerTick - localPM.events.deactMissileHitTick;
                     // A repeat hit within 7200 ticks is scaled by the square of the elapsed
                     // fraction; after 3600 ticks it gets a quarter of the bonus.
-                    if (tickDiff < 7200u) // range of values 0 : 60.0 (7200 / 120)
+                    if (tickDiff < GameParams.eventMissileTimer) // range of values 0 : 60.0 (7200 / 120)
                     {
-                        float perc = (float)tickDiff / 7200f;
+                        float perc = (float)tickDiff / GameParams.eventMissileTimer;
                         adj = adj * perc * perc;
                     }
 
@@ -275,7 +274,7 @@ public class ShotBehavior : MonoBehaviour
                 if (m_weaponId == (ushort)WeaponId.FlashMissile)
                 {
                     // test for adjustment
-                    float adj = 37.5f;
+                    float adj = GameParams._BASE_SCORE_FLASH_MISSILE;
                     float shieldHit = 0f;
 
                     if (fromFront)
@@ -292,11 +291,10 @@ public class ShotBehavior : MonoBehaviour
                         adj = adj + (50 - shieldHit) * 3.2f;
                     }
                     // test for still spawning
-                    uint lastHitTick = localPM.events.flashMissileHitTick;
-                    uint tickDiff = NetworkManager.Singleton.ServerTick - lastHitTick;
-                    if (tickDiff < 7200u) // range of values 0 : 60.0 (7200 / 120)
+                    uint tickDiff = NetworkManager.Singleton.ServerTick - localPM.events.flashMissileHitTick;
+                    if (tickDiff < GameParams.eventMissileTimer) // range of values 0 : 60.0 (7200 / 120)
                     {
-                        float perc = (float)tickDiff / 7200f;
+                        float perc = (float)tickDiff / GameParams.eventMissileTimer;
                         adj = adj * perc * perc;
                     }
 
@@ -308,7 +306,7 @@ public class ShotBehavior : MonoBehaviour
                 if (m_weaponId == (ushort)WeaponId.BatteryMissile)
                 {
                     // test for adjustment
-                    float adj = 75f;
+                    float adj = GameParams._BASE_SCORE_BATTERY_MISSILE;
                     float shieldHit = 0f;
 
                     if (fromFront)
@@ -325,11 +323,10 @@ public class ShotBehavior : MonoBehaviour
                         adj = adj + (100 - shieldHit) * (100 / 25f);
                     }
                     // test for still spawning
-                    uint lastHitTick = localPM.events.batteryMissileHitTick;
-                    uint tickDiff = NetworkManager.Singleton.ServerTick - lastHitTick;
-                    if (tickDiff < 7200u) // range of values 0 : 60.0 (7200 / 120)
+                    uint tickDiff = NetworkManager.Singleton.ServerTick - localPM.events.batteryMissileHitTick;
+                    if (tickDiff < GameParams.eventMissileTimer) // range of values 0 : 60.0 (7200 / 120)
                     {
-                        float perc = (float)tickDiff / 7200f;
+                        float perc = (float)tickDiff / GameParams.eventMissileTimer;
                         adj = adj * perc * perc;
                     }
 
