@@ -101,11 +101,11 @@ public class PowerController : MonoBehaviour
 
         if (this.inExtendedBaseFeed)
         {
-            this.AddToFeed(5f);
+            this.AddToFeed(GameParams.baseFeed);
         }
         if (this.inPositiveBaseFeed)
         {
-            this.AddToFeed(5f);
+            this.AddToFeed(GameParams.baseFeed);
         }
         if (this.inNegativeBaseFeed)
         {
@@ -114,11 +114,11 @@ public class PowerController : MonoBehaviour
         }
         if (this.inExtendedDroneFeed)
         {
-            this.AddToFeed(3.3f);
+            this.AddToFeed(GameParams.droneFeed);
         }
         if (this.inPositiveDroneFeed)
         {
-            this.AddToFeed(3.3f);
+            this.AddToFeed(GameParams.droneFeed);
         }
         if (this.inNegativeDroneFeed)
         {
@@ -128,11 +128,11 @@ public class PowerController : MonoBehaviour
         }
         if (this.inExtendedConFeed)
         {
-            this.AddToFeed(4.4f);
+            this.AddToFeed(GameParams.reconFeed);
         }
         if (this.inPositiveConFeed)
         {
-            this.AddToFeed(4.4f);
+            this.AddToFeed(GameParams.reconFeed);
         }
         if (this.inNegativeConFeed)
         {
