@@ -229,7 +229,7 @@ public class DroneGun : MonoBehaviour
         {
             // Fire closest to player instance delta direction
             WeaponPool.Singleton.SpawnWeapon(
-                (int)0,
+                0,
                 transform.position,
                 Quaternion.identity,
                 towards.normalized,
@@ -312,8 +312,7 @@ public class DroneGun : MonoBehaviour
             {
                 // The skip height of 3.5 differs from the animated end height of 0.5+3 = 3.5 only
                 // in form; both land 3.5 above the ground.
-                Vector3 skipPosition = hit.point + new Vector3(0, 3.5f, 0);
-                transform.position = skipPosition;
+                transform.position = hit.point + new Vector3(0, 3.5f, 0);
 
             }
 
