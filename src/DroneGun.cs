@@ -100,7 +100,7 @@ public class DroneGun : MonoBehaviour
         // in CheckForDroneShots accepts as a hit.
         _detectLayers = 268453185;
         colorId = GetComponentInParent<BaseFeedController>().baseColor;
-        m_shotRate = 2.25f;
+        m_shotRate = GameParams.droneShotRate;
         _playerController = NetworkManager.Singleton.playerController;
         _location = _playerController.config.info.location;
         // The drone's shots carry an NPC id of 50000 plus the base colour, the drone range in the
@@ -119,7 +119,7 @@ public class DroneGun : MonoBehaviour
         currentCaptureReconId = -1;
         // Squared radius (400) so distance checks avoid a square root; the raycast length of 21 is
         // kept just above the 20 radius so the ray reaches any tank in range.
-        droneGunRadiusSqr = 20 * 20f;
+        droneGunRadiusSqr = GameParams.droneGunRadius * GameParams.droneGunRadius;
 
         _droneGunRayCastDistance = 21;
         
@@ -148,7 +148,7 @@ public class DroneGun : MonoBehaviour
             float dSqr = Distances.Singleton.drone[colorId][droneId].distanceSqr3d;
             // 391.8 is just under 19.8 squared. This outer radius only counts for the extended
             // feed; other feed needs the inner 14 radius below.
-            if (dSqr < 391.8f)
+            if (dSqr < GameParams.droneFeedRadiusExtended)
             {
                 // Only maintain boolean state (don't re-write)
                 bool isPlayerColor  = colorId == _playerController.config.color.colorId;
@@ -164,7 +164,7 @@ public class DroneGun : MonoBehaviour
                 {
                     // 14*14 = 196; a player of another colour inside this radius is drained rather
                     // than fed.
-                    if (dSqr < 14 * 14)
+                    if (dSqr < GameParams.droneFeedRadius)
                     {
                         if (isPlayerColor)
                             _playerController.playerPower.inPositiveDroneFeed = true;
