@@ -165,14 +165,14 @@ public class MinesController : MonoBehaviour {
             var impulseMinesSweeped = _SweepForMineType(2, isDetno, sweeperPos);
             int impulseMinesLength = impulseMinesSweeped.Count;
 
-            bool sendMessage = proxMinesLength + deactMinesLength + impulseMinesLength > 0;
+            bool hasMines = proxMinesLength + deactMinesLength + impulseMinesLength > 0;
 
             Riptide.Message message = Riptide.Message.Create(Riptide.MessageSendMode.Unreliable, ClientToServerId.MinesSweepRequest);
             message.AddBool(isDetno);
             // This flag tells the server whether any id lists follow, so an empty sweep sends just
             // the two flags.
-            message.AddBool(sendMessage);
-            if (sendMessage) {
+            message.AddBool(hasMines);
+            if (hasMines) {
                 // Counts go in 5 bits, so each list must hold at most 31 mines; _SweepForMineType
                 // stops at 30, which fits.
                 message.AddBits((ushort)proxMinesLength, 5);
