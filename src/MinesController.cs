@@ -120,7 +120,7 @@ public class MinesController : MonoBehaviour {
 
         // A detno blast reaches 4 units (16 squared), while a sweeper reaches 40 units (1600
         // squared); distances are compared squared to skip a square root.
-        float detnoSweepRadiusSqr = canDetno ? 16f : 1600f;
+        float sweepRadiusSqr = canDetno ? GameParams.detnoMineRadiusSqr : GameParams.mineSweeperRadiusSqr;
 
         for (int i = 0; i < minesInPool; i++) {
             MineBehavior mine = minePool.transform.GetChild(i).GetComponent<MineBehavior>();
@@ -134,7 +134,7 @@ public class MinesController : MonoBehaviour {
                 canSweep = mine.colorId != NetworkManager.Singleton.playerPool.localPlayerManager.color.colorId;
 
             if (canSweep) {
-                if ((sweeperPosition - mine.transform.position).sqrMagnitude < detnoSweepRadiusSqr) {
+                if ((sweeperPosition - mine.transform.position).sqrMagnitude < sweepRadiusSqr) {
                     minesSweeped.Add(mine.mineId);
                     // Caps each type at 30 so the count still fits the 5-bit field written in
                     // SweepRequest.
