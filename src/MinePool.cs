@@ -81,7 +81,7 @@ public class MinePool : MonoBehaviour
         }
 
         Debug.LogFormat($"Spawning mine >> mineType:{mineType}, localMineId:{localMineId}, fromClientId:{fromClientId}, colorId:{_colorId}, pos:{spawnPosition}");
-        GameObject _mine = minePoolManagers[(int)mineType].pool.Get();
+        GameObject _mine = minePoolManagers[mineType].pool.Get();
         _mine.transform.position = spawnPosition;
         _mine.transform.rotation = Quaternion.FromToRotation(Vector3.up, spawnNormal);
         MineBehavior _mineBehavior = _mine.transform.GetComponent<MineBehavior>();
@@ -174,7 +174,7 @@ public class MinePool : MonoBehaviour
         bool _hasMines = message.GetBool();
         bool isMyMineSweepRequest = fromClientId == NetworkManager.Singleton.client.Id;
         // The local sender is mapped to 0 to match the spawn convention.
-        ushort localClientId = isMyMineSweepRequest ? (ushort)0 : (ushort)fromClientId;
+        ushort localClientId = isMyMineSweepRequest ? (ushort)0 : fromClientId;
         if (_hasDetno)
         {
             Singleton.SweepDetno(localClientId);
@@ -271,7 +271,7 @@ public class MinePool : MonoBehaviour
                 bool boolSpawn = message.GetBool();
                 if (boolSpawn)
                 {
-                    int arenaPlayerId = ((int)(localMineId / 30)) + (colorId * maxPlayersPerColor);
+                    int arenaPlayerId = (localMineId / 30) + (colorId * maxPlayersPerColor);
                     if (arenaPlayerId >= 80)
                     {
                         Debug.LogFormat($"ERROR:[MinePool:MinesInitialize] arenaPlayerId:{arenaPlayerId} exceeds allowed bounds, tried spawning localMineId:{localMineId}");
