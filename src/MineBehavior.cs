@@ -89,7 +89,7 @@ public class MineBehavior : MonoBehaviour
         // gives 605.
         if(setMineType < 3)
         {
-            ushort arenaMineIdOffset = (ushort)(((colorId - 1) * 300));
+            ushort arenaMineIdOffset = (ushort)(((colorId - 1) * GameParams.maxMineTypePerColor));
             mineId += arenaMineIdOffset;
         }
 

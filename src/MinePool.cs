@@ -52,7 +52,7 @@ public class MinePool : MonoBehaviour
         // The server reads 2-bit type, 3-bit count and 11-bit ids, so at most 7 ids per request,
         // each below 2048.
         message.AddBits(mineType, 2);
-        ushort numTrig = (ushort)Mathf.Min(triggerList.Count, 7);
+        ushort numTrig = (ushort)Mathf.Min(triggerList.Count, GameParams.mineTriggerListCapacity);
         message.AddBits(numTrig, 3);
         for (int i = 0; i < numTrig; i++)
         {
@@ -88,7 +88,7 @@ public class MinePool : MonoBehaviour
         _mineBehavior.SetProps(fromClientId, mineType, localMineId);
         // Global id = local id + 300 × (colorId − 1), using the mine object's colorId; e.g. color
         // 2, local 15 gives 315.
-        ushort _colorBondary = (ushort)(300 * (_mineBehavior.colorId - 1));
+        ushort _colorBondary = (ushort)(GameParams.maxMineTypePerColor * (_mineBehavior.colorId - 1));
         ushort _globalMineId = (ushort)(localMineId + _colorBondary);
         minePoolManagers[mineType].AssignMapping(_globalMineId, _mine.transform.GetSiblingIndex());
         // Only the local player's drops spend inventory and play the drop sound.
@@ -266,12 +266,12 @@ public class MinePool : MonoBehaviour
         {
             // 300 flags per type; each player owns a block of 30 ids. E.g. id 65, color 1, 10 per
             // color gives arena player 2 + 10 = 12.
-            for (int localMineId = 0; localMineId < 300; localMineId++)
+            for (int localMineId = 0; localMineId < GameParams.maxMineTypePerColor; localMineId++)
             {
                 bool boolSpawn = message.GetBool();
                 if (boolSpawn)
                 {
-                    int arenaPlayerId = (localMineId / 30) + (colorId * maxPlayersPerColor);
+                    int arenaPlayerId = (localMineId / GameParams.maxMineTypePerClient) + (colorId * maxPlayersPerColor);
                     if (arenaPlayerId >= 80)
                     {
                         Debug.LogFormat($"ERROR:[MinePool:MinesInitialize] arenaPlayerId:{arenaPlayerId} exceeds allowed bounds, tried spawning localMineId:{localMineId}");
