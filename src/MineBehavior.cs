@@ -257,11 +257,11 @@ public class MineBehavior : MonoBehaviour
         if (mineType < 3 && !triggered)
         {
             // trigger sweep
-            Controller collision = col.gameObject.GetComponentInParent<Controller>();
+            Controller controller = col.gameObject.GetComponentInParent<Controller>();
 
             // The manager's trigger list is keyed by mineId, so each mine is reported once until
             // the list is cleared.
-            if (collision != null && collision.config.color.colorId != colorId && !minePoolManager.triggerList.Contains(mineId))
+            if (controller != null && controller.config.color.colorId != colorId && !minePoolManager.triggerList.Contains(mineId))
             {
                 minePoolManager.triggerList.Add(mineId);
                 minePoolManager.lastTriggerTick = NetworkManager.Singleton.ServerTick;
