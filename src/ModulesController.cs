@@ -143,7 +143,7 @@ public class ModulesController : ModulesIds
                 _stealthEnabled = value;
                 if (ModulesUI.Singleton != null)
                 {
-                    ModulesUI.Singleton.ToggleSealthColor(value);
+                    ModulesUI.Singleton.ToggleStealthColor(value);
                 }
             }
         }

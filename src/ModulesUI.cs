@@ -74,7 +74,7 @@ public class ModulesUI : MonoBehaviour
 
     private void Start()
     {
-        // Cached here, so ToggleSealthColor needs Start to have run first.
+        // Cached here, so ToggleStealthColor needs Start to have run first.
         playerController = NetworkManager.Singleton.playerController;
         tankModules = playerController.tankModules;
     }
@@ -114,7 +114,7 @@ public class ModulesUI : MonoBehaviour
         stealth.SetActive(toggle);
     }
 
-    public void ToggleSealthColor(bool toggle)
+    public void ToggleStealthColor(bool toggle)
     {
         // When stealth is on, speeds below 1.25 show the full colour and speeds at or above show
         // the partial one. For example, 1.0 gives enabled and 2.0 gives partial.
