@@ -721,8 +721,8 @@ public class ModulesController : ModulesIds
         
         // Each AP Round module grants 3 rounds and each HEAT Round module grants 12. Example: 2 AP
         // modules give 6 rounds.
-        apRounds = equippedModulesNames.Count(n => n == "AP Round") * 3;
-        heatRounds = equippedModulesNames.Count(n => n == "HEAT Round") * 12;
+        apRounds = equippedModulesNames.Count(n => n == "AP Round") * GameParams.SHELLS_AP_PER_MODULE;
+        heatRounds = equippedModulesNames.Count(n => n == "HEAT Round") * GameParams.SHELLS_HEAT_PER_MODULE;
         // The tank always has one base battery pack, and each Extra Battery adds one.
         batteryPacks = equippedModulesNames.Count(n => n == "Extra Battery") + 1;
         capacityDoubler = equippedModulesNames.Count(n => n == "Capacity Doubler") == 1 || mwars;
