@@ -287,7 +287,7 @@ public class RadarUIv2 : MonoBehaviour
             // gold drones only show while the golden flag is on
             if (colorId == 5)
             {
-                anySort = anySort && ArenaPool.Singleton.goldenFlagIsOn[(int)playerController.config.info.location];
+                anySort = anySort && ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
             }
 
             radarDrone.SetActive(anySort);
@@ -339,7 +339,7 @@ public class RadarUIv2 : MonoBehaviour
         }
 
         GameObject goldRadarFlag = flagObjects.Get(4);
-        bool anySort = ArenaPool.Singleton.goldenFlagIsOn[(int)playerController.config.info.location];
+        bool anySort = ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
 
         if (anySort)
         {
@@ -432,8 +432,7 @@ public class RadarUIv2 : MonoBehaviour
                         // unless they're doppler detectable
                         if (playerController.tankModules.dopplerEnabled && playerController.playerPower.currentBattery > 0.0f)
                         {
-                            int clientId = assocClientId;
-                            arenaMate = NetworkManager.Singleton.playerPool.players[clientId].health.dopplerDetectable;
+                            arenaMate = NetworkManager.Singleton.playerPool.players[assocClientId].health.dopplerDetectable;
                         }
                     }
                 }
