@@ -281,16 +281,16 @@ public class RadarUIv2 : MonoBehaviour
 
             GameObject radarDrone = droneObjects.Get(droneId);
 
-            bool anySort = (droneDist.isActive && (droneDist.distanceSqr2d < toSquaredScale));
+            bool onRadar = (droneDist.isActive && (droneDist.distanceSqr2d < toSquaredScale));
             radarDrone.transform.localPosition = droneDist.radarVec;
 
             // gold drones only show while the golden flag is on
             if (colorId == 5)
             {
-                anySort = anySort && ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
+                onRadar = onRadar && ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
             }
 
-            radarDrone.SetActive(anySort);
+            radarDrone.SetActive(onRadar);
             droneId++;
         }
     }
@@ -339,16 +339,16 @@ public class RadarUIv2 : MonoBehaviour
         }
 
         GameObject goldRadarFlag = flagObjects.Get(4);
-        bool anySort = ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
+        bool onRadar = ArenaPool.Singleton.goldenFlagIsOn[playerController.config.info.location];
 
-        if (anySort)
+        if (onRadar)
         {
             Distances.dDistances goldFlagDist = Distances.Singleton.flag[4];
-            anySort = goldFlagDist.distanceSqr2d < toSquaredScale;
+            onRadar = goldFlagDist.distanceSqr2d < toSquaredScale;
             goldRadarFlag.transform.localPosition = goldFlagDist.radarVec;
         }
 
-        goldRadarFlag.SetActive(anySort);
+        goldRadarFlag.SetActive(onRadar);
     }
 
     private void _GetArenaBots()
@@ -419,26 +419,26 @@ public class RadarUIv2 : MonoBehaviour
                 // otherwise the object will be in the wrong position on the first frame it appears!
                 radarPlayer.transform.localPosition = playerDistance.radarVec;
 
-                bool arenaMate = playerDistance.isActive;
+                bool onRadar = playerDistance.isActive;
 
                 // Stealth only hides enemy colours. Teammates show whenever isActive is set.
-                if (arenaMate && playerDistance.colorId != playerController.config.color.colorId)
+                if (onRadar && playerDistance.colorId != playerController.config.color.colorId)
                 {
                     // don't display stealthed objects
                     if (playerDistance.stealthed)
                     {
-                        arenaMate = false;
+                        onRadar = false;
 
                         // unless they're doppler detectable
                         if (playerController.tankModules.dopplerEnabled && playerController.playerPower.currentBattery > 0.0f)
                         {
-                            arenaMate = NetworkManager.Singleton.playerPool.players[assocClientId].health.dopplerDetectable;
+                            onRadar = NetworkManager.Singleton.playerPool.players[assocClientId].health.dopplerDetectable;
                         }
                     }
                 }
 
-                radarPlayer.SetActive(arenaMate);
-                if (arenaMate)
+                radarPlayer.SetActive(onRadar);
+                if (onRadar)
                 {
                     numPlayersOnRadar++;
                 }
@@ -466,15 +466,15 @@ public class RadarUIv2 : MonoBehaviour
 
             // Zero means the slot is empty and hides the icon. A nonzero distance beyond the zoom
             // radius also hides it.
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.white;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
 
@@ -483,15 +483,15 @@ public class RadarUIv2 : MonoBehaviour
         {
             GameObject radarMissile = missileObjects.Get(radarIndex);
 
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.white;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
 
@@ -500,15 +500,15 @@ public class RadarUIv2 : MonoBehaviour
         {
             GameObject radarMissile = missileObjects.Get(radarIndex);
 
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.cyan;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
 
@@ -517,15 +517,15 @@ public class RadarUIv2 : MonoBehaviour
         {
             GameObject radarMissile = missileObjects.Get(radarIndex);
 
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.green;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
 
@@ -534,15 +534,15 @@ public class RadarUIv2 : MonoBehaviour
         {
             GameObject radarMissile = missileObjects.Get(radarIndex);
 
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.white;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
 
@@ -551,15 +551,15 @@ public class RadarUIv2 : MonoBehaviour
         {
             GameObject radarMissile = missileObjects.Get(radarIndex);
 
-            bool anySort = missileDist.distanceSqr2d > 0;
-            if (anySort)
+            bool onRadar = missileDist.distanceSqr2d > 0;
+            if (onRadar)
             {
-                anySort = missileDist.distanceSqr2d < toSquaredScale;
+                onRadar = missileDist.distanceSqr2d < toSquaredScale;
                 radarMissile.transform.localPosition = missileDist.radarVec;
                 radarMissile.GetComponent<Image>().color = Color.cyan;
             }
 
-            radarMissile.SetActive(anySort);
+            radarMissile.SetActive(onRadar);
             radarIndex++;
         }
     }
