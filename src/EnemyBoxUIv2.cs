@@ -399,8 +399,7 @@ public class EnemyBoxUIv2 : MonoBehaviour
     string _SetEnemyInfo(float range, int bounty)
     {
         // Shown range is twice the world distance, truncated: 12.7 units shows as 25m.
-        float progress = 2f * range;
-        int displayRange = (int)(progress);
+        int displayRange = (int)(2f * range);
 
         return "Range: " + displayRange + "m\nBounty: " + bounty;
     }
@@ -415,8 +414,7 @@ public class EnemyBoxUIv2 : MonoBehaviour
 
     void _UpdateMinText(float range, int bounty)
     {
-        float progress = 2f * range;
-        int displayRange = (int)(progress);
+        int displayRange = (int)(2f * range);
 
         // cachedMinText must already be built by _RefreshEnemyInfo; this adds the range and bounty
         // and closes the bracket.
