@@ -432,19 +432,19 @@ public class EnemyBoxUIv2 : MonoBehaviour
         enemyInfoBoxName.text = enemyConfig.info.displayName;
         enemyInfoBoxName.color = enemyConfig.color.color;
 
-        int displayedClientId = enemyConfig.color.arenaPlayerId;
+        int arenaPlayerId = enemyConfig.color.arenaPlayerId;
         // The radar dot is chosen by the target's arenaPlayerId as a child index of
         // radarTankObjects.
-        enemyDotHighlighter = radarTankObjects.GetChild(displayedClientId).GetComponent<Highlighted>();
+        enemyDotHighlighter = radarTankObjects.GetChild(arenaPlayerId).GetComponent<Highlighted>();
         enemyDotHighlighter.highlighted = true;
 
         enemyTank = (enemyConfig.color.colorId != playerController.config.color.colorId);
 
-        Color epicColor = enemyTank ? colorEnemy : colorFriendly;
-        UL.color = epicColor;
-        UR.color = epicColor;
-        LL.color = epicColor;
-        LR.color = epicColor;
+        Color boxColor = enemyTank ? colorEnemy : colorFriendly;
+        UL.color = boxColor;
+        UR.color = boxColor;
+        LL.color = boxColor;
+        LR.color = boxColor;
 
         targetBoxName.text = enemyConfig.info.displayName;
 
