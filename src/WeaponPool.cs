@@ -122,8 +122,8 @@ public class WeaponPool : MonoBehaviour
         shotBehavior.setMagnified(magnifiedCam);
         shotBehavior.setTarget(spawnPosition, spawnRotation.normalized, spawnForward, weaponId);
 
-        ushort weaponType = fromNetwork ? (ushort)0 : NetworkManager.Singleton.playerController.config.stats.deaths;
-        shotBehavior.setOriginPlayerId(clientId, weaponType);
+        ushort deathCount = fromNetwork ? (ushort)0 : NetworkManager.Singleton.playerController.config.stats.deaths;
+        shotBehavior.setOriginPlayerId(clientId, deathCount);
 
         Rigidbody rb = shotObj.GetComponent<Rigidbody>();
         // The impulse scales with spawnForward's length, so a non-unit vector changes the shot
