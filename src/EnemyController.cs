@@ -211,10 +211,10 @@ public class EnemyController : MonoBehaviour
     private void _SetShieldColors()
     {
        
-        Color sliderColor = isEngaged ? (isLocal ? ColorConversion.getRGBTankColor(8) : ColorConversion.getRGBTankColor(5)) : defaultColor;
-        shieldFront.material.SetColor("_Color", sliderColor);
-        shieldRear.material.SetColor("_Color", sliderColor);
-        shieldTop.material.SetColor("_Color", sliderColor);
+        Color shieldColor = isEngaged ? (isLocal ? ColorConversion.getRGBTankColor(8) : ColorConversion.getRGBTankColor(5)) : defaultColor;
+        shieldFront.material.SetColor("_Color", shieldColor);
+        shieldRear.material.SetColor("_Color", shieldColor);
+        shieldTop.material.SetColor("_Color", shieldColor);
     }
 
     void Update()
