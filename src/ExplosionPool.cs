@@ -43,9 +43,9 @@ public class ExplosionPool : MonoBehaviour
         
         for (int i = 0; i < children; i++)
         {
-            var spawnedObject = transform.GetChild(i).GetComponent<ObjectPoolManager>();
+            var objectPoolManager = transform.GetChild(i).GetComponent<ObjectPoolManager>();
 
-            objectPoolManagers.Add(spawnedObject);
+            objectPoolManagers.Add(objectPoolManager);
         }
     }
 
