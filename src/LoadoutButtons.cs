@@ -22,12 +22,12 @@ public class LoadoutButtons : MonoBehaviour
         }
         int l = NetworkManager.Singleton.playerController.config.info.location;
 
-        bool inCapZoneRadius = ArenaPool.Singleton.IsCappableArena(l);
-        clearInventory.SetActive(inCapZoneRadius);
+        bool cappableArena = ArenaPool.Singleton.IsCappableArena(l);
+        clearInventory.SetActive(cappableArena);
 
         // Cappable and missile mayhem arenas share the regular buttons. Other arena types show no
         // group at all.
-        if (inCapZoneRadius || ArenaPool.Singleton.IsMissileMayhemArena(l))
+        if (cappableArena || ArenaPool.Singleton.IsMissileMayhemArena(l))
         {
             regButtons.SetActive(true);
         }
