@@ -77,8 +77,8 @@ public class ModulesEnablerUI : MonoBehaviour
         int moduleCount = NetworkManager.Singleton.playerController.tankModules.equippedModules.Count;
         for (int i = 0; i < moduleCount; i++)
         {
-            int loop = NetworkManager.Singleton.playerController.tankModules.equippedModules[i].slots;
-            for (int j = 0; j < loop; j++)
+            int moduleSlots = NetworkManager.Singleton.playerController.tankModules.equippedModules[i].slots;
+            for (int j = 0; j < moduleSlots; j++)
             {
                 usedSlots++;
             }
