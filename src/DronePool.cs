@@ -64,7 +64,7 @@ public class DronePool : MonoBehaviour
         message.GetBits(3, out ushort colorId);
         message.GetBits(6, out ushort reconIndex);
         int _myLocation = NetworkManager.Singleton.playerController.config.info.location;
-        int _numDrones = (int)ArenaPool.Singleton.arenaData[_myLocation].numDronesPerBase;
+        int _numDrones = ArenaPool.Singleton.arenaData[_myLocation].numDronesPerBase;
         // Wraps the recon index into the drones per base; e.g. index 7 with 5 drones gives drone
         // 2. A count of zero would throw.
         ushort droneIndex = (ushort)(reconIndex % _numDrones);
