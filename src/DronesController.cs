@@ -60,9 +60,7 @@ public class DronesController : MonoBehaviour
             }
         }
 
-        bool conditionsMet = canCallDrones && dronesAreDeployed;
-
-        return conditionsMet;
+        return canCallDrones && dronesAreDeployed;
     }
 
     private void Update()
