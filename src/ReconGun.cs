@@ -120,8 +120,7 @@ public class ReconGun : MonoBehaviour
 
         if (targetTankId >= 0)
         {
-            Vector3 pos = transform.position;
-            WeaponPool.Singleton.SpawnWeapon(1, pos, 
+            WeaponPool.Singleton.SpawnWeapon(1, transform.position, 
                 Quaternion.identity, target.normalized, 
                 _npcId, false, true);
             // The timestamp only moves when a shot is fired, so the turret keeps searching every
