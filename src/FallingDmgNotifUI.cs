@@ -31,7 +31,7 @@ public class FallingDmgNotifUI : MonoBehaviour
         // The y velocity is negated so falling is positive; the warning shows above 4.2 units per
         // second downward.
         var fallingSpeed = -NetworkManager.Singleton.playerController.tankProps.rigidBody.linearVelocity.y;
-        bool shouldDo = fallingSpeed > 4.2f;
+        bool shouldDo = fallingSpeed > GameParams.fallingDamageVelocityThreshold;
         
         // A dampener or falling damage immunity suppresses the warning even at high speed.
         if (shouldDo)
