@@ -268,7 +268,7 @@ public class WeaponsController : MonoBehaviour
             //trigger switch weapon delay timer
             if (triggerWeaponTimer)
             {
-                m_switchWeaponTimer = Time.time + 1f;
+                m_switchWeaponTimer = Time.time + GameParams.switchWeaponCooldownTimer;
                 triggerWeaponTimer = false;
             }
             //update crosshairs
