@@ -127,7 +127,7 @@ public class RadarUIv2 : MonoBehaviour
         numDronesPerBase = ArenaPool.Singleton.arenaData[l].numDronesPerBase;
         int numSpawnsPerBase = ArenaPool.Singleton.arenaData[l].numSpawnsPerBase;
 
-        turret = GameObjectHelper.GetGameObjectFromPath<TurretController>("/NetworkManager/PlayerPool/LocalPlayer/Controller");
+        turret = GameObjectHelper.GetGameObjectFromPath<TurretController>(Constants.PLAYER_CONTROLLER_PATH);
         // Pool sizes must cover the highest index that the update loops request. For drones, 5
         // colour slots times drones per base, with colour 5 being gold.
         droneObjects.InitPool(numDronesPerBase * 5);

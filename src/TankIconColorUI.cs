@@ -20,7 +20,7 @@ public class TankIconColorUI : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        playerController = GameObjectHelper.GetGameObjectFromPath<Controller>("/NetworkManager/PlayerPool/LocalPlayer/Controller");
+        playerController = GameObjectHelper.GetGameObjectFromPath<Controller>(Constants.PLAYER_CONTROLLER_PATH);
     }
 
     // Update is called once per frame
