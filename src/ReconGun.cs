@@ -24,8 +24,8 @@ public class ReconGun : MonoBehaviour
     [SerializeField] ushort _npcId;
     [Header("Explosion Refs")]
     public GameObject exploding;
-    float _droneGunRadiusSqr;
-    float _droneGunRayCastDistance;
+    float _gunRadiusSqr;
+    float _gunRayCastDistance;
     Vector3 _largeDistance;
     BoxCollider _collider;
     
@@ -46,8 +46,8 @@ public class ReconGun : MonoBehaviour
         
         // A squared radius of 400 means a 20 unit range, and the 21 unit ray reaches just past it
         // so a tank at the edge can still be hit.
-        _droneGunRadiusSqr = 400f;
-        _droneGunRayCastDistance = 21f;
+        _gunRadiusSqr = 400f;
+        _gunRayCastDistance = 21f;
         _largeDistance = new Vector3(1000, 1000, 1000);
     }
 
@@ -79,10 +79,10 @@ public class ReconGun : MonoBehaviour
     
     void FixedUpdate()
     {
-        if (isActive && Time.time > m_shootRateTimeStamp + m_shotRate) CheckForDroneShots();
+        if (isActive && Time.time > m_shootRateTimeStamp + m_shotRate) CheckForShots();
     }
 
-    void CheckForDroneShots()
+    void CheckForShots()
     {
         Vector3 target = _largeDistance;
         // This starts far above the 400 radius, so the first tank in range always becomes the
@@ -97,11 +97,11 @@ public class ReconGun : MonoBehaviour
             Vector3 targetDiff = currPlayer.tankObject.transform.position - transform.position;
             float targetDistSqrCurr = targetDiff.sqrMagnitude;
             // A tank is skipped when it is out of range or not closer than the current best.
-            if (targetDistSqrCurr >= _droneGunRadiusSqr || targetDistSqrCurr >= targetDistSqr)
+            if (targetDistSqrCurr >= _gunRadiusSqr || targetDistSqrCurr >= targetDistSqr)
                 continue;
 
             if (!Physics.Raycast(transform.position, targetDiff, 
-                    out RaycastHit hit, _droneGunRayCastDistance))
+                    out RaycastHit hit, _gunRayCastDistance))
                 continue;
             
             // A tank is only targeted when the first thing the ray strikes is on layer 6, 8 or 14;
