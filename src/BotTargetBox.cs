@@ -341,10 +341,10 @@ public class BotTargetBox : MonoBehaviour
             
             // The box is drawn only when the bot lies roughly in front of the camera (dot product
             // above 0.4).
-            bool activeRange = Vector3.Dot(CameraCulling.Singleton.transform.GetChild(0).transform.forward, 
+            bool inView = Vector3.Dot(CameraCulling.Singleton.transform.GetChild(0).transform.forward, 
                                         Distances.Singleton.bot[currentRadarBotId].distanceVec) > .4f;
             
-            if (activeRange)
+            if (inView)
             {
                 // Size shrinks with distance and is kept between 0.15 and 3.
                 float scale = Camera.main.focalLength / distanceRaw * .25f;
@@ -359,7 +359,7 @@ public class BotTargetBox : MonoBehaviour
                                                               0f);
             }
             
-            targetBox.SetActive(activeRange);
+            targetBox.SetActive(inView);
             
             yield return null;
         }
