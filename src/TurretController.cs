@@ -93,7 +93,7 @@ public class TurretController : MonoBehaviour
         if (swivelX < -180) swivelX = 180 + (swivelX + 180);
 
         // Tank id 1 with the gun pitched below swivelDown may only yaw ±15 degrees.
-        if (controller.tankSelector.currentTankId == 1 && swivelY > controller.tankProps.swivelDown)
+        if (controller.tankSelector.currentTankId == (int)TankSelector.Tanks.Lite && swivelY > controller.tankProps.swivelDown)
         {
             swivelX = Mathf.Clamp(swivelX, -15f, 15f);
         }
