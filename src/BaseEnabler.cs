@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// numColors is serialized but not read by any shown code.
+/// numColors is serialized but not read by any code.
 /// </summary>
 public class BaseEnabler : MonoBehaviour
 {
