@@ -399,8 +399,7 @@ public class EnemyBoxUIv2 : MonoBehaviour
     string _SetEnemyInfo(float range, int bounty)
     {
         // Shown range is twice the world distance, truncated: 12.7 units shows as 25m.
-        float progress = 2f * range;
-        int displayRange = (int)(progress);
+        int displayRange = (int)(2f * range);
 
         return "Range: " + displayRange + "m\nBounty: " + bounty;
     }
@@ -415,8 +414,7 @@ public class EnemyBoxUIv2 : MonoBehaviour
 
     void _UpdateMinText(float range, int bounty)
     {
-        float progress = 2f * range;
-        int displayRange = (int)(progress);
+        int displayRange = (int)(2f * range);
 
         // cachedMinText must already be built by _RefreshEnemyInfo; this adds the range and bounty
         // and closes the bracket.
@@ -434,19 +432,19 @@ public class EnemyBoxUIv2 : MonoBehaviour
         enemyInfoBoxName.text = enemyConfig.info.displayName;
         enemyInfoBoxName.color = enemyConfig.color.color;
 
-        int displayedClientId = enemyConfig.color.arenaPlayerId;
+        int arenaPlayerId = enemyConfig.color.arenaPlayerId;
         // The radar dot is chosen by the target's arenaPlayerId as a child index of
         // radarTankObjects.
-        enemyDotHighlighter = radarTankObjects.GetChild(displayedClientId).GetComponent<Highlighted>();
+        enemyDotHighlighter = radarTankObjects.GetChild(arenaPlayerId).GetComponent<Highlighted>();
         enemyDotHighlighter.highlighted = true;
 
         enemyTank = (enemyConfig.color.colorId != playerController.config.color.colorId);
 
-        Color epicColor = enemyTank ? colorEnemy : colorFriendly;
-        UL.color = epicColor;
-        UR.color = epicColor;
-        LL.color = epicColor;
-        LR.color = epicColor;
+        Color boxColor = enemyTank ? colorEnemy : colorFriendly;
+        UL.color = boxColor;
+        UR.color = boxColor;
+        LL.color = boxColor;
+        LR.color = boxColor;
 
         targetBoxName.text = enemyConfig.info.displayName;
 

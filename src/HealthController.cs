@@ -168,17 +168,17 @@ public class HealthController : MonoBehaviour
             {
                 controller.playerSounds.shieldLossSound.Play();
                 shields.coolDownBack = true;
-                shields.coolDownBackTimer = 0.5f;
+                shields.coolDownBackTimer = GameParams.shieldsCoolDownTimer;
                 shields.coolDownFront = true;
-                shields.coolDownFrontTimer = 0.5f;
+                shields.coolDownFrontTimer = GameParams.shieldsCoolDownTimer;
             }
             if (shields.front < shields.lastFront && shields.front > 0)
             {
                 controller.playerSounds.shieldLossSound.Play();
                 shields.coolDownFront = true;
-                shields.coolDownFrontTimer = 0.5f;
+                shields.coolDownFrontTimer = GameParams.shieldsCoolDownTimer;
                 shields.coolDownBack = true;
-                shields.coolDownBackTimer = 0.5f;
+                shields.coolDownBackTimer = GameParams.shieldsCoolDownTimer;
             }
 
             // A negative shield is overflow damage. It is added to the combined pool and then
@@ -209,7 +209,7 @@ public class HealthController : MonoBehaviour
                 if (!shields.coolDownBack)
                 {
                     shields.coolDownBack = true;
-                    shields.coolDownBackTimer = 2;
+                    shields.coolDownBackTimer = GameParams.shieldsZeroCoolDownTimer;
                 }
             }
             if (shields.front < 0)
@@ -233,7 +233,7 @@ public class HealthController : MonoBehaviour
                 if (!shields.coolDownFront)
                 {
                     shields.coolDownFront = true;
-                    shields.coolDownFrontTimer = 2;
+                    shields.coolDownFrontTimer = GameParams.shieldsZeroCoolDownTimer;
                 }
             }
 
@@ -244,8 +244,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.front < shields.frontAllocation && !shields.coolDownFront && shields.frontEnabled)
                 {
-                    shields.front += 0.0625f * 1;
-                    controller.playerPower.currentBattery -= 0.0006125f * 1;
+                    shields.front += GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery -= GameParams.shieldsPowerDrainRate * 1;
                     if (shields.front > shields.frontAllocation)
                     {
                         shields.front = shields.frontAllocation;
@@ -253,8 +253,8 @@ public class HealthController : MonoBehaviour
                 }
                 if (shields.back < shields.backAllocation && !shields.coolDownBack && shields.backEnabled)
                 {
-                    shields.back += 0.0625f * 1;
-                    controller.playerPower.currentBattery -= 0.0006125f * 1;
+                    shields.back += GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery -= GameParams.shieldsPowerDrainRate * 1;
                     if (shields.back > shields.backAllocation)
                     {
                         shields.back = shields.backAllocation;
@@ -269,8 +269,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.front > 0)
                 {
-                    shields.front -= 0.0625f * 1;
-                    controller.playerPower.currentBattery += 0.0006125f * 1;
+                    shields.front -= GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery += GameParams.shieldsPowerDrainRate * 1;
                     shieldsChargingBattery = true;
                 }
             }
@@ -278,8 +278,8 @@ public class HealthController : MonoBehaviour
             {
                 if (shields.back > 0)
                 {
-                    shields.back -= 0.0625f * 1;
-                    controller.playerPower.currentBattery += 0.0006125f * 1;
+                    shields.back -= GameParams.shieldsRechargeRate * 1;
+                    controller.playerPower.currentBattery += GameParams.shieldsPowerDrainRate * 1;
                     shieldsChargingBattery = true;
                 }
             }
@@ -416,7 +416,7 @@ public class HealthController : MonoBehaviour
                     int _loc = controller.config.info.location;
                     // The bounty is reset on death to 1200 scaled by the arena's score booster; a
                     // booster of 1.5 gives 1800.
-                    NetworkManager.Singleton.playerPool.localPlayerManager.stats.bounty = (uint)(1200 * ArenaPool.Singleton.arenaData[_loc].scoreBooster);
+                    NetworkManager.Singleton.playerPool.localPlayerManager.stats.bounty = (uint)(GameParams.startingBounty * ArenaPool.Singleton.arenaData[_loc].scoreBooster);
 
                     var tickDif = NetworkManager.Singleton.ServerTick - lastHitByWhen;
 
@@ -443,12 +443,12 @@ public class HealthController : MonoBehaviour
                             lastHitByPlayerId = 35000;
                         }
 
-                        string active = " was destroyed by ";
+                        string killPhrase = " was destroyed by ";
                         if (ArenaPool.Singleton.IsPhoenixWarsArena(_loc))
                         {
                             if (lastHitByPlayerId != lastHitByPlayerId2)
                             {
-                                active = " was finished off by ";
+                                killPhrase = " was finished off by ";
                             }
 
                             // "Pwned" needs the same attacker on both of the last two hits, an id
@@ -456,7 +456,7 @@ public class HealthController : MonoBehaviour
                             // health, and both hits within 600 ticks.
                             if (lastHitByPlayerId == lastHitByPlayerId2 && lastHitByPlayerId2 < 10000 && NetworkManager.Singleton.playerPool.players[lastHitByPlayerId2].health.above50hp && lastHitByWhen - lastHitByWhen2 < 600)
                             {
-                                active = " was pwned by ";
+                                killPhrase = " was pwned by ";
                             }
                         }
 
@@ -464,11 +464,11 @@ public class HealthController : MonoBehaviour
                         {
                             if (wasAirShot)
                             {
-                                active = " was moonshot by ";
+                                killPhrase = " was moonshot by ";
                             }
                             else if (lastHitByPlayerId != lastHitByPlayerId2 && lastHitByWhen - lastHitByWhen2 < 180)
                             {
-                                active = " was doubled last by ";
+                                killPhrase = " was doubled last by ";
                             }
                         }
 
@@ -477,7 +477,7 @@ public class HealthController : MonoBehaviour
                         // name lookup is done.
                         string enemyName = lastHitByPlayerId == NetworkManager.Singleton.client.Id ? "their own misjudgement" : NetworkManager.Singleton.playerPool.getName(lastHitByPlayerId);
 
-                        ChatManager.Singleton.SendMessageToChat(NetworkManager.Singleton.playerPool.localPlayerManager.info.displayName + active + enemyName, Message.MessageType.killMessage);
+                        ChatManager.Singleton.SendMessageToChat(NetworkManager.Singleton.playerPool.localPlayerManager.info.displayName + killPhrase + enemyName, Message.MessageType.killMessage);
                     }
                     else
                     {
@@ -492,7 +492,7 @@ public class HealthController : MonoBehaviour
                     {
                         // 10000 is the attacker id reserved for falling deaths in the stats
                         // report.
-                        message.AddUShort((ushort)(10000)); // stats for falling
+                        message.AddUShort(10000); // stats for falling
                     }
                     else
                     {
@@ -627,7 +627,7 @@ public class HealthController : MonoBehaviour
 
 
         float counter = 0;
-        while (counter < 5)
+        while (counter < GameParams.respawnTimer)
         {
             counter += Time.deltaTime;
             yield return null;
@@ -693,7 +693,7 @@ public class HealthController : MonoBehaviour
 
         FallingDamageImmunity(0.25f);
 
-        controller.playerMovement.airBoostCoolDown = 3f;
+        controller.playerMovement.airBoostCoolDown = GameParams.airBoostCoolDownTimer;
 
         if (!controller.grounded)
         {
@@ -843,19 +843,19 @@ public class HealthController : MonoBehaviour
     public GameObject tankExplosion;
     public void HitByImpulseMissile(Vector3 contactPoint, ushort weaponId, Vector3 forceDirection)
     {
-        if (weaponId == 10 || weaponId == 15)
+        if (weaponId == (ushort)WeaponId.ImpulseMissile || weaponId == (ushort)WeaponId.ImpulseCannon)
         {
             Vector3 forceDirectionLocal = forceDirection;
 
-            float force = weaponId == 10 ? ImpulseParams.Singleton.missilePower : ImpulseParams.Singleton.missilePowerScorpion;
+            float force = weaponId == (ushort)WeaponId.ImpulseMissile ? ImpulseParams.Singleton.missilePower : ImpulseParams.Singleton.missilePowerScorpion;
             float forceUP = 0;
 
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 controller.playerSounds.forceMissileImpact.Play();
             }
 
-            if (weaponId == 15)
+            if (weaponId == (ushort)WeaponId.ImpulseCannon)
             {
                 controller.playerSounds.scorpionMissileImpact.Play();
             }
@@ -867,14 +867,14 @@ public class HealthController : MonoBehaviour
             if (aTimer > 0)
             {
                 wasAirShot = true;
-                if (weaponId == 15) //force missile = 10, scorpion = 15
+                if (weaponId == (ushort)WeaponId.ImpulseCannon) //force missile = 10, scorpion = 15
                 {
                     forceUP = ImpulseParams.Singleton.scorpionAirShootBooster;
                 }
             }
 
 
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 // Fewer ground contact points strengthen the force missile. With 4 contacts, inc
                 // is 3, capped by maxContactPointsInc.
@@ -884,12 +884,12 @@ public class HealthController : MonoBehaviour
 
             var forceNormalVector = controller.groundNormalCached;
 
-            var groundedfactor = forceNormalVector.y < 0.999f;
+            var onSlope = forceNormalVector.y < 0.999f;
 
             // On sloped ground, shortly after leaving it, the force is projected onto the ground
             // plane so the tank slides along the slope. A downward slide keeps the raw direction,
             // and a zero result falls back to it.
-            if (groundedfactor && controller.arialTimer < ImpulseParams.Singleton.maxDTicksForDirMod)
+            if (onSlope && controller.arialTimer < ImpulseParams.Singleton.maxDTicksForDirMod)
             {
                 // Compute the projection factor
                 float normalMagSq = forceNormalVector.sqrMagnitude;
@@ -911,17 +911,17 @@ public class HealthController : MonoBehaviour
                 }
             }
 
-            if (weaponId == 15)
+            if (weaponId == (ushort)WeaponId.ImpulseCannon)
             {
                 // The scorpion missile pulls rather than pushes, so its direction is inverted.
                 forceDirectionLocal *= -1;
             }
-            if (weaponId == 10)
+            if (weaponId == (ushort)WeaponId.ImpulseMissile)
             {
                 forceUP = forceDirectionLocal.y;
             }
 
-            if (!groundedfactor)
+            if (!onSlope)
             {
                 forceDirectionLocal = new Vector3(forceDirectionLocal.x, 0, forceDirectionLocal.z).normalized;
             }
@@ -936,7 +936,7 @@ public class HealthController : MonoBehaviour
                     forceUP = ImpulseParams.Singleton.missileUpModMax;
                 }
             }
-            if (forceUP < 0 && !groundedfactor)
+            if (forceUP < 0 && !onSlope)
             {
                 forceUP = ImpulseParams.Singleton.missileDownMod * forceUP;
                 if (forceUP < ImpulseParams.Singleton.missileDownModMax)
@@ -981,7 +981,7 @@ public class HealthController : MonoBehaviour
 
             Vector3 appliedTorque = ImpulseParams.Singleton.torqueScaling * force * torqueDirectionLocal;
 
-            HitByForce(appliedForce, appliedTorque, weaponId == 10);
+            HitByForce(appliedForce, appliedTorque, weaponId == (ushort)WeaponId.ImpulseMissile);
         }
 
     }
@@ -1016,21 +1016,21 @@ public class HealthController : MonoBehaviour
         // Ion damage is 25 on the struck side. Any excess past the shield is cut to a fifth and
         // left as a negative shield, so FixedUpdate moves it into armour; a shield of 10 ends at
         // -3.001.
-        float _health = hitFront ? shields.front : shields.back;
+        float shieldLeft = hitFront ? shields.front : shields.back;
 
-        _health -= 25;
+        shieldLeft -= 25;
 
-        if (_health < 0)
+        if (shieldLeft < 0)
         {
-            _health /= 5;
+            shieldLeft /= 5;
         }
 
         if (hitFront)
         {
-            if (_health < 0)
+            if (shieldLeft < 0)
             {
                 shields.front -= shields.front + 0.001f;
-                shields.front += _health;
+                shields.front += shieldLeft;
             }
             else
             {
@@ -1039,10 +1039,10 @@ public class HealthController : MonoBehaviour
         }
         else
         {
-            if (_health < 0)
+            if (shieldLeft < 0)
             {
                 shields.back -= shields.back + 0.001f;
-                shields.back += _health;
+                shields.back += shieldLeft;
             }
             else
             {
@@ -1068,13 +1068,13 @@ public class HealthController : MonoBehaviour
     {
         // Deact and flash strength is what the shield falls short of 50, over 10. A shield of 20
         // adds 3 s, and flash is capped at 5.
-        float health = hitFront ? 50 - shields.front : 50 - shields.back;
+        float strength = hitFront ? 50 - shields.front : 50 - shields.back;
 
-        if (health > 0)
+        if (strength > 0)
         {
             controller.playerSounds.deactMissileImpact.Play();
-            health /= 10;
-            controller.deactTimer += health;
+            strength /= 10;
+            controller.deactTimer += strength;
 
 
             DeactivatorUI.Singleton.CheckDeactScreen();
@@ -1083,13 +1083,13 @@ public class HealthController : MonoBehaviour
 
     public void HitByFlashMissile(bool hitFront)
     {
-        var health = hitFront ? 50 - shields.front : 50 - shields.back;
+        var strength = hitFront ? 50 - shields.front : 50 - shields.back;
 
-        if (health > 0)
+        if (strength > 0)
         {
             controller.playerSounds.deactMissileImpact.Play();
-            health /= 10;
-            controller.flashTimer += health;
+            strength /= 10;
+            controller.flashTimer += strength;
 
             controller.flashTimer = Mathf.Clamp(controller.flashTimer, 0, 5);
 
@@ -1101,12 +1101,12 @@ public class HealthController : MonoBehaviour
     {
         // Battery drain is 50 plus half the shield shortfall below 100. A shield of 40 drains 80,
         // and the battery floors at 0.
-        float health = hitFront ? 100 - controller.playerHealth.shields.front : 100 - controller.playerHealth.shields.back;
+        float drain = hitFront ? 100 - controller.playerHealth.shields.front : 100 - controller.playerHealth.shields.back;
 
-        health /= 2;
-        health += 50;
+        drain /= 2;
+        drain += 50;
 
-        controller.playerPower.currentBattery -= health;
+        controller.playerPower.currentBattery -= drain;
 
         if (controller.playerPower.currentBattery < 0)
         {
@@ -1195,7 +1195,7 @@ public class HealthController : MonoBehaviour
             // Contact point components are 10-bit values scaled by 20 and offset by 100, as the
             // shooter sends them, so 0..1023 maps to -5.00..46.15; for example 120 decodes to 1.0.
             var localContactPoint = new Vector3((p_x - 100) / 20f, (p_y - 100) / 20f, (p_z - 100) / 20f);
-            bool isMissile = weaponId == 10 || weaponId == 15;
+            bool isMissile = weaponId == (ushort)WeaponId.ImpulseMissile || weaponId == (ushort)WeaponId.ImpulseCannon;
 
             if (!isMissile)
             {
@@ -1228,31 +1228,31 @@ public class HealthController : MonoBehaviour
             // taken from the pool's shot behaviour.
             switch (weaponId)
             {
-                case 9:
+                case (ushort)WeaponId.IonCannon:
                     playerHealth.HitByIonCannon(hitFront);
                     break;
-                case 10:
+                case (ushort)WeaponId.ImpulseMissile:
                     playerHealth.HitByImpulseMissile(localContactPoint, weaponId, forceDir);
                     break;
-                case 15:
+                case (ushort)WeaponId.ImpulseCannon:
                     playerHealth.HitByImpulseMissile(localContactPoint, weaponId, forceDir);
                     break;
-                case 11:
+                case (ushort)WeaponId.PhoenixMissile:
                     playerHealth.HitByPhoenixMissile(hitFront, forceDir);
                     break;
-                case 12:
+                case (ushort)WeaponId.DeactMissile:
                     playerHealth.HitByDeactMissile(hitFront);
                     break;
-                case 13:
+                case (ushort)WeaponId.FlashMissile:
                     playerHealth.HitByFlashMissile(hitFront);
                     break;
-                case 14:
+                case (ushort)WeaponId.BatteryMissile:
                     playerHealth.HitByBatteryMissile(hitFront);
                     break;
-                case 16:
+                case (ushort)WeaponId.APHeavyAugment:
                     playerHealth.HitByApShell(forceDir);
                     break;
-                case 17:
+                case (ushort)WeaponId.PlasmaCannon:
                     playerHealth.HitByHeatShell(forceDir, shellSpeedF);
                     break;
                 default:

@@ -52,7 +52,7 @@ public class MinePool : MonoBehaviour
         // The server reads 2-bit type, 3-bit count and 11-bit ids, so at most 7 ids per request,
         // each below 2048.
         message.AddBits(mineType, 2);
-        ushort numTrig = (ushort)Mathf.Min(triggerList.Count, 7);
+        ushort numTrig = (ushort)Mathf.Min(triggerList.Count, GameParams.mineTriggerListCapacity);
         message.AddBits(numTrig, 3);
         for (int i = 0; i < numTrig; i++)
         {
@@ -81,14 +81,14 @@ public class MinePool : MonoBehaviour
         }
 
         Debug.LogFormat($"Spawning mine >> mineType:{mineType}, localMineId:{localMineId}, fromClientId:{fromClientId}, colorId:{_colorId}, pos:{spawnPosition}");
-        GameObject _mine = minePoolManagers[(int)mineType].pool.Get();
+        GameObject _mine = minePoolManagers[mineType].pool.Get();
         _mine.transform.position = spawnPosition;
         _mine.transform.rotation = Quaternion.FromToRotation(Vector3.up, spawnNormal);
         MineBehavior _mineBehavior = _mine.transform.GetComponent<MineBehavior>();
         _mineBehavior.SetProps(fromClientId, mineType, localMineId);
         // Global id = local id + 300 × (colorId − 1), using the mine object's colorId; e.g. color
         // 2, local 15 gives 315.
-        ushort _colorBondary = (ushort)(300 * (_mineBehavior.colorId - 1));
+        ushort _colorBondary = (ushort)(GameParams.maxMineTypePerColor * (_mineBehavior.colorId - 1));
         ushort _globalMineId = (ushort)(localMineId + _colorBondary);
         minePoolManagers[mineType].AssignMapping(_globalMineId, _mine.transform.GetSiblingIndex());
         // Only the local player's drops spend inventory and play the drop sound.
@@ -174,7 +174,7 @@ public class MinePool : MonoBehaviour
         bool _hasMines = message.GetBool();
         bool isMyMineSweepRequest = fromClientId == NetworkManager.Singleton.client.Id;
         // The local sender is mapped to 0 to match the spawn convention.
-        ushort localClientId = isMyMineSweepRequest ? (ushort)0 : (ushort)fromClientId;
+        ushort localClientId = isMyMineSweepRequest ? (ushort)0 : fromClientId;
         if (_hasDetno)
         {
             Singleton.SweepDetno(localClientId);
@@ -266,12 +266,12 @@ public class MinePool : MonoBehaviour
         {
             // 300 flags per type; each player owns a block of 30 ids. E.g. id 65, color 1, 10 per
             // color gives arena player 2 + 10 = 12.
-            for (int localMineId = 0; localMineId < 300; localMineId++)
+            for (int localMineId = 0; localMineId < GameParams.maxMineTypePerColor; localMineId++)
             {
                 bool boolSpawn = message.GetBool();
                 if (boolSpawn)
                 {
-                    int arenaPlayerId = ((int)(localMineId / 30)) + (colorId * maxPlayersPerColor);
+                    int arenaPlayerId = (localMineId / GameParams.maxMineTypePerClient) + (colorId * maxPlayersPerColor);
                     if (arenaPlayerId >= 80)
                     {
                         Debug.LogFormat($"ERROR:[MinePool:MinesInitialize] arenaPlayerId:{arenaPlayerId} exceeds allowed bounds, tried spawning localMineId:{localMineId}");
