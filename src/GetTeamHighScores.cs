@@ -261,50 +261,50 @@ public class GetTeamHighScores : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite its name, isLoaded is true when the cached JSON for this mode and period is shorter
+    /// bDoWebRequest is true when the cached JSON for this mode and period is shorter
     /// than 2 characters, meaning the board still has to be fetched.
     /// </summary>
     IEnumerator IGetTeamHighScores( )
     {
-        bool isLoaded = false;
+        bool bDoWebRequest = false;
         switch ( gameMode )
         {
             case 0:
-                // && binds tighter than ||, so each line reads isLoaded || (period matches &&
+                // && binds tighter than ||, so each line reads bDoWebRequest || (period matches &&
                 // cache is short).
-                isLoaded = isLoaded || gamePeriod == 0 && DataCache.Singleton.jsonAllTimeTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 1 && DataCache.Singleton.jsonDailyTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 7 && DataCache.Singleton.jsonWeeklyTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 30 && DataCache.Singleton.jsonMonthlyTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 0 && DataCache.Singleton.jsonAllTimeTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 1 && DataCache.Singleton.jsonDailyTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 7 && DataCache.Singleton.jsonWeeklyTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 30 && DataCache.Singleton.jsonMonthlyTeams.Length < 2;
                 break;
             case 1:
-                isLoaded = isLoaded || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_RegularTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 1 && DataCache.Singleton.jsonDaily_RegularTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_RegularTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_RegularTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_RegularTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 1 && DataCache.Singleton.jsonDaily_RegularTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_RegularTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_RegularTeams.Length < 2;
                 break;
             case 2:
-                isLoaded = isLoaded || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_PhoenixTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 1 && DataCache.Singleton.jsonDaily_PhoenixTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_PhoenixTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_PhoenixTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_PhoenixTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 1 && DataCache.Singleton.jsonDaily_PhoenixTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_PhoenixTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_PhoenixTeams.Length < 2;
                 break;
             case 3:
-                isLoaded = isLoaded || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_ImpulseTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 1 && DataCache.Singleton.jsonDaily_ImpulseTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_ImpulseTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_ImpulseTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_ImpulseTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 1 && DataCache.Singleton.jsonDaily_ImpulseTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_ImpulseTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_ImpulseTeams.Length < 2;
                 break;
             case 4:
-                isLoaded = isLoaded || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_LasersTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 1 && DataCache.Singleton.jsonDaily_LasersTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_LasersTeams.Length < 2;
-                isLoaded = isLoaded || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_LasersTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 0 && DataCache.Singleton.jsonAllTime_LasersTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 1 && DataCache.Singleton.jsonDaily_LasersTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 7 && DataCache.Singleton.jsonWeekly_LasersTeams.Length < 2;
+                bDoWebRequest = bDoWebRequest || gamePeriod == 30 && DataCache.Singleton.jsonMonthly_LasersTeams.Length < 2;
                 break;
             default: break;
         }
 
-        if ( isLoaded )
+        if ( bDoWebRequest )
         {
             // Request from Server
             string url = $"http://{NetworkManager.Singleton.ip}:3001/team_highscores/{ gameModes[gameMode] }/{ gamePeriod.ToString( ) }";
