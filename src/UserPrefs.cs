@@ -20,7 +20,7 @@ public class UserPrefs : MonoBehaviour
     public int version;
     public UserPrefsObject userOptions;
     private UserPrefsObject userOptionsCache;
-    private String ControlsPath;
+    private String SettingsPath;
 
     // OptionsMenu
     public GameObject optionsPanel;
@@ -95,11 +95,11 @@ public class UserPrefs : MonoBehaviour
     private void Awake()
     {
         Singleton = this;
-        ControlsPath = Application.persistentDataPath + "/" + "settings.json";
+        SettingsPath = Application.persistentDataPath + "/" + "settings.json";
 
-        if (System.IO.File.Exists(ControlsPath))
+        if (System.IO.File.Exists(SettingsPath))
         {
-            string data = System.IO.File.ReadAllText(ControlsPath);
+            string data = System.IO.File.ReadAllText(SettingsPath);
             // JsonUtility fills only the fields present in the text, so a file missing some fields
             // still loads, with those fields at the defaults the constructor leaves. Text that is
             // no JSON throws and is treated as unreadable.
@@ -320,7 +320,7 @@ public class UserPrefs : MonoBehaviour
         string userPrefs = JsonUtility.ToJson(data);
 
         // Overwrites the whole file; a write failure throws before the new options are applied.
-        System.IO.File.WriteAllText(ControlsPath, userPrefs);
+        System.IO.File.WriteAllText(SettingsPath, userPrefs);
 
         userOptions = data;
         // Load runs with true so the tank camera picks up the new render size.
