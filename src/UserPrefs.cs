@@ -474,10 +474,10 @@ public class UserPrefs : MonoBehaviour
                 grassObj.enabled = toggle;
                 // The tank's grass collider follows the grass so it is not left pushing grass that
                 // is switched off.
-                TgsCollider painCollider = PlayerPool.Singleton.localPlayerManager.tankObject.GetComponentInChildren<TgsCollider>();
-                if (painCollider != null)
+                TgsCollider grassCollider = PlayerPool.Singleton.localPlayerManager.tankObject.GetComponentInChildren<TgsCollider>();
+                if (grassCollider != null)
                 {
-                    painCollider.enabled = toggle;
+                    grassCollider.enabled = toggle;
                 }
             }
         }
