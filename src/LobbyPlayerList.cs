@@ -175,9 +175,9 @@ public class LobbyPlayerList : MonoBehaviour
                     colorListIndex = (emblemId - 1) / 5;
                 }
 
-                Transform hi = btn.transform.GetChild(2).GetChild(indexInEmblemsList);
-                hi.gameObject.SetActive(true);
-                hi.GetComponent<Image>().color = emblemColors[colorListIndex];
+                Transform emblem = btn.transform.GetChild(2).GetChild(indexInEmblemsList);
+                emblem.gameObject.SetActive(true);
+                emblem.GetComponent<Image>().color = emblemColors[colorListIndex];
             }
 
             // Colour 0 keeps the yellow default; other colours take the tank colour.

@@ -98,11 +98,11 @@ public class PlayerStatsList : MonoBehaviour
                         colorListIndex = (emblemId - 1) / 5;
                     }
 
-                    Transform hi = playerStat.transform.GetChild(2).GetChild(indexInEmblemsList);
-                    hi.gameObject.SetActive(true);
+                    Transform emblem = playerStat.transform.GetChild(2).GetChild(indexInEmblemsList);
+                    emblem.gameObject.SetActive(true);
                     // Colour table comes from the lobby list, so that component must already have
                     // run Start.
-                    hi.GetComponent<Image>().color = LobbyPlayerList.Singleton.emblemColors[colorListIndex];
+                    emblem.GetComponent<Image>().color = LobbyPlayerList.Singleton.emblemColors[colorListIndex];
                 }
 
                 i++;
