@@ -152,12 +152,12 @@ public class DataCache : MonoBehaviour
 			string playerName = message.GetString();
 			// Sheets are keyed by the server player id, so the local client id found from the name
 			// is mapped through serverPId.
-			int pid = PlayerPool.Singleton.GetClientIdFromName(playerName);
+			int clientId = PlayerPool.Singleton.GetClientIdFromName(playerName);
 			// Only players known by name locally are cleared; zero or less means no match.
-			if (pid > 0)
+			if (clientId > 0)
 			{
 				// The local player's own data lives in localPlayerManager, not in its pool slot.
-				int playerId = (int)(pid == NetworkManager.Singleton.client.Id ? PlayerPool.Singleton.localPlayerManager : PlayerPool.Singleton.players[pid]).info.serverPId;
+				int playerId = (int)(clientId == NetworkManager.Singleton.client.Id ? PlayerPool.Singleton.localPlayerManager : PlayerPool.Singleton.players[clientId]).info.serverPId;
 				Singleton.ClearStatSheet(playerId);
 			}
 		}
