@@ -129,12 +129,12 @@ public class LobbyChatManager : MonoBehaviour {
 
       string sendMessage = Singleton.chatBox.text.Trim();
       bool isNullOrEmpty = string.IsNullOrEmpty(sendMessage);
-      bool isNull = string.IsNullOrWhiteSpace(sendMessage);
+      bool isNullOrWhiteSpace = string.IsNullOrWhiteSpace(sendMessage);
       bool lengthCheck = sendMessage.Length > 0;
 
       // The text is already trimmed, so this passes only for input that has at least one visible
       // character.
-      if (!isNullOrEmpty && !isNull && lengthCheck) {
+      if (!isNullOrEmpty && !isNullOrWhiteSpace && lengthCheck) {
         if (sendMessage.Substring(0,1) == "/") {
           int spaceId = sendMessage.IndexOf(' ');
           // A whisper needs a space after the name. A bare "/name" sends nothing but is still
