@@ -208,14 +208,14 @@ public class LobbyChatManager : MonoBehaviour {
             }
           } else {
             // A command with no argument is sent with a single space as its argument.
-            string clientCommand = spaceId > 0 ? sendMessage.Substring(spaceId).Trim() : " ";
-            Riptide.Message message = NetworkManager.Singleton.NewClientCommand(command, clientCommand, true);
+            string inputString = spaceId > 0 ? sendMessage.Substring(spaceId).Trim() : " ";
+            Riptide.Message message = NetworkManager.Singleton.NewClientCommand(command, inputString, true);
             // A null message from NewClientCommand means the command or its argument was rejected
             // locally, so nothing is sent.
             if (message != null) {
               NetworkManager.Singleton.SendIfConnected(message);
             } else {
-              string failMessage = $"Server Error: either #{command} is not a valid command or {clientCommand} cannot be parsed";
+              string failMessage = $"Server Error: either #{command} is not a valid command or {inputString} cannot be parsed";
               Singleton.SendMessageToChat(failMessage, Message.MessageType.info, 0);
             }
           }
