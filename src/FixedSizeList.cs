@@ -70,7 +70,7 @@ public class FixedSizeFloatStack<T> : LinkedList<T>
 	{
 		float num = 0;
 		if (Count > 0)
-			num = (float)total / (float)Count;
+			num = total / (float)Count;
 		return num;
 	}
 }
