@@ -146,7 +146,7 @@ public class IntroUIController : MonoBehaviour
 
             // A 0.2 s throttle stops repeated Enter presses or clicks from sending duplicate
             // connect messages; a throttled attempt gives no feedback.
-            if (Time.time - _connectTimer > 0.2f)
+            if (Time.time - _connectTimer > GameParams._RATE_LIMITER_CONNECT)
             {
                 Riptide.Message message = Riptide.Message.Create(MessageSendMode.Reliable, ClientToServerId.ClientConnect);
                 message.AddString(Singleton.userNameField.text);
@@ -171,7 +171,7 @@ public class IntroUIController : MonoBehaviour
     {
         // Also throttled to 0.2 s so a double click does not start two connects and two status
         // coroutines.
-        if ( Time.time - _statusTimer > 0.2f )
+        if ( Time.time - _statusTimer > GameParams._RATE_LIMITER_CONNECT )
         {
             NetworkManager.Singleton.Connect( );
             StartCoroutine( ServerStatus( ) );
