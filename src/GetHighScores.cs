@@ -141,26 +141,26 @@ public class GetHighScores : MonoBehaviour
     {
         _LoadTimeStamp();
         
-        string strGameMode = (" ");
+        string headerText = (" ");
         switch (gamePeriod)
         {
             case 0:
-                strGameMode += ("All-Time ");
+                headerText += ("All-Time ");
                 break;
             case 1:
-                strGameMode += ("Daily ");
+                headerText += ("Daily ");
                 break;
             case 7:
-                strGameMode += ("Weekly ");
+                headerText += ("Weekly ");
                 break;
             case 30:
-                strGameMode += ("Monthly ");
+                headerText += ("Monthly ");
                 break;
         }
 
-        strGameMode += gameModesTitles[gameMode] + " leaderboards generated on " + _hsTimeHeader;  
+        headerText += gameModesTitles[gameMode] + " leaderboards generated on " + _hsTimeHeader;  
 
-        dateText.text = strGameMode;
+        dateText.text = headerText;
     }
 
     /// <summary>
