@@ -129,12 +129,12 @@ public class LobbyChatManager : MonoBehaviour {
 
       string sendMessage = Singleton.chatBox.text.Trim();
       bool isNullOrEmpty = string.IsNullOrEmpty(sendMessage);
-      bool isNull = string.IsNullOrWhiteSpace(sendMessage);
+      bool isNullOrWhiteSpace = string.IsNullOrWhiteSpace(sendMessage);
       bool lengthCheck = sendMessage.Length > 0;
 
       // The text is already trimmed, so this passes only for input that has at least one visible
       // character.
-      if (!isNullOrEmpty && !isNull && lengthCheck) {
+      if (!isNullOrEmpty && !isNullOrWhiteSpace && lengthCheck) {
         if (sendMessage.Substring(0,1) == "/") {
           int spaceId = sendMessage.IndexOf(' ');
           // A whisper needs a space after the name. A bare "/name" sends nothing but is still
@@ -208,14 +208,14 @@ public class LobbyChatManager : MonoBehaviour {
             }
           } else {
             // A command with no argument is sent with a single space as its argument.
-            string clientCommand = spaceId > 0 ? sendMessage.Substring(spaceId).Trim() : " ";
-            Riptide.Message message = NetworkManager.Singleton.NewClientCommand(command, clientCommand, true);
+            string inputString = spaceId > 0 ? sendMessage.Substring(spaceId).Trim() : " ";
+            Riptide.Message message = NetworkManager.Singleton.NewClientCommand(command, inputString, true);
             // A null message from NewClientCommand means the command or its argument was rejected
             // locally, so nothing is sent.
             if (message != null) {
               NetworkManager.Singleton.SendIfConnected(message);
             } else {
-              string failMessage = $"Server Error: either #{command} is not a valid command or {clientCommand} cannot be parsed";
+              string failMessage = $"Server Error: either #{command} is not a valid command or {inputString} cannot be parsed";
               Singleton.SendMessageToChat(failMessage, Message.MessageType.info, 0);
             }
           }
