@@ -858,7 +858,7 @@ public class Controller : MonoBehaviour
     {
         // Turns on or off only the first object on layer 7 under the local controller, includes
         // inactive ones so it can be re-enabled.
-        Transform[] playerGameObjects = GameObject.Find("/NetworkManager/PlayerPool/LocalPlayer/Controller").transform.GetComponentsInChildren<Transform>(true);
+        Transform[] playerGameObjects = GameObject.Find(Constants.PLAYER_CONTROLLER_PATH).transform.GetComponentsInChildren<Transform>(true);
 
         for (int i = 0; i < playerGameObjects.Length; i++)
         {

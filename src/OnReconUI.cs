@@ -49,7 +49,7 @@ public class OnReconUI : MonoBehaviour
     private void Start()
     {
         // Looked up by scene path; renaming that hierarchy breaks this lookup.
-        controller = GameObjectHelper.GetGameObjectFromPath<Controller>("/NetworkManager/PlayerPool/LocalPlayer/Controller");
+        controller = GameObjectHelper.GetGameObjectFromPath<Controller>(Constants.PLAYER_CONTROLLER_PATH);
     }
 
     /// <summary>
